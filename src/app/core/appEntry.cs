@@ -1,7 +1,7 @@
 using rendering.core;
 using rendering.model;
 
-using specs;
+using static app.core.specs;
 using tools.platform;
 using System;
 
@@ -128,7 +128,7 @@ namespace app.core
 
                         material.suppressDepth = true;
 
-                        int groupIndex = modelLogo.addRect2D(1, 1, 1);
+                        int groupIndex = modelLogo.addRect2D(1, 1, 1, -1);
                         modelLogo.groupArray[groupIndex].materialIndex = materialIndex;
 
                         // The second material is unused by the logo group; mainDrawScreen forces
@@ -401,10 +401,10 @@ namespace app.core
 
                         if (!mySystem.appIsFree && mainStartupComplete && !mainLicensed)
                         {
-                                // Any game state other than pausedAtStart pushes the licence time
+                                // Any game state other than titleScreen pushes the licence time
                                 // 3 seconds past the current time, so it is refreshed each frame
                                 // while unlicensed.
-                                if (gameInstance.gameState != asteroids.gameStates.pausedAtStart)
+                                if (gameInstance.gameState != asteroids.gameStates.titleScreen)
                                 {
                                         // show licensing info one time
 
@@ -716,7 +716,7 @@ namespace app.core
 
                 public static int mainSmartRandom(int min, int max)
                 {
-                        float rnd = mySystem.procRandom();
+                        double rnd = mySystem.procRandom();
                         // Maps procRandom onto min through max inclusive; with min 1 and max 6, a
                         // value of 0.5 gives (int)(3.0) + 1 = 4. This assumes procRandom returns
                         // values below 1, otherwise max + 1 could result.

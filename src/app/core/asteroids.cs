@@ -686,7 +686,7 @@ namespace app.core
 					controlList[1].command = specs.commands.helpNext;
 				}
 				controlList[1].visible = true;
-				controlList[2].icon = (appAudio.audioMuted ? control.iconType.sound_off : control.iconType.sound_on);
+				controlList[2].icon = (appAudio.audioMuted ? control.iconType.soundOff : control.iconType.soundOn);
 				controlList[2].command = specs.commands.toggleMute;
 				controlList[2].visible = true;
 				for (ii = 3; ii < 5; ii++)
@@ -703,7 +703,7 @@ namespace app.core
 					controlList[0].command = specs.commands.stageSelect;
 			        controlList[1].icon = control.iconType.info;
 					controlList[1].command = specs.commands.toggleInfo;
-		            controlList[2].icon = (appAudio.audioMuted ? control.iconType.sound_off : control.iconType.sound_on);
+		            controlList[2].icon = (appAudio.audioMuted ? control.iconType.soundOff : control.iconType.soundOn);
 					controlList[2].command = specs.commands.toggleMute;
 					controlList[0].visible = controlList[1].visible = controlList[2].visible = true;
 					for (ii = 3; ii < 5; ii++)
@@ -716,7 +716,7 @@ namespace app.core
 					controlList[0].command = specs.commands.stageRestart;
 			        controlList[1].icon = control.iconType.back;
 					controlList[1].command = specs.commands.titleScreen;
-		            controlList[2].icon = (appAudio.audioMuted ? control.iconType.sound_off : control.iconType.sound_on);
+		            controlList[2].icon = (appAudio.audioMuted ? control.iconType.soundOff : control.iconType.soundOn);
 					controlList[2].command = specs.commands.toggleMute;
 					controlList[0].visible = controlList[1].visible = controlList[2].visible = true;
 					for (ii = 3; ii < 5; ii++)
@@ -732,7 +732,7 @@ namespace app.core
 					controlList[1].command = specs.commands.stageRestart;
 			        controlList[2].icon = control.iconType.stages;
 					controlList[2].command = specs.commands.stageSelect;
-		            controlList[3].icon = (appAudio.audioMuted ? control.iconType.sound_off : control.iconType.sound_on);
+		            controlList[3].icon = (appAudio.audioMuted ? control.iconType.soundOff : control.iconType.soundOn);
 					controlList[3].command = specs.commands.toggleMute;
 		            controlList[4].icon = control.iconType.help;
 					controlList[4].command = specs.commands.toggleHelp;
@@ -747,7 +747,7 @@ namespace app.core
 					controlList[0].command = specs.commands.stageRestart;
 			        controlList[1].icon = control.iconType.stages;
 					controlList[1].command = specs.commands.stageSelect;
-		            controlList[3].icon = (appAudio.audioMuted ? control.iconType.sound_off : control.iconType.sound_on);
+		            controlList[3].icon = (appAudio.audioMuted ? control.iconType.soundOff : control.iconType.soundOn);
 					controlList[3].command = specs.commands.toggleMute;
 					controlList[0].visible = controlList[1].visible = controlList[3].visible = true;
 					controlList[2].visible = controlList[4].visible = false;
@@ -868,7 +868,7 @@ namespace app.core
 			shipIndex = unusedItemIndex();
 			theItem = itemList[shipIndex];
 	        theItem.reset();
-	        theItem.type = (demoMode ? item.itemType.demoShip : item.itemType.playerShip);
+	        theItem.type = (demoMode ? item.itemType.demoShip : item.itemType.ship);
 	        theItem.model = shipModel;
 	        theItem.modelRadius = 4.0f;
 	        // The wide collision radius is in place while asteroids are spawned below, because

@@ -1,6 +1,6 @@
 namespace app.core
 {
-	internal static class specs
+	internal static partial class specs
 	{
 		/// <summary>
 		/// Commands passed around the app. The order sets the underlying integer values, so

@@ -1,7 +1,6 @@
 using app.module;
 using rendering.core;
 using rendering.model;
-using rendering.shape;
 
 namespace app.module { 
   /// <summary>

@@ -1,7 +1,6 @@
 using rendering.core;
 using rendering.model;
 using model = rendering.model;
-using lib.core;
 using app.core;
 using specs = app.core.specs;
 

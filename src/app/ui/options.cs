@@ -216,7 +216,7 @@ namespace app.ui {
 
         // Camera rows are dimmed on the start and stage select screens and ignore touches there.
         float intensity = ((i < 3) && (gameInstance != null) &&
-                           ((gameInstance.gameState == asteroids.gameStates.start) ||
+                           ((gameInstance.gameState == asteroids.gameStates.titleScreen) ||
                             (gameInstance.gameState == asteroids.gameStates.stageSelect)))
                           ? 0.5f : 1;
 

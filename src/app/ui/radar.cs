@@ -214,7 +214,7 @@ namespace app.ui {
             for (countdown = 0; countdown < numItems; countdown++) {
 
                 itemTemp = itemList[countdown];
-                if (itemTemp.type == app.core.item.itemType.nullType) {
+                if (itemTemp.type == app.core.item.itemType.none) {
                     continue;
                 }
 

@@ -2,7 +2,6 @@ using app.core;
 using app.module;
 using rendering.core;
 using rendering.model;
-using rendering.shape;
 
 namespace app.ui { 
   class status {

@@ -15,6 +15,10 @@ namespace rendering.core
 		/// this many entries.
 		/// </summary>
 		public const int shaderMaxLights = 8;
+		/// <summary>
+		/// Numbers of lights handed to setLightsForLocation for each kind of drawing.
+		/// </summary>
+		public enum levels { explosions = 5 }
 
 		public float[] lightShaderPosition = new float[shaderMaxLights * 3];
 		public float[] lightShaderAttenuation = new float[shaderMaxLights * 3];

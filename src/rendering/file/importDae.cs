@@ -1,6 +1,5 @@
 using System;
 using OpenTK;
-using rendering.shapes;
 using rendering.model;
 using tools.platform;
 using System.Globalization; // allow support for internationalization

@@ -1,6 +1,5 @@
 using System;
 using rendering.model;
-using rendering.content;
 using tools.platform;
 
 namespace rendering.file {

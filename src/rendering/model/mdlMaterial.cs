@@ -4,8 +4,6 @@ using System;
 using tools;
 using tools.platform;
 using rendering.core;
-using rendering.fileWavefrontOBJ;
-using rendering.filePICFLO;
 
 #endregion
 

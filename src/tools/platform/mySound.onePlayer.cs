@@ -1,0 +1,10 @@
+namespace tools.platform
+{
+	partial class mySound
+	{
+		private partial class onePlayer
+		{
+			public onePlayer(mySound parent) { theParent = parent; }
+		}
+	}
+}
