@@ -2,8 +2,59 @@ namespace platform.launch
 {
 	partial class Form1
 	{
-		public bool isInBackground, cursorInApp, fsFullScreenOn;
-		public void toggleFullScreen() { }
-		private void InitializeComponent() { }
+		private System.ComponentModel.IContainer components = null;
+		private OpenTK.GLControl glControl;
+		private System.Windows.Forms.Timer frameTimer;
+
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing && (components != null))
+				components.Dispose();
+			base.Dispose(disposing);
+		}
+
+		private void InitializeComponent()
+		{
+			this.components = new System.ComponentModel.Container();
+			this.glControl = new OpenTK.GLControl(new OpenTK.Graphics.GraphicsMode(32, 24, 8));
+			this.frameTimer = new System.Windows.Forms.Timer(this.components);
+			this.SuspendLayout();
+			//
+			// glControl
+			//
+			this.glControl.BackColor = System.Drawing.Color.Black;
+			this.glControl.Dock = System.Windows.Forms.DockStyle.Fill;
+			this.glControl.Name = "glControl";
+			this.glControl.VSync = true;
+			this.glControl.Load += new System.EventHandler(this.glControl_Load);
+			this.glControl.Resize += new System.EventHandler(this.glControl_Resize);
+			this.glControl.MouseDown += new System.Windows.Forms.MouseEventHandler(this.glControl_MouseDown);
+			this.glControl.MouseUp += new System.Windows.Forms.MouseEventHandler(this.glControl_MouseUp);
+			this.glControl.MouseMove += new System.Windows.Forms.MouseEventHandler(this.glControl_MouseMove);
+			this.glControl.MouseWheel += new System.Windows.Forms.MouseEventHandler(this.glControl_MouseWheel);
+			this.glControl.MouseEnter += new System.EventHandler(this.glControl_MouseEnter);
+			this.glControl.MouseLeave += new System.EventHandler(this.glControl_MouseLeave);
+			this.glControl.PreviewKeyDown += new System.Windows.Forms.PreviewKeyDownEventHandler(this.glControl_PreviewKeyDown);
+			this.glControl.KeyDown += new System.Windows.Forms.KeyEventHandler(this.glControl_KeyDown);
+			this.glControl.KeyPress += new System.Windows.Forms.KeyPressEventHandler(this.glControl_KeyPress);
+			this.glControl.KeyUp += new System.Windows.Forms.KeyEventHandler(this.glControl_KeyUp);
+			//
+			// frameTimer
+			//
+			this.frameTimer.Interval = 15;
+			this.frameTimer.Tick += new System.EventHandler(this.frameTimer_Tick);
+			//
+			// Form1
+			//
+			this.ClientSize = new System.Drawing.Size(1024, 768);
+			this.Controls.Add(this.glControl);
+			this.Name = "Form1";
+			this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
+			this.Text = "NEO Wars";
+			this.Activated += new System.EventHandler(this.Form1_Activated);
+			this.Deactivate += new System.EventHandler(this.Form1_Deactivate);
+			this.FormClosed += new System.Windows.Forms.FormClosedEventHandler(this.Form1_FormClosed);
+			this.ResumeLayout(false);
+		}
 	}
 }
