@@ -224,6 +224,7 @@ namespace rendering.model
                 daeImporter = new rendering.file.importDae();
                 daeImporter.loadDaeFile(pathName, fileName, this);
                 daeImporter = null;
+                postProcessImport();
             }
         }
 

@@ -1,0 +1,143 @@
+using System;
+using System.IO;
+using System.Threading;
+using rendering.model;
+using Xunit;
+
+namespace game.tests
+{
+	// Tests run in tests/bin/Debug/net48: myFile reads source-data/<path>/<file> there first, then
+	// ../../../../source-data/<path>/<file> (the repository root's source-data/), where it also writes.
+	// Each test's files go in a folder of their own under both, removed after.
+	public class modelFileTests : IDisposable
+	{
+		const string objText =
+			"mtllib two.mtl\n" +
+			"v 0 0 0\nv 1 0 0\nv 1 1 0\nv 0 1 0\n" +
+			"vt 0 0\nvt 1 0\nvt 1 1\nvt 0 1\n" +
+			"vn 0 0 1\n" +
+			"g front\nusemtl red\nf 1/1/1 2/2/1 3/3/1\n" +
+			"g back\nusemtl blue\nf 1/1/1 3/3/1 4/4/1\n";
+		const string mtlText =
+			"newmtl red\nKd 1 0 0\nmap_Kd red.png\n" +
+			"newmtl blue\nKd 0 0 1\n";
+		const string daeText =
+			"<COLLADA><library_geometries><geometry id=\"tri\"><mesh>\n" +
+			"<source id=\"tri-pos\"><float_array id=\"tri-pos-array\" count=\"9\">0 0 0 1 0 0 0 1 0</float_array>\n" +
+			"<technique_common><accessor source=\"#tri-pos-array\" count=\"3\" stride=\"3\"/></technique_common></source>\n" +
+			"<vertices id=\"tri-vtx\"><input semantic=\"POSITION\" source=\"#tri-pos\"/></vertices>\n" +
+			"<triangles count=\"1\"><input semantic=\"VERTEX\" source=\"#tri-vtx\" offset=\"0\"/><p>0 1 2</p></triangles>\n" +
+			"</mesh></geometry></library_geometries></COLLADA>\n";
+
+		string folder = "modelFileTests-" + Guid.NewGuid().ToString("N");
+		string readRoot = "source-data", writeRoot = "../../../../source-data";
+		bool readRootMade, writeRootMade;
+
+		public modelFileTests()
+		{
+			readRootMade = !Directory.Exists(readRoot);
+			writeRootMade = !Directory.Exists(writeRoot);
+			Directory.CreateDirectory(Path.Combine(readRoot, folder));
+			Directory.CreateDirectory(Path.Combine(writeRoot, folder));
+		}
+
+		public void Dispose()
+		{
+			Directory.Delete(Path.Combine(readRoot, folder), true);
+			Directory.Delete(Path.Combine(writeRoot, folder), true);
+			if (readRootMade && Directory.GetFileSystemEntries(readRoot).Length == 0) Directory.Delete(readRoot);
+			if (writeRootMade && Directory.GetFileSystemEntries(writeRoot).Length == 0) Directory.Delete(writeRoot);
+		}
+
+		void write(string fileName, string text)
+		{
+			File.WriteAllText(Path.Combine(readRoot, folder, fileName), text);
+		}
+
+		// the way the game loads: loadModel, setReadyState, then getState each frame until ready
+		static mdlModel load(Action<mdlModel> postProcess, string pathName, string fileName)
+		{
+			mdlModel theModel = new mdlModel();
+			theModel.loadModel(postProcess, pathName, fileName);
+			theModel.setReadyState();
+			for (int i = 0; i < 500 && theModel.getState() != mdlModel.modelState.readyToPrepare; i++) Thread.Sleep(10);
+			Assert.Equal(mdlModel.modelState.readyToPrepare, theModel.getState());
+			return theModel;
+		}
+
+		[Fact]
+		public void objWithMtlLoadsMeshGroupsAndMaterials()
+		{
+			write("two.obj", objText);
+			write("two.mtl", mtlText);
+			int calls = 0;
+			mdlModel theModel = load(m => calls++, folder, "two.obj");
+
+			Assert.Equal(1, calls);
+			Assert.Equal(1, theModel.numMeshes);
+			// four corners, each with its own position, texture coordinate and the shared normal
+			mdlMesh theMesh = theModel.meshArray[0];
+			Assert.Equal(new float[] { 0, 0, 0, 1, 0, 0, 1, 1, 0, 0, 1, 0 }, theMesh.verticeArray);
+			Assert.Equal(new float[] { 0, 0, 1, 0, 1, 1, 0, 1 }, theMesh.texCoordArray);
+			Assert.Equal(12, theMesh.numNormals);
+			Assert.Equal(2, theModel.numGroups);
+			Assert.Equal("front", theModel.groupArray[0].groupName);
+			Assert.Equal(new uint[] { 0, 1, 2 }, theModel.groupArray[0].indiceArray);
+			Assert.Equal("back", theModel.groupArray[1].groupName);
+			Assert.Equal(new uint[] { 0, 2, 3 }, theModel.groupArray[1].indiceArray);
+
+			mdlMaterial red = theModel.materialArray[theModel.groupArray[0].materialIndex];
+			mdlMaterial blue = theModel.materialArray[theModel.groupArray[1].materialIndex];
+			Assert.Equal("red", red.materialName);
+			Assert.Equal(new float[] { 1, 0, 0 }, red.materialDiffuse);
+			Assert.Equal("red.png", red.textureNameDiffuse);
+			Assert.Equal("blue", blue.materialName);
+			Assert.Equal(new float[] { 0, 0, 1 }, blue.materialDiffuse);
+		}
+
+		[Fact]
+		public void daeTriangleLoadsVerticesAndIndices()
+		{
+			write("tri.dae", daeText);
+			mdlModel theModel = load(null, folder, "tri.dae");
+
+			Assert.Equal(1, theModel.numMeshes);
+			Assert.Equal(new float[] { 0, 0, 0, 1, 0, 0, 0, 1, 0 }, theModel.meshArray[0].verticeArray);
+			Assert.Equal(1, theModel.numGroups);
+			Assert.Equal(new uint[] { 0, 1, 2 }, theModel.groupArray[0].indiceArray);
+		}
+
+		[Fact]
+		public void savedObjLoadsAgainWithTheSameCounts()
+		{
+			// a second mesh after the two groups of the first
+			write("two.obj", objText + "v 0 0 1\nv 1 0 1\nv 0 1 1\ng lid\nf 5 6 7\n");
+			write("two.mtl", mtlText);
+			mdlModel theModel = load(null, folder, "two.obj");
+			theModel.saveObjFile(folder, "saved.obj");
+			Assert.True(File.Exists(Path.Combine(writeRoot, folder, "saved.obj")));
+
+			mdlModel savedModel = load(null, folder, "saved.obj");
+			Assert.Equal(2, savedModel.numMeshes);
+			Assert.Equal(3, savedModel.numGroups);
+			for (int i = 0; i < 2; i++)
+			{
+				Assert.Equal(theModel.meshArray[i].verticeArray, savedModel.meshArray[i].verticeArray);
+			}
+			for (int i = 0; i < 3; i++)
+			{
+				Assert.Equal(theModel.groupArray[i].indiceArray, savedModel.groupArray[i].indiceArray);
+			}
+		}
+
+		[Fact]
+		public void missingFileLeavesAnEmptyModel()
+		{
+			mdlModel objModel = load(null, folder, "missing.obj");
+			mdlModel daeModel = load(null, folder, "missing.dae");
+
+			Assert.Equal(0, objModel.numMeshes + objModel.numGroups + objModel.numMaterials);
+			Assert.Equal(0, daeModel.numMeshes + daeModel.numGroups + daeModel.numMaterials);
+		}
+	}
+}
