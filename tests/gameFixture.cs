@@ -1,0 +1,107 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using app.core;
+using platform.launch;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace game.tests
+{
+	/// <summary>
+	/// Starts the program's own window, Form1, on a thread of its own under Xvfb, the way
+	/// Program.Main does, and waits for the title screen. The frame timer is then stopped so
+	/// that tests step frames at a fixed 60 per second; every call runs on the window's thread,
+	/// where its GL context is current.
+	/// </summary>
+	public class gameFixture : IDisposable
+	{
+		internal Form1 form;
+		public double now;
+		private Thread windowThread;
+
+		public gameFixture()
+		{
+			File.Delete(Form1.prefsFileName);
+			windowThread = new Thread(() =>
+			{
+				form = new Form1();
+				Application.Run(form);
+			});
+			windowThread.SetApartmentState(ApartmentState.STA);
+			windowThread.Start();
+			DateTime limit = DateTime.Now.AddSeconds(120);
+			while (!(form != null && form.IsHandleCreated && run(() => appEntry.mainIsDoneStartup())))
+			{
+				Assert.True(DateTime.Now < limit, "the title screen did not come");
+				Thread.Sleep(100);
+			}
+			run(() =>
+			{
+				((System.Windows.Forms.Timer)member(typeof(Form1), "frameTimer").GetValue(form)).Stop();
+				now = 1000;
+			});
+		}
+
+		public static FieldInfo member(Type type, string name)
+		{
+			return type.GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static | BindingFlags.Instance);
+		}
+
+		public T run<T>(Func<T> work)
+		{
+			return (T)form.Invoke(work);
+		}
+
+		public void run(Action work)
+		{
+			form.Invoke(work);
+		}
+
+		internal asteroids game
+		{
+			get { return (asteroids)member(typeof(appEntry), "gameInstance").GetValue(null); }
+		}
+
+		/// <summary>Draws count frames, a sixtieth of a second apart.</summary>
+		public void frames(int count)
+		{
+			run(() =>
+			{
+				for (int i = 0; i < count; i++)
+				{
+					now += 1.0 / 60.0;
+					appEntry.mainDrawScreen(now);
+				}
+			});
+		}
+
+		/// <summary>A key as Form1 sends it: one that types no character through its code, others as their character.</summary>
+		public void key(Keys key, char typed = '\0')
+		{
+			run(() =>
+			{
+				int code = Form1.keyCodeFor(key);
+				if (code != 0)
+					appEntry.mainKeyDown(code, (char)code, false);
+				else
+					appEntry.mainKeyDown(typed, typed, false);
+			});
+			frames(1);
+		}
+
+		public void Dispose()
+		{
+			run(() => form.Close());
+			windowThread.Join(10000);
+		}
+	}
+
+	[CollectionDefinition("game")]
+	public class gameCollection : ICollectionFixture<gameFixture>
+	{
+	}
+}
