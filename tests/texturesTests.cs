@@ -1,0 +1,115 @@
+using System.Drawing;
+using System.IO;
+using System.Threading;
+using System.Windows.Forms;
+using OpenTK;
+using OpenTK.Graphics.OpenGL;
+using rendering.core;
+using Xunit;
+
+namespace game.tests
+{
+	public class texturesTests
+	{
+		// writes a PNG of one colour under source-data/texturesTests/, with the cell at (column,
+		// row) of a four by three grid in another colour
+		private static void writeImage(string fileName, int width, int height, System.Drawing.Imaging.PixelFormat format,
+			Color color, int column, int row, Color cellColor)
+		{
+			using (Bitmap image = new Bitmap(width, height, format))
+			{
+				using (Graphics canvas = Graphics.FromImage(image))
+				{
+					canvas.Clear(color);
+					canvas.FillRectangle(new SolidBrush(cellColor), column * width / 4, row * height / 3, width / 4, height / 3);
+				}
+				image.Save("source-data/texturesTests/" + fileName, System.Drawing.Imaging.ImageFormat.Png);
+			}
+		}
+
+		private static byte[] readTexture(TextureTarget target, int size)
+		{
+			byte[] pixels = new byte[size * size * 4];
+			GL.GetTexImage(target, 0, OpenTK.Graphics.OpenGL.PixelFormat.Rgba, PixelType.UnsignedByte, pixels);
+			return pixels;
+		}
+
+		private static byte[] repeatPixel(int count, params byte[] pixel)
+		{
+			byte[] pixels = new byte[count * 4];
+			for (int i = 0; i < pixels.Length; i++)
+				pixels[i] = pixel[i % 4];
+			return pixels;
+		}
+
+		[Fact]
+		public void texturesLoadPrepareAndUploadOrFail()
+		{
+			// A WinForms form holding an OpenTK GLControl gets a current GL context, under Xvfb too.
+			bool hadSourceData = Directory.Exists("source-data");
+			Form form = new Form();
+			GLControl glControl = new GLControl();
+			form.Controls.Add(glControl);
+			form.Show();
+			glControl.MakeCurrent();
+			renderer.classInit();
+			Directory.CreateDirectory("source-data/texturesTests");
+			try
+			{
+				writeImage("opaque.png", 3, 3, System.Drawing.Imaging.PixelFormat.Format24bppRgb, Color.Red, 0, 0, Color.Red);
+				writeImage("alpha.png", 4, 4, System.Drawing.Imaging.PixelFormat.Format32bppArgb, Color.FromArgb(128, 0, 0, 255), 0, 0, Color.Blue);
+				// a cube map cross of 2 x 2 faces: +Y (column 1, row 0) green, the rest blue
+				writeImage("cross.png", 8, 6, System.Drawing.Imaging.PixelFormat.Format24bppRgb, Color.Blue, 1, 0, Color.Lime);
+
+				int opaque = textures.getIndex("texturesTests", "opaque.png", false, false, false, false);
+				int alpha = textures.getIndex("texturesTests", "alpha.png", false, true, true, true);
+				int cube = textures.getIndex("texturesTests", "cross.png", true, true, false, false);
+				int missing = textures.getIndex("texturesTests", "missing.png", false, true, false, false);
+
+				// with multiThreadSafe set, process stops at prepared and leaves the GL work
+				bool done = false;
+				for (int tries = 0; tries < 5000 && !done; tries++)
+				{
+					done = textures.process(0, true);
+					Thread.Sleep(1);
+				}
+				Assert.True(done);
+				Assert.Equal(textures.textureState.prepared, textures.getState(opaque));
+				Assert.Equal(textures.textureState.failed, textures.getState(missing));
+				Assert.Null(textures.getTexture(opaque));
+				Assert.True(textures.textureHasAlpha(alpha));
+				Assert.False(textures.textureHasAlpha(opaque));
+
+				Assert.True(textures.process(0));
+				Assert.Equal(textures.textureState.readyToRender, textures.getState(opaque));
+				Assert.Equal(textures.textureState.readyToRender, textures.getState(alpha));
+				Assert.Equal(textures.textureState.failed, textures.getState(missing));
+
+				// the padded 3 x 3 rows go up as red in RGBA order
+				textures.getTexture(opaque).textureBind();
+				int opaqueID = GL.GetInteger(GetPName.TextureBinding2D);
+				Assert.NotEqual(0, opaqueID);
+				Assert.Equal(repeatPixel(9, 255, 0, 0, 255), readTexture(TextureTarget.Texture2D, 3));
+				textures.getTexture(opaque).textureUnbind();
+
+				textures.getTexture(cube).textureBind();
+				Assert.NotEqual(0, GL.GetInteger(GetPName.TextureBindingCubeMap));
+				Assert.Equal(repeatPixel(4, 0, 255, 0, 255), readTexture(TextureTarget.TextureCubeMapPositiveY, 2));
+				Assert.Equal(repeatPixel(4, 0, 0, 255, 255), readTexture(TextureTarget.TextureCubeMapPositiveX, 2));
+				textures.getTexture(cube).textureUnbind();
+
+				textures.disposeTexture(opaque);
+				Assert.False(GL.IsTexture(opaqueID));
+				textures.disposeTexture(alpha);
+				textures.disposeTexture(cube);
+			}
+			finally
+			{
+				Directory.Delete("source-data/texturesTests", true);
+				if (!hadSourceData)
+					Directory.Delete("source-data");
+				form.Dispose();
+			}
+		}
+	}
+}
