@@ -233,7 +233,9 @@ namespace rendering.platform
 			// link the program
 			GL.LinkProgram(programID);
 			GL.GetProgram(programID, GetProgramParameterName.LinkStatus, out result);
-			if (result != 1)
+			// A program without both shaders fails too: some drivers link it, but it has none of
+			// the attributes the renderer binds.
+			if (result != 1 || vertexID == -1 || fragmentID == -1)
 			{
 				GL.GetProgramInfoLog(programID);
 
@@ -253,7 +255,7 @@ namespace rendering.platform
 			if (Variables.ContainsKey(name))
 				return Variables[name];
 
-			int loc = GL.GetUniformLocation(programID, name);
+			int loc = (programID == -1) ? -1 : GL.GetUniformLocation(programID, name);
 			// Names not found are not cached, so each later lookup queries GL again and logs
 			// again.
 			if (loc != -1)
