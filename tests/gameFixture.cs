@@ -5,6 +5,7 @@ using System.Threading;
 using System.Windows.Forms;
 using app.core;
 using platform.launch;
+using tools.platform;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -20,12 +21,23 @@ namespace game.tests
 	public class gameFixture : IDisposable
 	{
 		internal Form1 form;
+		public const string soundFolder = "source-data/sounds";
 		public double now;
 		private Thread windowThread;
 
 		public gameFixture()
 		{
 			File.Delete(Form1.prefsFileName);
+			// The stand-in player only looks for a sound's file, so every sound but ship-die gets
+			// an empty one before the game first plays it; ship-die stays missing.
+			appAudio.classInit();
+			Directory.CreateDirectory(soundFolder);
+			foreach (mySound sound in (mySound[])member(typeof(appAudio), "playerList").GetValue(null))
+			{
+				string fileName = (string)member(typeof(mySound), "fullPathName").GetValue(sound);
+				if (!fileName.EndsWith("ship-die.wav"))
+					File.WriteAllBytes(fileName, new byte[0]);
+			}
 			windowThread = new Thread(() =>
 			{
 				form = new Form1();
@@ -97,6 +109,9 @@ namespace game.tests
 		{
 			run(() => form.Close());
 			windowThread.Join(10000);
+			Directory.Delete(soundFolder, true);
+			if (Directory.GetFileSystemEntries("source-data").Length == 0)
+				Directory.Delete("source-data");
 		}
 	}
 

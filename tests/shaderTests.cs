@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Reflection;
-using OpenTK;
 using OpenTK.Graphics.OpenGL;
 using rendering.core;
 using rendering.model;
@@ -12,20 +11,14 @@ namespace game.tests
 {
 	// The shaders are read from source-data/shaders: from tests/bin/Debug/net48 that is myFile's
 	// ../../../../source-data, the repository's own folder.
+	[Collection("game")]
 	public class shaderTests
 	{
-		// a hidden window holds the GL context the programs are built in, once for the class
-		static GameWindow window;
+		private gameFixture fixture;
 
-		static void makeCurrent()
+		public shaderTests(gameFixture fixture)
 		{
-			if (window == null)
-			{
-				window = new GameWindow();
-				window.MakeCurrent();
-				renderer.classInit();
-			}
-			else window.MakeCurrent();
+			this.fixture = fixture;
 		}
 
 		static myShader program(string name)
@@ -36,7 +29,7 @@ namespace game.tests
 		[Fact]
 		public void everyProgramCompilesAndLinks()
 		{
-			makeCurrent();
+			fixture.run(() => {
 			int count = 0;
 			foreach (FieldInfo field in typeof(shaderSetup).GetFields(BindingFlags.NonPublic | BindingFlags.Static))
 			{
@@ -50,14 +43,14 @@ namespace game.tests
 				count++;
 			}
 			Assert.Equal(34, count);
-			window.Context.MakeCurrent(null);
+			});
 		}
 
 		[Fact]
 		public void reflectRefractAndIconMaterialsDrawWithTheirPrograms()
 		{
-			makeCurrent();
-			// myTexture loads nothing yet, so two texture slots are marked loaded by hand
+			fixture.run(() => {
+			// two texture slots are marked loaded by hand
 			shaderSetup.reflectTextureIndex = readyTexture("reflect.jpg");
 			int iconTexture = readyTexture("icon.png");
 
@@ -90,7 +83,7 @@ namespace game.tests
 			Assert.Same(program("shader_ui_icon"), materials[2].shader.useShader);
 			Assert.Same(program("shader_ui_icon"), materials[3].shader.useShader);
 			Assert.DoesNotContain("not found", log.ToString());
-			window.Context.MakeCurrent(null);
+			});
 		}
 
 		static int readyTexture(string fileName)

@@ -1,5 +1,3 @@
-using System.Windows.Forms;
-using OpenTK;
 using OpenTK.Graphics.OpenGL;
 using rendering.core;
 using rendering.model;
@@ -7,8 +5,16 @@ using Xunit;
 
 namespace game.tests
 {
+	[Collection("game")]
 	public class textModelTests
 	{
+		private gameFixture fixture;
+
+		public textModelTests(gameFixture fixture)
+		{
+			this.fixture = fixture;
+		}
+
 		[Fact]
 		public void widthsGrowWithTheTextAndATwoLineTextIsAsWideAsItsLongestLine()
 		{
@@ -45,6 +51,7 @@ namespace game.tests
 		[Fact]
 		public void setTextOnAPreparedModelDrawsTheNewTextAndANullTextDrawsNothing()
 		{
+			fixture.run(() => {
 			renderer renderEngine = startRendering();
 
 			textModel text = new textModel("1", false, false, false);
@@ -64,27 +71,13 @@ namespace game.tests
 			Assert.True(renderer.prepareTextForRender(empty));
 			Assert.Equal(0, drawnPixels(renderEngine, empty));
 			Assert.Equal(0f, empty.fullWidth);
+			});
 		}
 
-		// One window with a current GL context for the whole run, as the game has
-		private static Form glForm;
-		private static GLControl glControl;
 		private const int viewSize = 64;
 
 		private static renderer startRendering()
 		{
-			if (glControl == null)
-			{
-				glForm = new Form();
-				glControl = new GLControl();
-				glControl.Dock = DockStyle.Fill;
-				glForm.Controls.Add(glControl);
-				glForm.Show();
-			}
-			glControl.MakeCurrent();
-			renderer.classInit();
-			textModel.classInit();
-
 			renderer renderEngine = new renderer(1, 0);
 			renderEngine.setViewPort(new float[] { 0, 0, viewSize, viewSize });
 			renderEngine.activeCamera.matrixOrtho(-3f, 3f, -3f, 3f, -10f, 10f);

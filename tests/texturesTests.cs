@@ -1,16 +1,22 @@
 using System.Drawing;
 using System.IO;
 using System.Threading;
-using System.Windows.Forms;
-using OpenTK;
 using OpenTK.Graphics.OpenGL;
 using rendering.core;
 using Xunit;
 
 namespace game.tests
 {
+	[Collection("game")]
 	public class texturesTests
 	{
+		private gameFixture fixture;
+
+		public texturesTests(gameFixture fixture)
+		{
+			this.fixture = fixture;
+		}
+
 		// writes a PNG of one colour under source-data/texturesTests/, with the cell at (column,
 		// row) of a four by three grid in another colour
 		private static void writeImage(string fileName, int width, int height, System.Drawing.Imaging.PixelFormat format,
@@ -45,14 +51,8 @@ namespace game.tests
 		[Fact]
 		public void texturesLoadPrepareAndUploadOrFail()
 		{
-			// A WinForms form holding an OpenTK GLControl gets a current GL context, under Xvfb too.
+			fixture.run(() => {
 			bool hadSourceData = Directory.Exists("source-data");
-			Form form = new Form();
-			GLControl glControl = new GLControl();
-			form.Controls.Add(glControl);
-			form.Show();
-			glControl.MakeCurrent();
-			renderer.classInit();
 			Directory.CreateDirectory("source-data/texturesTests");
 			try
 			{
@@ -108,8 +108,8 @@ namespace game.tests
 				Directory.Delete("source-data/texturesTests", true);
 				if (!hadSourceData)
 					Directory.Delete("source-data");
-				form.Dispose();
 			}
+			});
 		}
 	}
 }

@@ -87,8 +87,13 @@ namespace WMPLib
                 mediaOpen = false;
                 changeState(wmppsTransitioning);
                 if (!System.IO.File.Exists(value)) {
-                    if (MediaError != null) {
-                        MediaError(currentMedia);
+                    // like the control, the error comes later through the thread's message loop
+                    System.Threading.SynchronizationContext loop = System.Threading.SynchronizationContext.Current;
+                    if (loop != null) {
+                        loop.Post(state => raiseMediaError(), null);
+                    }
+                    else {
+                        raiseMediaError();
                     }
                     return;
                 }
@@ -96,6 +101,11 @@ namespace WMPLib
                 if (settings.autoStart) {
                     controls.play();
                 }
+            }
+        }
+        private void raiseMediaError() {
+            if (MediaError != null) {
+                MediaError(currentMedia);
             }
         }
         public void close() {

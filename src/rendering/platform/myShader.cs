@@ -255,7 +255,7 @@ namespace rendering.platform
 			if (Variables.ContainsKey(name))
 				return Variables[name];
 
-			int loc = (programID == -1) ? -1 : GL.GetUniformLocation(programID, name);
+			int loc = GL.GetUniformLocation(programID, name);
 			// Names not found are not cached, so each later lookup queries GL again and logs
 			// again.
 			if (loc != -1)

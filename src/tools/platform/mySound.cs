@@ -97,10 +97,6 @@ namespace tools.platform
                     succeeded = true;
                     thePlayer.settings.autoStart = autoStart;
                     thePlayer.URL = path;
-                    // a missing file raises MediaError here, and handlerError disposes the player
-                    if (thePlayer == null) {
-                        return false;
-                    }
                     // Volume is scaled from 0..1 to the player's 0..100 integer range, e.g. 0.35
                     // becomes 35.
                     thePlayer.settings.volume = (int)(theParent.volumeLevel * 100.0f);
