@@ -4331,6 +4331,7 @@ namespace app.core
 					help.helpState--;
 					helpInstance.initStage(false);
 					break;
+				case specs.commands.toggleInfo:
 				case specs.commands.toggleOptions:
 					gameOptions.optionsAreOn = !gameOptions.optionsAreOn;
 					break;

@@ -5,6 +5,10 @@ namespace platform.launch
 		private System.ComponentModel.IContainer components = null;
 		private OpenTK.GLControl glControl;
 		private System.Windows.Forms.Timer frameTimer;
+		private System.Windows.Forms.MenuStrip menuBar;
+		private System.Windows.Forms.ToolStripMenuItem featuresMenu;
+		private System.Windows.Forms.ToolStripMenuItem samplesMenu;
+		private System.Windows.Forms.ToolStripMenuItem materialsMenu;
 
 		protected override void Dispose(bool disposing)
 		{
@@ -18,7 +22,23 @@ namespace platform.launch
 			this.components = new System.ComponentModel.Container();
 			this.glControl = new OpenTK.GLControl(new OpenTK.Graphics.GraphicsMode(32, 24, 8));
 			this.frameTimer = new System.Windows.Forms.Timer(this.components);
+			this.menuBar = new System.Windows.Forms.MenuStrip();
+			this.featuresMenu = new System.Windows.Forms.ToolStripMenuItem();
+			this.samplesMenu = new System.Windows.Forms.ToolStripMenuItem();
+			this.materialsMenu = new System.Windows.Forms.ToolStripMenuItem();
+			this.menuBar.SuspendLayout();
 			this.SuspendLayout();
+			//
+			// menuBar
+			//
+			this.menuBar.Items.AddRange(new System.Windows.Forms.ToolStripItem[] { this.featuresMenu, this.samplesMenu, this.materialsMenu });
+			this.menuBar.Name = "menuBar";
+			this.featuresMenu.Text = "Features";
+			this.featuresMenu.DropDownOpening += new System.EventHandler(this.featuresMenu_DropDownOpening);
+			this.samplesMenu.Text = "Samples";
+			this.samplesMenu.DropDownOpening += new System.EventHandler(this.samplesMenu_DropDownOpening);
+			this.materialsMenu.Text = "Materials";
+			this.materialsMenu.DropDownOpening += new System.EventHandler(this.materialsMenu_DropDownOpening);
 			//
 			// glControl
 			//
@@ -48,13 +68,17 @@ namespace platform.launch
 			//
 			this.ClientSize = new System.Drawing.Size(1024, 768);
 			this.Controls.Add(this.glControl);
+			this.Controls.Add(this.menuBar);
+			this.MainMenuStrip = this.menuBar;
 			this.Name = "Form1";
 			this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
 			this.Text = "NEO Wars";
 			this.Activated += new System.EventHandler(this.Form1_Activated);
 			this.Deactivate += new System.EventHandler(this.Form1_Deactivate);
 			this.FormClosed += new System.Windows.Forms.FormClosedEventHandler(this.Form1_FormClosed);
+			this.menuBar.ResumeLayout(false);
 			this.ResumeLayout(false);
+			this.PerformLayout();
 		}
 	}
 }

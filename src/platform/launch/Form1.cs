@@ -30,6 +30,71 @@ namespace platform.launch
         {
             // Creates the designer-generated controls for the form.
             InitializeComponent();
+            for (int i = 0; asteroids.featureNames[i] != null; i++)
+                addMenuItem(featuresMenu, asteroids.featureNames[i], i, featureClicked);
+            for (int i = 0; asteroids.sampleMaterialNames[i] != null; i++)
+                addMenuItem(materialsMenu, asteroids.sampleMaterialNames[i], i, materialClicked);
+        }
+
+        /// <summary>
+        /// The menu bar offers the game's features, the sample models found under
+        /// source-data/samples/ and the sample materials; an empty name is a separator.
+        /// </summary>
+        private static ToolStripMenuItem addMenuItem(ToolStripMenuItem menu, string name, int index, System.EventHandler clicked)
+        {
+            if (name.Length == 0)
+            {
+                menu.DropDownItems.Add(new ToolStripSeparator());
+                return null;
+            }
+            ToolStripMenuItem item = new ToolStripMenuItem(name);
+            item.Tag = index;
+            item.Click += clicked;
+            menu.DropDownItems.Add(item);
+            return item;
+        }
+
+        private void featuresMenu_DropDownOpening(object sender, System.EventArgs e)
+        {
+            foreach (ToolStripItem item in featuresMenu.DropDownItems)
+                if (item is ToolStripMenuItem)
+                    ((ToolStripMenuItem)item).Checked = asteroids.featureIsActive((asteroids.features)(int)item.Tag);
+        }
+
+        private void samplesMenu_DropDownOpening(object sender, System.EventArgs e)
+        {
+            samplesMenu.DropDownItems.Clear();
+            for (int i = 0; asteroids.sampleFiles[i * 2] != null; i++)
+                if (asteroids.sampleExists(i))
+                    addMenuItem(samplesMenu, asteroids.sampleFiles[i * 2], i, sampleClicked).Checked = (i == asteroids.sampleIndex);
+        }
+
+        private void materialsMenu_DropDownOpening(object sender, System.EventArgs e)
+        {
+            foreach (ToolStripItem item in materialsMenu.DropDownItems)
+            {
+                int which = item.Tag == null ? -1 : (int)item.Tag;
+                if (which >= 0)
+                    ((ToolStripMenuItem)item).Checked = (which < asteroids.sampleNumIntensities) ? (which == asteroids.sampleIntensityIndex) : (which - 9 == asteroids.sampleMatIndex);
+            }
+        }
+
+        private void featureClicked(object sender, System.EventArgs e)
+        {
+            if (appEntry.mainIsDoneStartup())
+                asteroids.invokeFeature((asteroids.features)(int)((ToolStripItem)sender).Tag);
+        }
+
+        private void sampleClicked(object sender, System.EventArgs e)
+        {
+            if (appEntry.mainIsDoneStartup())
+                asteroids.setSampleModel((int)((ToolStripItem)sender).Tag);
+        }
+
+        private void materialClicked(object sender, System.EventArgs e)
+        {
+            if (appEntry.mainIsDoneStartup())
+                asteroids.setSampleMaterials((int)((ToolStripItem)sender).Tag);
         }
 
         private double seconds()
