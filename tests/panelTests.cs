@@ -1,0 +1,171 @@
+using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
+using app.core;
+using app.ui;
+using platform.launch;
+using rendering.model;
+using tools.platform;
+using Xunit;
+
+namespace game.tests
+{
+	/// <summary>
+	/// Jobs 5 to 7: the help pages, the options panel and the keys in play, sent the way Form1
+	/// sends them to the one running game.
+	/// </summary>
+	[Collection("game")]
+	public class panelTests
+	{
+		private gameFixture fixture;
+
+		public panelTests(gameFixture fixture)
+		{
+			this.fixture = fixture;
+		}
+
+		static object field(object owner, string name)
+		{
+			return gameFixture.member(typeof(asteroids), name).GetValue(owner);
+		}
+
+		static void setField(object owner, string name, object value)
+		{
+			gameFixture.member(typeof(asteroids), name).SetValue(owner, value);
+		}
+
+		static asteroids helpInstance
+		{
+			get { return (asteroids)field(null, "helpInstance"); }
+		}
+
+		/// <summary>Esc to the title, Enter to stage select, Enter to start; help counts as seen unless told.</summary>
+		void startStage(bool helpSeen = true)
+		{
+			fixture.run(() => setField(null, "helpHasBeenSeen", helpSeen));
+			if ((bool)field(fixture.game, "helpIsActive"))
+				fixture.run(() => fixture.game.processCommand(specs.commands.toggleHelp, 0));
+			fixture.key(Keys.Escape);
+			if (fixture.game.gameState != asteroids.gameStates.titleScreen)
+				fixture.key(Keys.Escape);
+			fixture.key(Keys.Enter);
+			fixture.key(Keys.Enter);
+		}
+
+		/// <summary>A left press and release at a point of the game's 2D UI plane, in window pixels as Form1 sends them.</summary>
+		void click(asteroids game, float x, float y)
+		{
+			fixture.run(() =>
+			{
+				float[] bounds = (float[])field(game, "gameBounds");
+				float l = (float)field(game, "nearPlaneL"), r = (float)field(game, "nearPlaneR");
+				float b = (float)field(game, "nearPlaneB"), t = (float)field(game, "nearPlaneT");
+				int px = (int)(bounds[0] + (x - l) / (r - l) * bounds[2]);
+				int py = (int)(bounds[3] - (y - b) / (t - b) * bounds[3]);
+				appEntry.mainClickDown(appEntry.mouseButton.left, px, py, 1, false);
+				appEntry.mainDrawScreen(fixture.now += 1.0 / 60.0);
+				appEntry.mainClickUp(appEntry.mouseButton.left, px, py, 1, false);
+				appEntry.mainDrawScreen(fixture.now += 1.0 / 60.0);
+			});
+		}
+
+		void clickControl(asteroids game, int index)
+		{
+			control theControl = ((control[])field(game, "controlList"))[index];
+			Assert.True(theControl.visible);
+			click(game, theControl.locX, theControl.locY);
+		}
+
+		options gameOptions
+		{
+			get { return (options)field(fixture.game, "gameOptions"); }
+		}
+
+		/// <summary>Row's slider at a fraction of its width, or its Reset button, laid out as options.processOptions lays them.</summary>
+		void clickOptionsRow(int row, float fraction, bool reset)
+		{
+			float l = (float)field(fixture.game, "nearPlaneL"), r = (float)field(fixture.game, "nearPlaneR");
+			float b = (float)field(fixture.game, "nearPlaneB"), t = (float)field(fixture.game, "nearPlaneT");
+			float charSize = (t - b) / 36, frameHeight = (t - b) / 12, frameWidth = (r - l) * 0.125f, inset = frameHeight / 6;
+			float leftX = l + frameWidth - inset, rightX = r - frameWidth + inset;
+			float downY = t - frameHeight + inset + inset - row * frameHeight;
+			if (reset)
+				click(fixture.game, rightX + charSize * 1.5f, downY + charSize * 0.6f);
+			else
+				click(fixture.game, leftX + (rightX - leftX) * fraction, downY + frameHeight * 0.25f);
+		}
+
+		[Fact]
+		public void helpPagesComeAtTheFirstStageAndTheirFirstCloseSavesAndStarts()
+		{
+			startStage(false);
+			Assert.True((bool)field(fixture.game, "helpIsActive"));
+			Assert.Equal(0, help.helpState);
+
+			clickControl(helpInstance, 1);
+			clickControl(helpInstance, 1);
+			Assert.Equal(2, help.helpState);
+			clickControl(helpInstance, 0);
+			Assert.Equal(1, help.helpState);
+			clickControl(helpInstance, 1);
+			clickControl(helpInstance, 1);
+
+			Assert.False((bool)field(fixture.game, "helpIsActive"));
+			Assert.True((bool)field(null, "helpHasBeenSeen"));
+			Assert.True(new myPrefs(Form1.prefsFileName).readBoolean("help-shown", false));
+			Assert.Equal(asteroids.gameStates.getReady, fixture.game.gameState);
+		}
+
+		[Fact]
+		public void optionsRowsSetTheirValuesAndResetRestoresThem()
+		{
+			startStage();
+			fixture.key(Keys.Tab);
+			Assert.True(gameOptions.optionsAreOn);
+
+			clickOptionsRow(4, 0.3f, false);
+			mdlModel asteroid = ((mdlModel[])field(null, "asteroidModels"))[0];
+			Assert.Equal(0.3f, gameOptions.optionsValues[4], 2);
+			Assert.Equal(0.3f, asteroid.materialArray[0].materialDiffuse[0], 2);
+			clickOptionsRow(4, 0, true);
+			Assert.Equal(0.75f, gameOptions.optionsValues[4]);
+			Assert.Equal(0.75f, asteroid.materialArray[0].materialDiffuse[0]);
+
+			fixture.key(Keys.Escape);
+			Assert.False(gameOptions.optionsAreOn);
+			Assert.Equal(asteroids.gameStates.getReady, fixture.game.gameState);
+		}
+
+		[Fact]
+		public void keysInPlayToggleAndCycleTheirSettings()
+		{
+			startStage();
+			bool cockpit = (bool)field(fixture.game, "cockpitView");
+			bool helpOn = options.optionsHelpOn;
+			int shield = (int)field(fixture.game, "shieldIndex");
+			int setup = (int)field(null, "gameSetup");
+			int background = (int)field(null, "gameBackground");
+
+			fixture.key(Keys.Oemtilde, '~');
+			fixture.key(Keys.Space, ' ');
+			fixture.key(Keys.Oemplus, '+');
+			fixture.key(Keys.Right);
+			fixture.key(Keys.Down);
+			Assert.NotEqual(cockpit, (bool)field(fixture.game, "cockpitView"));
+			Assert.NotEqual(helpOn, options.optionsHelpOn);
+			Assert.Equal((shield + 1) % 4, (int)field(fixture.game, "shieldIndex"));
+			Assert.Equal((setup + 1) % 4, (int)field(null, "gameSetup"));
+			Assert.Equal((background + 1) % 3, (int)field(null, "gameBackground"));
+			fixture.key(Keys.Oemtilde, '`');
+			fixture.key(Keys.Space, ' ');
+			Assert.Equal(cockpit, (bool)field(fixture.game, "cockpitView"));
+			Assert.Equal(helpOn, options.optionsHelpOn);
+
+			fixture.frames(400);
+			item[] items = (item[])field(fixture.game, "itemList");
+			Assert.Contains(items, i => i.type == item.itemType.asteroid);
+			fixture.key(Keys.Delete);
+			Assert.DoesNotContain(items, i => i.type == item.itemType.asteroid);
+		}
+	}
+}
