@@ -158,14 +158,126 @@ namespace game.tests
 			Assert.Equal((background + 1) % 3, (int)field(null, "gameBackground"));
 			fixture.key(Keys.Oemtilde, '`');
 			fixture.key(Keys.Space, ' ');
+			fixture.key(Keys.OemMinus, '-');
+			fixture.key(Keys.Left);
+			fixture.key(Keys.Up);
 			Assert.Equal(cockpit, (bool)field(fixture.game, "cockpitView"));
 			Assert.Equal(helpOn, options.optionsHelpOn);
+			Assert.Equal(shield, (int)field(fixture.game, "shieldIndex"));
+			Assert.Equal(setup, (int)field(null, "gameSetup"));
+			Assert.Equal(background, (int)field(null, "gameBackground"));
 
-			fixture.frames(400);
 			item[] items = (item[])field(fixture.game, "itemList");
+			int score = (int)field(fixture.game, "scoreTotal");
 			Assert.Contains(items, i => i.type == item.itemType.asteroid);
 			fixture.key(Keys.Delete);
 			Assert.DoesNotContain(items, i => i.type == item.itemType.asteroid);
+			Assert.Equal(item.itemType.ship, items[(int)field(fixture.game, "shipIndex")].type);
+			Assert.Equal(score, (int)field(fixture.game, "scoreTotal"));
+		}
+
+		[Fact]
+		public void shieldsSetupsAndBackgroundsWrapAtBothEnds()
+		{
+			startStage();
+			fixture.run(() => asteroids.invokeFeature(asteroids.features.shieldCube));
+			fixture.key(Keys.Oemplus, '=');
+			Assert.True(asteroids.featureIsActive(asteroids.features.shieldSphere));
+			fixture.key(Keys.OemMinus, '-');
+			Assert.True(asteroids.featureIsActive(asteroids.features.shieldCube));
+
+			fixture.run(() => asteroids.invokeFeature(asteroids.features.modelsRefraction));
+			fixture.key(Keys.Right);
+			Assert.True(asteroids.featureIsActive(asteroids.features.modelsDefault));
+			fixture.key(Keys.Left);
+			Assert.True(asteroids.featureIsActive(asteroids.features.modelsRefraction));
+
+			fixture.run(() => asteroids.invokeFeature(asteroids.features.backgroundDesert));
+			fixture.key(Keys.Down);
+			Assert.True(asteroids.featureIsActive(asteroids.features.backgroundSpace));
+			fixture.key(Keys.Up);
+			Assert.True(asteroids.featureIsActive(asteroids.features.backgroundDesert));
+			Assert.False(asteroids.featureIsActive(asteroids.features.backgroundSpace));
+
+			fixture.run(() =>
+			{
+				asteroids.invokeFeature(asteroids.features.backgroundSpace);
+				asteroids.invokeFeature(asteroids.features.modelsDefault);
+				asteroids.invokeFeature(asteroids.features.shieldSphere);
+			});
+		}
+
+		[Fact]
+		public void sampleModelsAreListedWhenTheirFileExistsAndTakeMaterialEffects()
+		{
+			string dir = "source-data/samples/" + asteroids.sampleFiles[2];
+			Directory.CreateDirectory(dir);
+			File.WriteAllText(Path.Combine(dir, asteroids.sampleFiles[3]), "v 0 0 0\nv 1 0 0\nv 0 1 0\nf 1 2 3\n");
+			try
+			{
+				Assert.True(asteroids.sampleExists(1));
+				Assert.False(asteroids.sampleExists(2));
+
+				startStage();
+				fixture.run(() => asteroids.setSampleModel(1));
+				for (int i = 0; i < 300 && ((mdlModel)field(null, "sampleModel")).getState() != mdlModel.modelState.readyToRender; i++)
+					fixture.frames(1);
+				mdlModel sample = (mdlModel)field(null, "sampleModel");
+				Assert.Equal(mdlModel.modelState.readyToRender, sample.getState());
+
+				fixture.run(() => asteroids.setSampleMaterials(13));
+				Assert.Equal(4, asteroids.sampleMatIndex);
+				Assert.Equal(-1f, sample.materialArray[0].materialReflect);
+				fixture.run(() => asteroids.setSampleMaterials(1));
+				Assert.Equal(1, asteroids.sampleIntensityIndex);
+				Assert.Equal(-1f, sample.materialArray[0].materialReflect);
+			}
+			finally
+			{
+				fixture.run(() =>
+				{
+					asteroids.setSampleMaterials(3);
+					asteroids.setSampleMaterials(asteroids.sampleNumIntensities + 1);
+					asteroids.setSampleModel(0);
+				});
+				Directory.Delete("source-data/samples", true);
+				if (Directory.GetFileSystemEntries("source-data").Length == 0) Directory.Delete("source-data");
+			}
+			Assert.Null(field(null, "sampleModel"));
+		}
+
+		[Fact]
+		public void helpFromItsControlClosesWithoutRestartingOnceSeen()
+		{
+			startStage();
+			asteroids game = fixture.game;
+			clickControl(game, 0);
+			clickControl(game, 4);
+			Assert.True((bool)field(game, "helpIsActive"));
+			Assert.Equal(0, help.helpState);
+			Assert.False(((control[])field(helpInstance, "controlList"))[0].visible);
+
+			clickControl(helpInstance, 1);
+			clickControl(helpInstance, 1);
+			Assert.Equal(control.iconType.checkmark, ((control[])field(helpInstance, "controlList"))[1].icon);
+			clickControl(helpInstance, 1);
+			Assert.False((bool)field(game, "helpIsActive"));
+			Assert.True((bool)field(game, "gameIsPaused"));
+		}
+
+		[Fact]
+		public void cameraRowsIgnorePressesOnTheMenusAndTheBackControlClosesOptions()
+		{
+			startStage();
+			fixture.key(Keys.Escape);
+			fixture.key(Keys.Tab);
+			float before = gameOptions.optionsValues[0];
+			clickOptionsRow(0, 0.9f, false);
+			Assert.Equal(before, gameOptions.optionsValues[0]);
+
+			clickControl(fixture.game, 0);
+			Assert.False(gameOptions.optionsAreOn);
+			Assert.Equal(asteroids.gameStates.titleScreen, fixture.game.gameState);
 		}
 	}
 }
