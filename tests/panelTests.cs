@@ -75,6 +75,33 @@ namespace game.tests
 			click(game, theControl.locX, theControl.locY);
 		}
 
+		/// <summary>Opens one of Form1's menus, as a press on the menu bar does, and returns its items' names.</summary>
+		string[] openMenu(string menuName)
+		{
+			return fixture.run(() =>
+			{
+				ToolStripMenuItem menu = (ToolStripMenuItem)gameFixture.member(typeof(Form1), menuName).GetValue(fixture.form);
+				menu.ShowDropDown();
+				menu.HideDropDown();
+				string[] names = new string[menu.DropDownItems.Count];
+				for (int i = 0; i < names.Length; i++)
+					names[i] = (menu.DropDownItems[i] is ToolStripMenuItem && ((ToolStripMenuItem)menu.DropDownItems[i]).Checked ? "*" : "") + menu.DropDownItems[i].Text;
+				return names;
+			});
+		}
+
+		void menuClick(string menuName, string itemName)
+		{
+			openMenu(menuName);
+			fixture.run(() =>
+			{
+				ToolStripMenuItem menu = (ToolStripMenuItem)gameFixture.member(typeof(Form1), menuName).GetValue(fixture.form);
+				foreach (ToolStripItem item in menu.DropDownItems)
+					if (item.Text == itemName)
+						item.PerformClick();
+			});
+		}
+
 		options gameOptions
 		{
 			get { return (options)field(fixture.game, "gameOptions"); }
@@ -179,19 +206,20 @@ namespace game.tests
 		public void shieldsSetupsAndBackgroundsWrapAtBothEnds()
 		{
 			startStage();
-			fixture.run(() => asteroids.invokeFeature(asteroids.features.shieldCube));
+			menuClick("featuresMenu", "Shield: Cube");
+			Assert.Contains("*Shield: Cube", openMenu("featuresMenu"));
 			fixture.key(Keys.Oemplus, '=');
 			Assert.True(asteroids.featureIsActive(asteroids.features.shieldSphere));
 			fixture.key(Keys.OemMinus, '-');
 			Assert.True(asteroids.featureIsActive(asteroids.features.shieldCube));
 
-			fixture.run(() => asteroids.invokeFeature(asteroids.features.modelsRefraction));
+			menuClick("featuresMenu", "Models: Refraction");
 			fixture.key(Keys.Right);
 			Assert.True(asteroids.featureIsActive(asteroids.features.modelsDefault));
 			fixture.key(Keys.Left);
 			Assert.True(asteroids.featureIsActive(asteroids.features.modelsRefraction));
 
-			fixture.run(() => asteroids.invokeFeature(asteroids.features.backgroundDesert));
+			menuClick("featuresMenu", "Background: Desert");
 			fixture.key(Keys.Down);
 			Assert.True(asteroids.featureIsActive(asteroids.features.backgroundSpace));
 			fixture.key(Keys.Up);
@@ -214,20 +242,18 @@ namespace game.tests
 			File.WriteAllText(Path.Combine(dir, asteroids.sampleFiles[3]), "v 0 0 0\nv 1 0 0\nv 0 1 0\nf 1 2 3\n");
 			try
 			{
-				Assert.True(asteroids.sampleExists(1));
-				Assert.False(asteroids.sampleExists(2));
-
 				startStage();
-				fixture.run(() => asteroids.setSampleModel(1));
+				Assert.Equal(new[] { "*None", "Ornithopter" }, openMenu("samplesMenu"));
+				menuClick("samplesMenu", "Ornithopter");
 				for (int i = 0; i < 300 && ((mdlModel)field(null, "sampleModel")).getState() != mdlModel.modelState.readyToRender; i++)
 					fixture.frames(1);
 				mdlModel sample = (mdlModel)field(null, "sampleModel");
 				Assert.Equal(mdlModel.modelState.readyToRender, sample.getState());
 
-				fixture.run(() => asteroids.setSampleMaterials(13));
+				menuClick("materialsMenu", "Mirror: 100%");
 				Assert.Equal(4, asteroids.sampleMatIndex);
 				Assert.Equal(-1f, sample.materialArray[0].materialReflect);
-				fixture.run(() => asteroids.setSampleMaterials(1));
+				menuClick("materialsMenu", "Material Colors: 25%");
 				Assert.Equal(1, asteroids.sampleIntensityIndex);
 				Assert.Equal(-1f, sample.materialArray[0].materialReflect);
 			}
@@ -265,11 +291,12 @@ namespace game.tests
 		}
 
 		[Fact]
-		public void cameraRowsIgnorePressesOnTheMenusAndTheBackControlClosesOptions()
+		public void theInfoControlOpensOptionsWhoseCameraRowsIgnorePressesOnTheMenus()
 		{
 			startStage();
 			fixture.key(Keys.Escape);
-			fixture.key(Keys.Tab);
+			clickControl(fixture.game, 1);
+			Assert.True(gameOptions.optionsAreOn);
 			float before = gameOptions.optionsValues[0];
 			clickOptionsRow(0, 0.9f, false);
 			Assert.Equal(before, gameOptions.optionsValues[0]);
