@@ -1,0 +1,317 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using app.core;
+using app.ui;
+using platform.launch;
+using rendering.model;
+using tools.platform;
+using Xunit;
+
+namespace game.tests
+{
+	[Collection("game")]
+	public class extrasTests : IDisposable
+	{
+		private gameFixture fixture;
+		private mySound[] savedPlayers;
+
+		// Sounds played here go to players of their own: a player that failed on a missing file
+		// stays failed, and other tests play the same sounds with files they write.
+		public extrasTests(gameFixture fixture)
+		{
+			this.fixture = fixture;
+			savedPlayers = (mySound[])field(typeof(appAudio), "playerList");
+			setField(typeof(appAudio), "playerList", savedPlayers.Select(sound => new mySound(null,
+				((string)field(sound, "fullPathName")).Substring("source-data/".Length),
+				(int)field(sound, "numPlayers"), (int)field(sound, "minimumRepeatTime"))).ToArray());
+		}
+
+		public void Dispose()
+		{
+			setField(typeof(appAudio), "playerList", savedPlayers);
+		}
+
+		private static object field(object owner, string name)
+		{
+			Type type = owner as Type ?? owner.GetType();
+			return gameFixture.member(type, name).GetValue(owner is Type ? null : owner);
+		}
+
+		private static void setField(object owner, string name, object value)
+		{
+			Type type = owner as Type ?? owner.GetType();
+			gameFixture.member(type, name).SetValue(owner is Type ? null : owner, value);
+		}
+
+		private void toTitle()
+		{
+			fixture.key(Keys.Escape);
+			fixture.key(Keys.Escape);
+		}
+
+		/// <summary>Title, stage select, a new stage (help closed by its own command) and past "Get Ready".</summary>
+		private void startStage()
+		{
+			toTitle();
+			fixture.key(Keys.Enter);
+			fixture.key(Keys.Enter);
+			if ((bool)field(fixture.game, "helpIsActive"))
+			{
+				asteroids help = (asteroids)field(typeof(asteroids), "helpInstance");
+				fixture.run(() => help.processCommand(specs.commands.toggleHelp, fixture.now));
+			}
+			for (int i = 0; i < 20 && fixture.game.gameState != asteroids.gameStates.playing; i++)
+				fixture.frames(30);
+			Assert.Equal(asteroids.gameStates.playing, fixture.game.gameState);
+		}
+
+		// removes folder, then each folder above it up to source-data that is left empty
+		private static void removeFolders(string folder)
+		{
+			Directory.Delete(folder, true);
+			for (folder = Path.GetDirectoryName(folder); folder != ""; folder = Path.GetDirectoryName(folder))
+				if (Directory.GetFileSystemEntries(folder).Length == 0)
+					Directory.Delete(folder);
+		}
+
+		// a press and a release as Form1 sends them, each read by the game on the next frame
+		private void click(appEntry.mouseButton button, int x, int y, int clicks = 1)
+		{
+			fixture.run(() => appEntry.mainClickDown(button, x, y, clicks, false));
+			fixture.frames(1);
+			fixture.run(() => appEntry.mainClickUp(button, x, y, clicks, false));
+			fixture.frames(1);
+		}
+
+		// the window pixel (y down) at the centre of one of the game's on-screen controls
+		private int[] controlPixel(int index)
+		{
+			asteroids game = fixture.game;
+			control theControl = ((control[])field(game, "controlList"))[index];
+			float[] bounds = (float[])field(game, "gameBounds");
+			float left = (float)field(game, "nearPlaneL"), right = (float)field(game, "nearPlaneR");
+			float bottom = (float)field(game, "nearPlaneB"), top = (float)field(game, "nearPlaneT");
+			float x = bounds[0] + (theControl.locX - left) / (right - left) * bounds[2];
+			float y = bounds[1] + (theControl.locY - bottom) / (top - bottom) * bounds[3];
+			return new[] { (int)x, (int)(bounds[1] + bounds[3] - y) };
+		}
+
+		[Fact]
+		public void mouseExtrasSwitchTrackingAndTurnScaleAndMoveTheSample()
+		{
+			startStage();
+			item ship = ((item[])field(fixture.game, "itemList"))[(int)field(fixture.game, "shipIndex")];
+			fixture.key(Keys.Back);
+			fixture.run(() => appEntry.mainMouseMoved(700, 300));
+			fixture.run(() => appEntry.mainClickDown(appEntry.mouseButton.left, 700, 300, 1, false));
+			fixture.frames(1);
+			Assert.Equal(item.itemStatus.trackingMove, ship.status);
+			click(appEntry.mouseButton.right, 700, 300);
+			Assert.Equal(item.itemStatus.trackingFire, ship.status);
+			click(appEntry.mouseButton.right, 700, 300);
+			Assert.Equal(item.itemStatus.trackingMove, ship.status);
+			fixture.run(() => appEntry.mainClickUp(appEntry.mouseButton.left, 700, 300, 1, false));
+			fixture.frames(1);
+			Assert.Equal(item.itemStatus.none, ship.status);
+
+			string folder = "source-data/samples/Ornithopter";
+			Directory.CreateDirectory(folder);
+			File.WriteAllText(Path.Combine(folder, "ornithopter.obj"), "v 0 0 0\nv 1 0 0\nv 0 1 0\nf 1 2 3\n");
+			try
+			{
+				fixture.run(() => asteroids.setSampleModel(1));
+				mdlModel sample = (mdlModel)field(typeof(asteroids), "sampleModel");
+				for (int i = 0; i < 100 && sample.getState() != mdlModel.modelState.readyToRender; i++)
+				{
+					Thread.Sleep(20);
+					fixture.frames(1);
+				}
+				Assert.Equal(mdlModel.modelState.readyToRender, sample.getState());
+
+				// right-drag 20 pixels to the right turns it 10 degrees, 400 more wraps 210 to -150
+				fixture.run(() => appEntry.mainClickDown(appEntry.mouseButton.right, 700, 300, 1, false));
+				fixture.frames(1);
+				fixture.run(() => appEntry.mainMouseMoved(720, 300));
+				fixture.frames(1);
+				Assert.Equal(10.0, (double)field(typeof(asteroids), "sampleAngleZ"), 3);
+				fixture.run(() => appEntry.mainMouseMoved(1120, 300));
+				fixture.frames(1);
+				Assert.Equal(-150.0, (double)field(typeof(asteroids), "sampleAngleZ"), 3);
+				fixture.run(() => appEntry.mainClickUp(appEntry.mouseButton.right, 1120, 300, 1, false));
+				fixture.frames(1);
+				Assert.False((bool)field(typeof(asteroids), "sampleTracking"));
+				Assert.Equal(item.itemStatus.none, ship.status);
+
+				fixture.run(() => appEntry.mainMouseMoved(700, 300));
+				click(appEntry.mouseButton.right, 700, 300, 2);
+				Assert.Equal(0.0, (double)field(typeof(asteroids), "sampleAngleZ"));
+
+				// a notch away from the user enlarges it by 1.1, toward the user shrinks it back
+				fixture.run(() => appEntry.mainWheelMoved(-1, 700, 300, false));
+				Assert.Equal(1.1f, (float)field(typeof(asteroids), "sampleScale"), 4);
+				fixture.run(() => appEntry.mainWheelMoved(1, 700, 300, false));
+				Assert.Equal(1.0f, (float)field(typeof(asteroids), "sampleScale"), 4);
+
+				bool inUniverse = (bool)field(typeof(asteroids), "sampleInUniverse");
+				fixture.run(() => appEntry.mainClickDown(appEntry.mouseButton.middle, 700, 300, 1, false));
+				Assert.Equal(!inUniverse, (bool)field(typeof(asteroids), "sampleInUniverse"));
+				click(appEntry.mouseButton.middle, 700, 300);
+				Assert.Equal(inUniverse, (bool)field(typeof(asteroids), "sampleInUniverse"));
+			}
+			finally
+			{
+				fixture.run(() => asteroids.setSampleModel(0));
+				setField(typeof(asteroids), "sampleScale", 1.0f);
+				removeFolders(folder);
+			}
+		}
+
+		[Fact]
+		public void theSoundControlMutesAndUnmutes()
+		{
+			// the stand-in player opens any file, so an empty one will do
+			mySound music = ((mySound[])field(typeof(appAudio), "playerList"))[(int)appAudio.soundEffect.stageSelect];
+			Directory.CreateDirectory("source-data/sounds");
+			File.WriteAllBytes("source-data/sounds/stage-select.mp3", new byte[0]);
+			try
+			{
+				toTitle();
+				fixture.key(Keys.Enter);
+				Assert.True(music.isPlaying());
+
+				int[] soundControl = controlPixel(2);
+				click(appEntry.mouseButton.left, soundControl[0], soundControl[1]);
+				Assert.True(appAudio.audioMuted);
+				Assert.False(music.isPlaying());
+				toTitle();
+				fixture.key(Keys.Enter);
+				Assert.False(music.isPlaying());
+
+				click(appEntry.mouseButton.left, soundControl[0], soundControl[1]);
+				Assert.False(appAudio.audioMuted);
+				toTitle();
+				fixture.key(Keys.Enter);
+				Assert.True(music.isPlaying());
+			}
+			finally
+			{
+				appAudio.audioMuted = false;
+				music.stop();
+				File.Delete("source-data/sounds/stage-select.mp3");
+				removeFolders("source-data/sounds");
+			}
+		}
+
+		[Fact]
+		public void fullScreenTogglesAndIsSaved()
+		{
+			fixture.run(() => appEntry.mainCommandProcess(specs.commands.toggleFullscreen));
+			Assert.True(fixture.form.fsFullScreenOn);
+			Assert.Equal(1, fixture.run(() => appEntry.mainCommandStatus(specs.commands.toggleFullscreen)));
+			Assert.True(new myPrefs(Form1.prefsFileName).readBoolean("full screen", false));
+
+			fixture.run(() => appEntry.mainCommandProcess(specs.commands.toggleFullscreen));
+			Assert.False(fixture.form.fsFullScreenOn);
+			Assert.Equal(0, fixture.run(() => appEntry.mainCommandStatus(specs.commands.toggleFullscreen)));
+			Assert.False(new myPrefs(Form1.prefsFileName).readBoolean("full screen", true));
+		}
+
+		[Fact]
+		public void fullScreenForcedOnOrOffChangesOnlyAnotherState()
+		{
+			// engineInit forces it on, a launched link forces it off
+			Assert.True(fixture.run(() => mySystem.procFullScreen(2)));
+			Assert.True(fixture.run(() => mySystem.procFullScreen(2)));
+			Assert.False(fixture.run(() => mySystem.procFullScreen(1)));
+			Assert.False(fixture.run(() => mySystem.procFullScreen(1)));
+		}
+
+		// The program as a user runs it: game.exe in a folder of its own, keys sent by xdotool.
+
+		private static string xdotool(string arguments)
+		{
+			using (Process tool = Process.Start(new ProcessStartInfo("xdotool", arguments) { UseShellExecute = false, RedirectStandardOutput = true }))
+			{
+				string output = tool.StandardOutput.ReadToEnd();
+				tool.WaitForExit();
+				return output;
+			}
+		}
+
+		private static string[] gameWindows()
+		{
+			return xdotool("search --onlyvisible --name \"NEO Wars\"").Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
+		}
+
+		/// <summary>Starts game.exe in folder, sends each key to its window in turn and waits for it to end.</summary>
+		private static int runGame(string folder, params string[] keys)
+		{
+			string[] before = gameWindows();
+			ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "game.exe") + "\"") { UseShellExecute = false, WorkingDirectory = folder };
+			Process game = Process.Start(start);
+			try
+			{
+				string window = null;
+				DateTime limit = DateTime.Now.AddSeconds(15);
+				while ((window = gameWindows().Except(before).FirstOrDefault()) == null)
+				{
+					Assert.True(DateTime.Now < limit, "the game's window did not come");
+					Thread.Sleep(100);
+				}
+				foreach (string key in keys)
+				{
+					xdotool("windowfocus --sync " + window + " key " + key);
+					Thread.Sleep(300);
+				}
+				Assert.True(game.WaitForExit(10000), "the game did not end");
+				return game.ExitCode;
+			}
+			finally
+			{
+				if (!game.HasExited)
+					game.Kill();
+				game.Dispose();
+			}
+		}
+
+		[Fact]
+		public void ctrlQQuitsTheProgram()
+		{
+			string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
+			try
+			{
+				Assert.Equal(0, runGame(folder, "ctrl+q"));
+			}
+			finally
+			{
+				Directory.Delete(folder, true);
+			}
+		}
+
+		[Fact]
+		public void preferencesAndFullScreenLastIntoTheNextStart()
+		{
+			string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
+			string prefsFile = Path.Combine(folder, Form1.prefsFileName);
+			try
+			{
+				File.WriteAllText(prefsFile, "help-shown=True\n");
+				Assert.Equal(0, runGame(folder, "F11", "ctrl+q"));
+				Assert.True(new myPrefs(prefsFile).readBoolean("full screen", false));
+				Assert.True(new myPrefs(prefsFile).readBoolean("help-shown", false));
+
+				// the second start comes up full screen, so F11 now turns it off
+				Assert.Equal(0, runGame(folder, "F11", "ctrl+q"));
+				Assert.False(new myPrefs(prefsFile).readBoolean("full screen", true));
+			}
+			finally
+			{
+				Directory.Delete(folder, true);
+			}
+		}
+	}
+}
