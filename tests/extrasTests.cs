@@ -14,25 +14,13 @@ using Xunit;
 namespace game.tests
 {
 	[Collection("game")]
-	public class extrasTests : IDisposable
+	public class extrasTests
 	{
 		private gameFixture fixture;
-		private mySound[] savedPlayers;
 
-		// Sounds played here go to players of their own: a player that failed on a missing file
-		// stays failed, and other tests play the same sounds with files they write.
 		public extrasTests(gameFixture fixture)
 		{
 			this.fixture = fixture;
-			savedPlayers = (mySound[])field(typeof(appAudio), "playerList");
-			setField(typeof(appAudio), "playerList", savedPlayers.Select(sound => new mySound(null,
-				((string)field(sound, "fullPathName")).Substring("source-data/".Length),
-				(int)field(sound, "numPlayers"), (int)field(sound, "minimumRepeatTime"))).ToArray());
-		}
-
-		public void Dispose()
-		{
-			setField(typeof(appAudio), "playerList", savedPlayers);
 		}
 
 		private static object field(object owner, string name)
@@ -173,10 +161,7 @@ namespace game.tests
 		[Fact]
 		public void theSoundControlMutesAndUnmutes()
 		{
-			// the stand-in player opens any file, so an empty one will do
 			mySound music = ((mySound[])field(typeof(appAudio), "playerList"))[(int)appAudio.soundEffect.stageSelect];
-			Directory.CreateDirectory("source-data/sounds");
-			File.WriteAllBytes("source-data/sounds/stage-select.mp3", new byte[0]);
 			try
 			{
 				toTitle();
@@ -201,8 +186,6 @@ namespace game.tests
 			{
 				appAudio.audioMuted = false;
 				music.stop();
-				File.Delete("source-data/sounds/stage-select.mp3");
-				removeFolders("source-data/sounds");
 			}
 		}
 
@@ -279,21 +262,7 @@ namespace game.tests
 		}
 
 		[Fact]
-		public void ctrlQQuitsTheProgram()
-		{
-			string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
-			try
-			{
-				Assert.Equal(0, runGame(folder, "ctrl+q"));
-			}
-			finally
-			{
-				Directory.Delete(folder, true);
-			}
-		}
-
-		[Fact]
-		public void preferencesAndFullScreenLastIntoTheNextStart()
+		public void ctrlQQuitsAndPreferencesAndFullScreenLastIntoTheNextStart()
 		{
 			string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
 			string prefsFile = Path.Combine(folder, Form1.prefsFileName);
