@@ -29,11 +29,6 @@ namespace game.tests
 			return gameFixture.member(owner.GetType(), name).GetValue(owner);
 		}
 
-		private static void set(object owner, string name, object value)
-		{
-			gameFixture.member(owner.GetType(), name).SetValue(owner, value);
-		}
-
 		private object call(string name, params object[] args)
 		{
 			MethodInfo method = typeof(asteroids).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance);
@@ -50,13 +45,25 @@ namespace game.tests
 			get { return items[(int)get(fixture.game, "shipIndex")]; }
 		}
 
+		private int score
+		{
+			get { return (int)get(fixture.game, "scoreTotal"); }
+		}
+
 		// Window pixels (y down) of a point given in an instance's 2D UI space, as its UI camera maps it.
-		private static int[] screenPoint(asteroids instance, float x, float y)
+		private static int[] uiPoint(asteroids instance, float x, float y)
 		{
 			float[] bounds = (float[])get(instance, "gameBounds");
 			float left = (float)get(instance, "nearPlaneL"), right = (float)get(instance, "nearPlaneR");
 			float bottom = (float)get(instance, "nearPlaneB"), top = (float)get(instance, "nearPlaneT");
 			return new int[] { (int)(bounds[0] + (x - left) / (right - left) * bounds[2]), (int)(bounds[3] - (y - bottom) / (top - bottom) * bounds[3]) };
+		}
+
+		// Window pixels (y down) of a point the game's 3D camera put at twoD x, y (y up).
+		private int[] screenPoint(float x, float y)
+		{
+			float[] bounds = (float[])get(fixture.game, "gameBounds");
+			return new int[] { (int)x, (int)(bounds[1] + bounds[3] - y) };
 		}
 
 		private void press(int x, int y, int clicks = 1)
@@ -75,7 +82,7 @@ namespace game.tests
 		{
 			control theControl = ((control[])get(instance, "controlList"))[index];
 			Assert.True(theControl.visible);
-			int[] point = screenPoint(instance, theControl.locX, theControl.locY);
+			int[] point = uiPoint(instance, theControl.locX, theControl.locY);
 			press(point[0], point[1]);
 			release(point[0], point[1]);
 		}
@@ -143,18 +150,15 @@ namespace game.tests
 			return found;
 		}
 
+		// Enter and Esc between the two are startTests.keysReachTheGameInItsCodes
 		[Fact]
-		public void titleAndStageSelectByKeysAndControls()
+		public void playAndBackControlsMoveBetweenTitleAndStageSelect()
 		{
 			toTitle();
 			Assert.Equal(asteroids.gameStates.titleScreen, fixture.game.gameState);
 			pressControl(fixture.game, 0);
 			Assert.Equal(asteroids.gameStates.stageSelect, fixture.game.gameState);
 			pressControl(fixture.game, 1);
-			Assert.Equal(asteroids.gameStates.titleScreen, fixture.game.gameState);
-			fixture.key(Keys.Enter);
-			Assert.Equal(asteroids.gameStates.stageSelect, fixture.game.gameState);
-			fixture.key(Keys.Escape);
 			Assert.Equal(asteroids.gameStates.titleScreen, fixture.game.gameState);
 		}
 
@@ -169,18 +173,18 @@ namespace game.tests
 			foreach (item theItem in items)
 				if (theItem.twoD_Visible && Math.Abs(theItem.twoD_X - spotX) < theItem.twoD_Radius && Math.Abs(theItem.twoD_Y - spotY) < theItem.twoD_Radius)
 					theItem.type = item.itemType.none;
-			int x = (int)spotX, y = 768 - (int)spotY;
-			press(x, y);
+			int[] spot = screenPoint(spotX, spotY);
+			press(spot[0], spot[1]);
 			fixture.frames(30);
 			Assert.Equal(item.itemStatus.trackingMove, ship.status);
-			Assert.True(ship.velocityX > 10 && Math.Abs(ship.velocityY) < ship.velocityX / 4, "velocity " + ship.velocityX + ", " + ship.velocityY);
-			release(x, y);
+			Assert.True(ship.velocityX > 10 && Math.Abs(ship.velocityY) < ship.velocityX / 4);
+			release(spot[0], spot[1]);
 			Assert.Equal(item.itemStatus.none, ship.status);
 
-			press(x, y, 2);
+			press(spot[0], spot[1], 2);
 			Assert.Equal(item.itemStatus.trackingFire, ship.status);
 			Assert.Equal(4, activeLasers(projectile.projectileType.laserGreen));
-			release(x, y);
+			release(spot[0], spot[1]);
 		}
 
 		[Fact]
@@ -200,9 +204,9 @@ namespace game.tests
 			target.curLocY = specs.wrapLocation(ship.curLocY + 25 * (float)Math.Sin(heading));
 			fixture.frames(1);
 			Assert.True(target.twoD_Visible);
-			int x = (int)target.twoD_X, y = 768 - (int)target.twoD_Y;
+			int[] point = screenPoint(target.twoD_X, target.twoD_Y);
 
-			press(x, y);
+			press(point[0], point[1]);
 			Assert.Equal(item.itemStatus.trackingFire, ship.status);
 			Assert.True(activeLasers(projectile.projectileType.laserGreen) >= 4);
 			int asteroidsBefore = 0;
@@ -214,7 +218,7 @@ namespace game.tests
 			Assert.Equal(300, score);
 			Assert.Equal(asteroidsBefore + 1, count(item.itemType.asteroid));
 			Assert.True(target.modelRadius < 8);
-			release(x, y);
+			release(point[0], point[1]);
 
 			fixture.frames(30);
 			Assert.Equal(score.ToString(), get(gameFixture.member(typeof(asteroids), "textCurrentScore").GetValue(null), "currentText"));
@@ -230,8 +234,15 @@ namespace game.tests
 			for (int ii = 0; ii < 90 && activeLasers(projectile.projectileType.laserRed) == 0; ii++)
 				fixture.frames(1);
 			Assert.True(activeLasers(projectile.projectileType.laserRed) > 0);
+			// room in the item list, which UFO shots that split asteroids and new power-ups fill
+			for (int ii = 0, cleared = 0; ii < items.Length && cleared < 16; ii++)
+				if (items[ii].type == item.itemType.asteroid)
+				{
+					items[ii].type = item.itemType.none;
+					cleared++;
+				}
 			wait(30);
-			Assert.True(count(item.itemType.ufo) > ufos, count(item.itemType.ufo) + " ufos " + count(item.itemType.none) + " free " + fixture.game.gameState);
+			Assert.True(count(item.itemType.ufo) > ufos);
 		}
 
 		[Fact]
@@ -291,10 +302,10 @@ namespace game.tests
 			}
 			Assert.Equal(asteroids.gameStates.gameOver, fixture.game.gameState);
 			Assert.Equal(0.0f, lastHealth);
+			status gameStatus = (status)get(fixture.game, "gameStatus");
+			Assert.Equal(new[] { 0.0f, 0.0f }, new[] { gameStatus.shipShield, gameStatus.shipHealth });
 
-			control restart = ((control[])get(fixture.game, "controlList"))[0];
-			Assert.Equal(specs.commands.stageRestart, restart.command);
-			pressControl(fixture.game, 0);
+			fixture.key(Keys.Enter);
 			Assert.Equal(asteroids.gameStates.getReady, fixture.game.gameState);
 			Assert.Equal(1.0f, (float)get(fixture.game, "shipHealth"));
 		}
@@ -323,11 +334,6 @@ namespace game.tests
 			pressControl(fixture.game, 0);
 			pressControl(fixture.game, 2);
 			Assert.Equal(asteroids.gameStates.stageSelect, fixture.game.gameState);
-		}
-	
-		private int score
-		{
-			get { return (int)get(fixture.game, "scoreTotal"); }
 		}
 
 		// blastItem as a laser (effect 0), a chain (effect 5) or the blast-all key (effect -1) calls it
