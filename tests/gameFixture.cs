@@ -23,6 +23,7 @@ namespace game.tests
 		internal Form1 form;
 		public const string soundFolder = "source-data/sounds";
 		public double now;
+		internal asteroids.gameStates firstState;
 		private Thread windowThread;
 
 		public gameFixture()
@@ -51,6 +52,7 @@ namespace game.tests
 				Assert.True(DateTime.Now < limit, "the title screen did not come");
 				Thread.Sleep(100);
 			}
+			firstState = game.gameState;
 			run(() =>
 			{
 				((System.Windows.Forms.Timer)member(typeof(Form1), "frameTimer").GetValue(form)).Stop();

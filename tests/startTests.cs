@@ -21,7 +21,7 @@ namespace game.tests
 		public void theWindowStartsOnTheTitleScreen()
 		{
 			Assert.True(fixture.run(() => appEntry.mainIsDoneStartup()));
-			Assert.Equal(asteroids.gameStates.titleScreen, fixture.game.gameState);
+			Assert.Equal(asteroids.gameStates.titleScreen, fixture.firstState);
 		}
 
 		[Fact]
@@ -35,6 +35,9 @@ namespace game.tests
 			Assert.Equal(new[] { 28, 29, 30, 31 }, new[] { Form1.keyCodeFor(Keys.Left), Form1.keyCodeFor(Keys.Right), Form1.keyCodeFor(Keys.Up), Form1.keyCodeFor(Keys.Down) });
 			Assert.Equal(0, Form1.keyCodeFor(Keys.A));
 
+			fixture.key(Keys.Escape);
+			fixture.key(Keys.Escape);
+			Assert.Equal(asteroids.gameStates.titleScreen, fixture.game.gameState);
 			fixture.key(Keys.Enter);
 			Assert.Equal(asteroids.gameStates.stageSelect, fixture.game.gameState);
 			fixture.key(Keys.Escape);
