@@ -5,11 +5,11 @@ using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using app.core;
-using app.ui;
 using platform.launch;
 using rendering.model;
 using tools.platform;
 using Xunit;
+using static game.tests.gameFixture;
 
 namespace game.tests
 {
@@ -23,35 +23,10 @@ namespace game.tests
 			this.fixture = fixture;
 		}
 
-		private static object field(object owner, string name)
-		{
-			Type type = owner as Type ?? owner.GetType();
-			return gameFixture.member(type, name).GetValue(owner is Type ? null : owner);
-		}
-
-		private static void setField(object owner, string name, object value)
-		{
-			Type type = owner as Type ?? owner.GetType();
-			gameFixture.member(type, name).SetValue(owner is Type ? null : owner, value);
-		}
-
-		private void toTitle()
-		{
-			fixture.key(Keys.Escape);
-			fixture.key(Keys.Escape);
-		}
-
-		/// <summary>Title, stage select, a new stage (help closed by its own command) and past "Get Ready".</summary>
+		/// <summary>Title, stage select, a new stage and past "Get Ready".</summary>
 		private void startStage()
 		{
-			toTitle();
-			fixture.key(Keys.Enter);
-			fixture.key(Keys.Enter);
-			if ((bool)field(fixture.game, "helpIsActive"))
-			{
-				asteroids help = (asteroids)field(typeof(asteroids), "helpInstance");
-				fixture.run(() => help.processCommand(specs.commands.toggleHelp, fixture.now));
-			}
+			fixture.startStage();
 			for (int i = 0; i < 20 && fixture.game.gameState != asteroids.gameStates.playing; i++)
 				fixture.frames(30);
 			Assert.Equal(asteroids.gameStates.playing, fixture.game.gameState);
@@ -66,44 +41,20 @@ namespace game.tests
 					Directory.Delete(folder);
 		}
 
-		// a press and a release as Form1 sends them, each read by the game on the next frame
-		private void click(appEntry.mouseButton button, int x, int y, int clicks = 1)
-		{
-			fixture.run(() => appEntry.mainClickDown(button, x, y, clicks, false));
-			fixture.frames(1);
-			fixture.run(() => appEntry.mainClickUp(button, x, y, clicks, false));
-			fixture.frames(1);
-		}
-
-		// the window pixel (y down) at the centre of one of the game's on-screen controls
-		private int[] controlPixel(int index)
-		{
-			asteroids game = fixture.game;
-			control theControl = ((control[])field(game, "controlList"))[index];
-			float[] bounds = (float[])field(game, "gameBounds");
-			float left = (float)field(game, "nearPlaneL"), right = (float)field(game, "nearPlaneR");
-			float bottom = (float)field(game, "nearPlaneB"), top = (float)field(game, "nearPlaneT");
-			float x = bounds[0] + (theControl.locX - left) / (right - left) * bounds[2];
-			float y = bounds[1] + (theControl.locY - bottom) / (top - bottom) * bounds[3];
-			return new[] { (int)x, (int)(bounds[1] + bounds[3] - y) };
-		}
-
 		[Fact]
 		public void mouseExtrasSwitchTrackingAndTurnScaleAndMoveTheSample()
 		{
 			startStage();
-			item ship = ((item[])field(fixture.game, "itemList"))[(int)field(fixture.game, "shipIndex")];
+			item ship = ((item[])get(fixture.game, "itemList"))[(int)get(fixture.game, "shipIndex")];
 			fixture.key(Keys.Back);
 			fixture.run(() => appEntry.mainMouseMoved(700, 300));
-			fixture.run(() => appEntry.mainClickDown(appEntry.mouseButton.left, 700, 300, 1, false));
-			fixture.frames(1);
+			fixture.press(700, 300);
 			Assert.Equal(item.itemStatus.trackingMove, ship.status);
-			click(appEntry.mouseButton.right, 700, 300);
+			fixture.click(700, 300, 1, appEntry.mouseButton.right);
 			Assert.Equal(item.itemStatus.trackingFire, ship.status);
-			click(appEntry.mouseButton.right, 700, 300);
+			fixture.click(700, 300, 1, appEntry.mouseButton.right);
 			Assert.Equal(item.itemStatus.trackingMove, ship.status);
-			fixture.run(() => appEntry.mainClickUp(appEntry.mouseButton.left, 700, 300, 1, false));
-			fixture.frames(1);
+			fixture.release(700, 300);
 			Assert.Equal(item.itemStatus.none, ship.status);
 
 			string folder = "source-data/samples/Ornithopter";
@@ -112,7 +63,7 @@ namespace game.tests
 			try
 			{
 				fixture.run(() => asteroids.setSampleModel(1));
-				mdlModel sample = (mdlModel)field(typeof(asteroids), "sampleModel");
+				mdlModel sample = (mdlModel)get(typeof(asteroids), "sampleModel");
 				for (int i = 0; i < 100 && sample.getState() != mdlModel.modelState.readyToRender; i++)
 				{
 					Thread.Sleep(20);
@@ -121,39 +72,37 @@ namespace game.tests
 				Assert.Equal(mdlModel.modelState.readyToRender, sample.getState());
 
 				// right-drag 20 pixels to the right turns it 10 degrees, 400 more wraps 210 to -150
-				fixture.run(() => appEntry.mainClickDown(appEntry.mouseButton.right, 700, 300, 1, false));
-				fixture.frames(1);
+				fixture.press(700, 300, 1, appEntry.mouseButton.right);
 				fixture.run(() => appEntry.mainMouseMoved(720, 300));
 				fixture.frames(1);
-				Assert.Equal(10.0, (double)field(typeof(asteroids), "sampleAngleZ"), 3);
+				Assert.Equal(10.0, (double)get(typeof(asteroids), "sampleAngleZ"), 3);
 				fixture.run(() => appEntry.mainMouseMoved(1120, 300));
 				fixture.frames(1);
-				Assert.Equal(-150.0, (double)field(typeof(asteroids), "sampleAngleZ"), 3);
-				fixture.run(() => appEntry.mainClickUp(appEntry.mouseButton.right, 1120, 300, 1, false));
-				fixture.frames(1);
-				Assert.False((bool)field(typeof(asteroids), "sampleTracking"));
+				Assert.Equal(-150.0, (double)get(typeof(asteroids), "sampleAngleZ"), 3);
+				fixture.release(1120, 300, 1, appEntry.mouseButton.right);
+				Assert.False((bool)get(typeof(asteroids), "sampleTracking"));
 				Assert.Equal(item.itemStatus.none, ship.status);
 
 				fixture.run(() => appEntry.mainMouseMoved(700, 300));
-				click(appEntry.mouseButton.right, 700, 300, 2);
-				Assert.Equal(0.0, (double)field(typeof(asteroids), "sampleAngleZ"));
+				fixture.click(700, 300, 2, appEntry.mouseButton.right);
+				Assert.Equal(0.0, (double)get(typeof(asteroids), "sampleAngleZ"));
 
 				// a notch away from the user enlarges it by 1.1, toward the user shrinks it back
 				fixture.run(() => appEntry.mainWheelMoved(-1, 700, 300, false));
-				Assert.Equal(1.1f, (float)field(typeof(asteroids), "sampleScale"), 4);
+				Assert.Equal(1.1f, (float)get(typeof(asteroids), "sampleScale"), 4);
 				fixture.run(() => appEntry.mainWheelMoved(1, 700, 300, false));
-				Assert.Equal(1.0f, (float)field(typeof(asteroids), "sampleScale"), 4);
+				Assert.Equal(1.0f, (float)get(typeof(asteroids), "sampleScale"), 4);
 
-				bool inUniverse = (bool)field(typeof(asteroids), "sampleInUniverse");
+				bool inUniverse = (bool)get(typeof(asteroids), "sampleInUniverse");
 				fixture.run(() => appEntry.mainClickDown(appEntry.mouseButton.middle, 700, 300, 1, false));
-				Assert.Equal(!inUniverse, (bool)field(typeof(asteroids), "sampleInUniverse"));
-				click(appEntry.mouseButton.middle, 700, 300);
-				Assert.Equal(inUniverse, (bool)field(typeof(asteroids), "sampleInUniverse"));
+				Assert.Equal(!inUniverse, (bool)get(typeof(asteroids), "sampleInUniverse"));
+				fixture.click(700, 300, 1, appEntry.mouseButton.middle);
+				Assert.Equal(inUniverse, (bool)get(typeof(asteroids), "sampleInUniverse"));
 			}
 			finally
 			{
 				fixture.run(() => asteroids.setSampleModel(0));
-				setField(typeof(asteroids), "sampleScale", 1.0f);
+				set(typeof(asteroids), "sampleScale", 1.0f);
 				removeFolders(folder);
 			}
 		}
@@ -161,24 +110,23 @@ namespace game.tests
 		[Fact]
 		public void theSoundControlMutesAndUnmutes()
 		{
-			mySound music = ((mySound[])field(typeof(appAudio), "playerList"))[(int)appAudio.soundEffect.stageSelect];
+			mySound music = ((mySound[])get(typeof(appAudio), "playerList"))[(int)appAudio.soundEffect.stageSelect];
 			try
 			{
-				toTitle();
+				fixture.toTitle();
 				fixture.key(Keys.Enter);
 				Assert.True(music.isPlaying());
 
-				int[] soundControl = controlPixel(2);
-				click(appEntry.mouseButton.left, soundControl[0], soundControl[1]);
+				fixture.pressControl(fixture.game, 2);
 				Assert.True(appAudio.audioMuted);
 				Assert.False(music.isPlaying());
-				toTitle();
+				fixture.toTitle();
 				fixture.key(Keys.Enter);
 				Assert.False(music.isPlaying());
 
-				click(appEntry.mouseButton.left, soundControl[0], soundControl[1]);
+				fixture.pressControl(fixture.game, 2);
 				Assert.False(appAudio.audioMuted);
-				toTitle();
+				fixture.toTitle();
 				fixture.key(Keys.Enter);
 				Assert.True(music.isPlaying());
 			}

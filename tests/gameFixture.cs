@@ -4,6 +4,7 @@ using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using app.core;
+using app.ui;
 using platform.launch;
 using tools.platform;
 using Xunit;
@@ -33,9 +34,9 @@ namespace game.tests
 			// an empty one before the game first plays it; ship-die stays missing.
 			appAudio.classInit();
 			Directory.CreateDirectory(soundFolder);
-			foreach (mySound sound in (mySound[])member(typeof(appAudio), "playerList").GetValue(null))
+			foreach (mySound sound in (mySound[])get(typeof(appAudio), "playerList"))
 			{
-				string fileName = (string)member(typeof(mySound), "fullPathName").GetValue(sound);
+				string fileName = (string)get(sound, "fullPathName");
 				if (!fileName.EndsWith("ship-die.wav"))
 					File.WriteAllBytes(fileName, new byte[0]);
 			}
@@ -55,7 +56,7 @@ namespace game.tests
 			firstState = game.gameState;
 			run(() =>
 			{
-				((System.Windows.Forms.Timer)member(typeof(Form1), "frameTimer").GetValue(form)).Stop();
+				((System.Windows.Forms.Timer)get(form, "frameTimer")).Stop();
 				now = 1000;
 			});
 		}
@@ -63,6 +64,20 @@ namespace game.tests
 		public static FieldInfo member(Type type, string name)
 		{
 			return type.GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static | BindingFlags.Instance);
+		}
+
+		/// <summary>A field of owner, or a static one when owner is a Type.</summary>
+		public static object get(object owner, string name)
+		{
+			return owner is Type ? member((Type)owner, name).GetValue(null) : member(owner.GetType(), name).GetValue(owner);
+		}
+
+		public static void set(object owner, string name, object value)
+		{
+			if (owner is Type)
+				member((Type)owner, name).SetValue(null, value);
+			else
+				member(owner.GetType(), name).SetValue(owner, value);
 		}
 
 		public T run<T>(Func<T> work)
@@ -77,7 +92,12 @@ namespace game.tests
 
 		internal asteroids game
 		{
-			get { return (asteroids)member(typeof(appEntry), "gameInstance").GetValue(null); }
+			get { return (asteroids)get(typeof(appEntry), "gameInstance"); }
+		}
+
+		internal static asteroids helpInstance
+		{
+			get { return (asteroids)get(typeof(asteroids), "helpInstance"); }
 		}
 
 		/// <summary>Draws count frames, a sixtieth of a second apart.</summary>
@@ -105,6 +125,70 @@ namespace game.tests
 					appEntry.mainKeyDown(typed, typed, false);
 			});
 			frames(1);
+		}
+
+		// Window pixels (y down) of a point given in an instance's 2D UI space, as its UI camera maps it.
+		internal static int[] uiPoint(asteroids instance, float x, float y)
+		{
+			float[] bounds = (float[])get(instance, "gameBounds");
+			float left = (float)get(instance, "nearPlaneL"), right = (float)get(instance, "nearPlaneR");
+			float bottom = (float)get(instance, "nearPlaneB"), top = (float)get(instance, "nearPlaneT");
+			return new int[] { (int)(bounds[0] + (x - left) / (right - left) * bounds[2]), (int)(bounds[3] - (y - bottom) / (top - bottom) * bounds[3]) };
+		}
+
+		// A press and a release at window pixels as Form1 sends them, each read by the game on the next frame.
+		internal void press(int x, int y, int clicks = 1, appEntry.mouseButton button = appEntry.mouseButton.left)
+		{
+			run(() => appEntry.mainClickDown(button, x, y, clicks, false));
+			frames(1);
+		}
+
+		internal void release(int x, int y, int clicks = 1, appEntry.mouseButton button = appEntry.mouseButton.left)
+		{
+			run(() => appEntry.mainClickUp(button, x, y, clicks, false));
+			frames(1);
+		}
+
+		internal void click(int x, int y, int clicks = 1, appEntry.mouseButton button = appEntry.mouseButton.left)
+		{
+			press(x, y, clicks, button);
+			release(x, y, clicks, button);
+		}
+
+		// Presses one of an instance's on-screen controls at its place.
+		internal void pressControl(asteroids instance, int index)
+		{
+			control theControl = ((control[])get(instance, "controlList"))[index];
+			Assert.True(theControl.visible);
+			int[] point = uiPoint(instance, theControl.locX, theControl.locY);
+			click(point[0], point[1]);
+		}
+
+		// The help pages come the first time a stage starts: next, next, then the checkmark closes them.
+		public void closeHelp()
+		{
+			for (int ii = 0; ii < 3 && (bool)get(game, "helpIsActive"); ii++)
+				pressControl(helpInstance, 1);
+			Assert.False((bool)get(game, "helpIsActive"));
+		}
+
+		public void toTitle()
+		{
+			closeHelp();
+			if ((bool)get(game, "cockpitView"))
+				key(Keys.Oemtilde, '`');
+			key(Keys.Escape);
+			if (game.gameState != asteroids.gameStates.titleScreen)
+				key(Keys.Escape);
+		}
+
+		// Title, stage select, start; the first time, the help pages are closed. Leaves "Get Ready".
+		public void startStage()
+		{
+			toTitle();
+			key(Keys.Enter);
+			key(Keys.Enter);
+			closeHelp();
 		}
 
 		public void Dispose()

@@ -6,6 +6,7 @@ using platform.launch;
 using rendering.model;
 using tools.platform;
 using Xunit;
+using static game.tests.gameFixture;
 
 namespace game.tests
 {
@@ -23,56 +24,13 @@ namespace game.tests
 			this.fixture = fixture;
 		}
 
-		static object field(object owner, string name)
-		{
-			return gameFixture.member(typeof(asteroids), name).GetValue(owner);
-		}
-
-		static void setField(object owner, string name, object value)
-		{
-			gameFixture.member(typeof(asteroids), name).SetValue(owner, value);
-		}
-
-		static asteroids helpInstance
-		{
-			get { return (asteroids)field(null, "helpInstance"); }
-		}
-
-		/// <summary>Esc to the title, Enter to stage select, Enter to start; help counts as seen unless told.</summary>
+		/// <summary>Esc to the title, Enter to stage select, Enter to start; help counts as seen unless told, and unseen is left open.</summary>
 		void startStage(bool helpSeen = true)
 		{
-			fixture.run(() => setField(null, "helpHasBeenSeen", helpSeen));
-			if ((bool)field(fixture.game, "helpIsActive"))
-				fixture.run(() => fixture.game.processCommand(specs.commands.toggleHelp, 0));
-			fixture.key(Keys.Escape);
-			if (fixture.game.gameState != asteroids.gameStates.titleScreen)
-				fixture.key(Keys.Escape);
+			fixture.toTitle();
+			fixture.run(() => set(typeof(asteroids), "helpHasBeenSeen", helpSeen));
 			fixture.key(Keys.Enter);
 			fixture.key(Keys.Enter);
-		}
-
-		/// <summary>A left press and release at a point of the game's 2D UI plane, in window pixels as Form1 sends them.</summary>
-		void click(asteroids game, float x, float y)
-		{
-			fixture.run(() =>
-			{
-				float[] bounds = (float[])field(game, "gameBounds");
-				float l = (float)field(game, "nearPlaneL"), r = (float)field(game, "nearPlaneR");
-				float b = (float)field(game, "nearPlaneB"), t = (float)field(game, "nearPlaneT");
-				int px = (int)(bounds[0] + (x - l) / (r - l) * bounds[2]);
-				int py = (int)(bounds[3] - (y - b) / (t - b) * bounds[3]);
-				appEntry.mainClickDown(appEntry.mouseButton.left, px, py, 1, false);
-				appEntry.mainDrawScreen(fixture.now += 1.0 / 60.0);
-				appEntry.mainClickUp(appEntry.mouseButton.left, px, py, 1, false);
-				appEntry.mainDrawScreen(fixture.now += 1.0 / 60.0);
-			});
-		}
-
-		void clickControl(asteroids game, int index)
-		{
-			control theControl = ((control[])field(game, "controlList"))[index];
-			Assert.True(theControl.visible);
-			click(game, theControl.locX, theControl.locY);
 		}
 
 		/// <summary>Opens one of Form1's menus, as a press on the menu bar does, and returns its items' names.</summary>
@@ -80,7 +38,7 @@ namespace game.tests
 		{
 			return fixture.run(() =>
 			{
-				ToolStripMenuItem menu = (ToolStripMenuItem)gameFixture.member(typeof(Form1), menuName).GetValue(fixture.form);
+				ToolStripMenuItem menu = (ToolStripMenuItem)get(fixture.form, menuName);
 				menu.ShowDropDown();
 				menu.HideDropDown();
 				string[] names = new string[menu.DropDownItems.Count];
@@ -95,7 +53,7 @@ namespace game.tests
 			openMenu(menuName);
 			fixture.run(() =>
 			{
-				ToolStripMenuItem menu = (ToolStripMenuItem)gameFixture.member(typeof(Form1), menuName).GetValue(fixture.form);
+				ToolStripMenuItem menu = (ToolStripMenuItem)get(fixture.form, menuName);
 				foreach (ToolStripItem item in menu.DropDownItems)
 					if (item.Text == itemName)
 						item.PerformClick();
@@ -104,40 +62,42 @@ namespace game.tests
 
 		options gameOptions
 		{
-			get { return (options)field(fixture.game, "gameOptions"); }
+			get { return (options)get(fixture.game, "gameOptions"); }
 		}
 
 		/// <summary>Row's slider at a fraction of its width, or its Reset button, laid out as options.processOptions lays them.</summary>
 		void clickOptionsRow(int row, float fraction, bool reset)
 		{
-			float l = (float)field(fixture.game, "nearPlaneL"), r = (float)field(fixture.game, "nearPlaneR");
-			float b = (float)field(fixture.game, "nearPlaneB"), t = (float)field(fixture.game, "nearPlaneT");
+			float l = (float)get(fixture.game, "nearPlaneL"), r = (float)get(fixture.game, "nearPlaneR");
+			float b = (float)get(fixture.game, "nearPlaneB"), t = (float)get(fixture.game, "nearPlaneT");
 			float charSize = (t - b) / 36, frameHeight = (t - b) / 12, frameWidth = (r - l) * 0.125f, inset = frameHeight / 6;
 			float leftX = l + frameWidth - inset, rightX = r - frameWidth + inset;
 			float downY = t - frameHeight + inset + inset - row * frameHeight;
+			int[] point;
 			if (reset)
-				click(fixture.game, rightX + charSize * 1.5f, downY + charSize * 0.6f);
+				point = uiPoint(fixture.game, rightX + charSize * 1.5f, downY + charSize * 0.6f);
 			else
-				click(fixture.game, leftX + (rightX - leftX) * fraction, downY + frameHeight * 0.25f);
+				point = uiPoint(fixture.game, leftX + (rightX - leftX) * fraction, downY + frameHeight * 0.25f);
+			fixture.click(point[0], point[1]);
 		}
 
 		[Fact]
 		public void helpPagesComeAtTheFirstStageAndTheirFirstCloseSavesAndStarts()
 		{
 			startStage(false);
-			Assert.True((bool)field(fixture.game, "helpIsActive"));
+			Assert.True((bool)get(fixture.game, "helpIsActive"));
 			Assert.Equal(0, help.helpState);
 
-			clickControl(helpInstance, 1);
-			clickControl(helpInstance, 1);
+			fixture.pressControl(helpInstance, 1);
+			fixture.pressControl(helpInstance, 1);
 			Assert.Equal(2, help.helpState);
-			clickControl(helpInstance, 0);
+			fixture.pressControl(helpInstance, 0);
 			Assert.Equal(1, help.helpState);
-			clickControl(helpInstance, 1);
-			clickControl(helpInstance, 1);
+			fixture.pressControl(helpInstance, 1);
+			fixture.pressControl(helpInstance, 1);
 
-			Assert.False((bool)field(fixture.game, "helpIsActive"));
-			Assert.True((bool)field(null, "helpHasBeenSeen"));
+			Assert.False((bool)get(fixture.game, "helpIsActive"));
+			Assert.True((bool)get(typeof(asteroids), "helpHasBeenSeen"));
 			Assert.True(new myPrefs(Form1.prefsFileName).readBoolean("help-shown", false));
 			Assert.Equal(asteroids.gameStates.getReady, fixture.game.gameState);
 		}
@@ -150,7 +110,7 @@ namespace game.tests
 			Assert.True(gameOptions.optionsAreOn);
 
 			clickOptionsRow(4, 0.3f, false);
-			mdlModel asteroid = ((mdlModel[])field(null, "asteroidModels"))[0];
+			mdlModel asteroid = ((mdlModel[])get(typeof(asteroids), "asteroidModels"))[0];
 			Assert.Equal(0.3f, gameOptions.optionsValues[4], 2);
 			Assert.Equal(0.3f, asteroid.materialArray[0].materialDiffuse[0], 2);
 			clickOptionsRow(4, 0, true);
@@ -166,40 +126,40 @@ namespace game.tests
 		public void keysInPlayToggleAndCycleTheirSettings()
 		{
 			startStage();
-			bool cockpit = (bool)field(fixture.game, "cockpitView");
+			bool cockpit = (bool)get(fixture.game, "cockpitView");
 			bool helpOn = options.optionsHelpOn;
-			int shield = (int)field(fixture.game, "shieldIndex");
-			int setup = (int)field(null, "gameSetup");
-			int background = (int)field(null, "gameBackground");
+			int shield = (int)get(fixture.game, "shieldIndex");
+			int setup = (int)get(typeof(asteroids), "gameSetup");
+			int background = (int)get(typeof(asteroids), "gameBackground");
 
 			fixture.key(Keys.Oemtilde, '~');
 			fixture.key(Keys.Space, ' ');
 			fixture.key(Keys.Oemplus, '+');
 			fixture.key(Keys.Right);
 			fixture.key(Keys.Down);
-			Assert.NotEqual(cockpit, (bool)field(fixture.game, "cockpitView"));
+			Assert.NotEqual(cockpit, (bool)get(fixture.game, "cockpitView"));
 			Assert.NotEqual(helpOn, options.optionsHelpOn);
-			Assert.Equal((shield + 1) % 4, (int)field(fixture.game, "shieldIndex"));
-			Assert.Equal((setup + 1) % 4, (int)field(null, "gameSetup"));
-			Assert.Equal((background + 1) % 3, (int)field(null, "gameBackground"));
+			Assert.Equal((shield + 1) % 4, (int)get(fixture.game, "shieldIndex"));
+			Assert.Equal((setup + 1) % 4, (int)get(typeof(asteroids), "gameSetup"));
+			Assert.Equal((background + 1) % 3, (int)get(typeof(asteroids), "gameBackground"));
 			fixture.key(Keys.Oemtilde, '`');
 			fixture.key(Keys.Space, ' ');
 			fixture.key(Keys.OemMinus, '-');
 			fixture.key(Keys.Left);
 			fixture.key(Keys.Up);
-			Assert.Equal(cockpit, (bool)field(fixture.game, "cockpitView"));
+			Assert.Equal(cockpit, (bool)get(fixture.game, "cockpitView"));
 			Assert.Equal(helpOn, options.optionsHelpOn);
-			Assert.Equal(shield, (int)field(fixture.game, "shieldIndex"));
-			Assert.Equal(setup, (int)field(null, "gameSetup"));
-			Assert.Equal(background, (int)field(null, "gameBackground"));
+			Assert.Equal(shield, (int)get(fixture.game, "shieldIndex"));
+			Assert.Equal(setup, (int)get(typeof(asteroids), "gameSetup"));
+			Assert.Equal(background, (int)get(typeof(asteroids), "gameBackground"));
 
-			item[] items = (item[])field(fixture.game, "itemList");
-			int score = (int)field(fixture.game, "scoreTotal");
+			item[] items = (item[])get(fixture.game, "itemList");
+			int score = (int)get(fixture.game, "scoreTotal");
 			Assert.Contains(items, i => i.type == item.itemType.asteroid);
 			fixture.key(Keys.Delete);
 			Assert.DoesNotContain(items, i => i.type == item.itemType.asteroid);
-			Assert.Equal(item.itemType.ship, items[(int)field(fixture.game, "shipIndex")].type);
-			Assert.Equal(score, (int)field(fixture.game, "scoreTotal"));
+			Assert.Equal(item.itemType.ship, items[(int)get(fixture.game, "shipIndex")].type);
+			Assert.Equal(score, (int)get(fixture.game, "scoreTotal"));
 		}
 
 		[Fact]
@@ -245,9 +205,9 @@ namespace game.tests
 				startStage();
 				Assert.Equal(new[] { "*None", "Ornithopter" }, openMenu("samplesMenu"));
 				menuClick("samplesMenu", "Ornithopter");
-				for (int i = 0; i < 300 && ((mdlModel)field(null, "sampleModel")).getState() != mdlModel.modelState.readyToRender; i++)
+				for (int i = 0; i < 300 && ((mdlModel)get(typeof(asteroids), "sampleModel")).getState() != mdlModel.modelState.readyToRender; i++)
 					fixture.frames(1);
-				mdlModel sample = (mdlModel)field(null, "sampleModel");
+				mdlModel sample = (mdlModel)get(typeof(asteroids), "sampleModel");
 				Assert.Equal(mdlModel.modelState.readyToRender, sample.getState());
 
 				menuClick("materialsMenu", "Mirror: 100%");
@@ -268,7 +228,7 @@ namespace game.tests
 				Directory.Delete("source-data/samples", true);
 				if (Directory.GetFileSystemEntries("source-data").Length == 0) Directory.Delete("source-data");
 			}
-			Assert.Null(field(null, "sampleModel"));
+			Assert.Null(get(typeof(asteroids), "sampleModel"));
 		}
 
 		[Fact]
@@ -276,18 +236,18 @@ namespace game.tests
 		{
 			startStage();
 			asteroids game = fixture.game;
-			clickControl(game, 0);
-			clickControl(game, 4);
-			Assert.True((bool)field(game, "helpIsActive"));
+			fixture.pressControl(game, 0);
+			fixture.pressControl(game, 4);
+			Assert.True((bool)get(game, "helpIsActive"));
 			Assert.Equal(0, help.helpState);
-			Assert.False(((control[])field(helpInstance, "controlList"))[0].visible);
+			Assert.False(((control[])get(helpInstance, "controlList"))[0].visible);
 
-			clickControl(helpInstance, 1);
-			clickControl(helpInstance, 1);
-			Assert.Equal(control.iconType.checkmark, ((control[])field(helpInstance, "controlList"))[1].icon);
-			clickControl(helpInstance, 1);
-			Assert.False((bool)field(game, "helpIsActive"));
-			Assert.True((bool)field(game, "gameIsPaused"));
+			fixture.pressControl(helpInstance, 1);
+			fixture.pressControl(helpInstance, 1);
+			Assert.Equal(control.iconType.checkmark, ((control[])get(helpInstance, "controlList"))[1].icon);
+			fixture.pressControl(helpInstance, 1);
+			Assert.False((bool)get(game, "helpIsActive"));
+			Assert.True((bool)get(game, "gameIsPaused"));
 		}
 
 		[Fact]
@@ -295,13 +255,13 @@ namespace game.tests
 		{
 			startStage();
 			fixture.key(Keys.Escape);
-			clickControl(fixture.game, 1);
+			fixture.pressControl(fixture.game, 1);
 			Assert.True(gameOptions.optionsAreOn);
 			float before = gameOptions.optionsValues[0];
 			clickOptionsRow(0, 0.9f, false);
 			Assert.Equal(before, gameOptions.optionsValues[0]);
 
-			clickControl(fixture.game, 0);
+			fixture.pressControl(fixture.game, 0);
 			Assert.False(gameOptions.optionsAreOn);
 			Assert.Equal(asteroids.gameStates.titleScreen, fixture.game.gameState);
 		}

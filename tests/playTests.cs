@@ -6,6 +6,7 @@ using app.module;
 using app.ui;
 using rendering.core;
 using Xunit;
+using static game.tests.gameFixture;
 
 namespace game.tests
 {
@@ -22,11 +23,6 @@ namespace game.tests
 		public playTests(gameFixture fixture)
 		{
 			this.fixture = fixture;
-		}
-
-		private static object get(object owner, string name)
-		{
-			return gameFixture.member(owner.GetType(), name).GetValue(owner);
 		}
 
 		private object call(string name, params object[] args)
@@ -50,41 +46,11 @@ namespace game.tests
 			get { return (int)get(fixture.game, "scoreTotal"); }
 		}
 
-		// Window pixels (y down) of a point given in an instance's 2D UI space, as its UI camera maps it.
-		private static int[] uiPoint(asteroids instance, float x, float y)
-		{
-			float[] bounds = (float[])get(instance, "gameBounds");
-			float left = (float)get(instance, "nearPlaneL"), right = (float)get(instance, "nearPlaneR");
-			float bottom = (float)get(instance, "nearPlaneB"), top = (float)get(instance, "nearPlaneT");
-			return new int[] { (int)(bounds[0] + (x - left) / (right - left) * bounds[2]), (int)(bounds[3] - (y - bottom) / (top - bottom) * bounds[3]) };
-		}
-
 		// Window pixels (y down) of a point the game's 3D camera put at twoD x, y (y up).
 		private int[] screenPoint(float x, float y)
 		{
 			float[] bounds = (float[])get(fixture.game, "gameBounds");
 			return new int[] { (int)x, (int)(bounds[1] + bounds[3] - y) };
-		}
-
-		private void press(int x, int y, int clicks = 1)
-		{
-			fixture.run(() => appEntry.mainClickDown(appEntry.mouseButton.left, x, y, clicks, false));
-			fixture.frames(1);
-		}
-
-		private void release(int x, int y)
-		{
-			fixture.run(() => appEntry.mainClickUp(appEntry.mouseButton.left, x, y, 1, false));
-			fixture.frames(1);
-		}
-
-		private void pressControl(asteroids instance, int index)
-		{
-			control theControl = ((control[])get(instance, "controlList"))[index];
-			Assert.True(theControl.visible);
-			int[] point = uiPoint(instance, theControl.locX, theControl.locY);
-			press(point[0], point[1]);
-			release(point[0], point[1]);
 		}
 
 		// Steps the game by seconds of play in frames of a quarter second.
@@ -100,32 +66,10 @@ namespace game.tests
 			});
 		}
 
-		// The help pages come the first time a stage starts: next, next, then the checkmark closes them.
-		private void closeHelp()
-		{
-			asteroids helpInstance = (asteroids)gameFixture.member(typeof(asteroids), "helpInstance").GetValue(null);
-			for (int ii = 0; ii < 3 && (bool)get(fixture.game, "helpIsActive"); ii++)
-				pressControl(helpInstance, 1);
-			Assert.False((bool)get(fixture.game, "helpIsActive"));
-		}
-
-		private void toTitle()
-		{
-			closeHelp();
-			if ((bool)get(fixture.game, "cockpitView"))
-				fixture.key(Keys.Oemtilde, '`');
-			fixture.key(Keys.Escape);
-			if (fixture.game.gameState != asteroids.gameStates.titleScreen)
-				fixture.key(Keys.Escape);
-		}
-
 		// Title, stage select, start; then through "Get Ready" into play.
 		private void play()
 		{
-			toTitle();
-			fixture.key(Keys.Enter);
-			fixture.key(Keys.Enter);
-			closeHelp();
+			fixture.startStage();
 			Assert.Equal(asteroids.gameStates.getReady, fixture.game.gameState);
 			for (int ii = 0; ii < 40 && fixture.game.gameState == asteroids.gameStates.getReady; ii++)
 				wait(0.25);
@@ -154,11 +98,11 @@ namespace game.tests
 		[Fact]
 		public void playAndBackControlsMoveBetweenTitleAndStageSelect()
 		{
-			toTitle();
+			fixture.toTitle();
 			Assert.Equal(asteroids.gameStates.titleScreen, fixture.game.gameState);
-			pressControl(fixture.game, 0);
+			fixture.pressControl(fixture.game, 0);
 			Assert.Equal(asteroids.gameStates.stageSelect, fixture.game.gameState);
-			pressControl(fixture.game, 1);
+			fixture.pressControl(fixture.game, 1);
 			Assert.Equal(asteroids.gameStates.titleScreen, fixture.game.gameState);
 		}
 
@@ -174,17 +118,17 @@ namespace game.tests
 				if (theItem.twoD_Visible && Math.Abs(theItem.twoD_X - spotX) < theItem.twoD_Radius && Math.Abs(theItem.twoD_Y - spotY) < theItem.twoD_Radius)
 					theItem.type = item.itemType.none;
 			int[] spot = screenPoint(spotX, spotY);
-			press(spot[0], spot[1]);
+			fixture.press(spot[0], spot[1]);
 			fixture.frames(30);
 			Assert.Equal(item.itemStatus.trackingMove, ship.status);
 			Assert.True(ship.velocityX > 10 && Math.Abs(ship.velocityY) < ship.velocityX / 4);
-			release(spot[0], spot[1]);
+			fixture.release(spot[0], spot[1]);
 			Assert.Equal(item.itemStatus.none, ship.status);
 
-			press(spot[0], spot[1], 2);
+			fixture.press(spot[0], spot[1], 2);
 			Assert.Equal(item.itemStatus.trackingFire, ship.status);
 			Assert.Equal(4, activeLasers(projectile.projectileType.laserGreen));
-			release(spot[0], spot[1]);
+			fixture.release(spot[0], spot[1]);
 		}
 
 		[Fact]
@@ -206,7 +150,7 @@ namespace game.tests
 			Assert.True(target.twoD_Visible);
 			int[] point = screenPoint(target.twoD_X, target.twoD_Y);
 
-			press(point[0], point[1]);
+			fixture.press(point[0], point[1]);
 			Assert.Equal(item.itemStatus.trackingFire, ship.status);
 			Assert.True(activeLasers(projectile.projectileType.laserGreen) >= 4);
 			int asteroidsBefore = 0;
@@ -218,11 +162,11 @@ namespace game.tests
 			Assert.Equal(300, score);
 			Assert.Equal(asteroidsBefore + 1, count(item.itemType.asteroid));
 			Assert.True(target.modelRadius < 8);
-			release(point[0], point[1]);
+			fixture.release(point[0], point[1]);
 
 			fixture.frames(30);
-			Assert.Equal(score.ToString(), get(gameFixture.member(typeof(asteroids), "textCurrentScore").GetValue(null), "currentText"));
-			Assert.Equal("123456", get(gameFixture.member(typeof(asteroids), "textHighScore").GetValue(null), "currentText"));
+			Assert.Equal(score.ToString(), get(get(typeof(asteroids), "textCurrentScore"), "currentText"));
+			Assert.Equal("123456", get(get(typeof(asteroids), "textHighScore"), "currentText"));
 		}
 
 		[Fact]
@@ -314,25 +258,25 @@ namespace game.tests
 		public void pauseResumeRestartAndStageSelectFromControls()
 		{
 			play();
-			pressControl(fixture.game, 0);
+			fixture.pressControl(fixture.game, 0);
 			Assert.True((bool)get(fixture.game, "gameIsPaused"));
 			float x = ship.curLocX, y = ship.curLocY;
 			fixture.frames(10);
 			Assert.Equal(x, ship.curLocX);
 			Assert.Equal(y, ship.curLocY);
 
-			pressControl(fixture.game, 0);
+			fixture.pressControl(fixture.game, 0);
 			Assert.False((bool)get(fixture.game, "gameIsPaused"));
 			fixture.frames(10);
 			Assert.NotEqual(y, ship.curLocY);
 
-			pressControl(fixture.game, 0);
-			pressControl(fixture.game, 1);
+			fixture.pressControl(fixture.game, 0);
+			fixture.pressControl(fixture.game, 1);
 			Assert.Equal(asteroids.gameStates.getReady, fixture.game.gameState);
 			Assert.False((bool)get(fixture.game, "gameIsPaused"));
 
-			pressControl(fixture.game, 0);
-			pressControl(fixture.game, 2);
+			fixture.pressControl(fixture.game, 0);
+			fixture.pressControl(fixture.game, 2);
 			Assert.Equal(asteroids.gameStates.stageSelect, fixture.game.gameState);
 		}
 
@@ -345,7 +289,7 @@ namespace game.tests
 		[Fact]
 		public void blastsSplitAsteroidsByMassAndScoreBySize()
 		{
-			toTitle();
+			fixture.toTitle();
 			item rock = Array.Find(items, theItem => theItem.type == item.itemType.asteroid);
 			int score0 = score, asteroids0 = count(item.itemType.asteroid);
 			item fragment = items[(int)call("unusedItemIndex")];

@@ -1,5 +1,4 @@
 using System;
-using System.Reflection;
 using app.core;
 using tools.platform;
 using Xunit;
@@ -19,15 +18,13 @@ namespace game.tests
 
 		static mySound sound(appAudio.soundEffect which)
 		{
-			var list = (mySound[])gameFixture.member(typeof(appAudio), "playerList").GetValue(null);
-			return list[(int)which];
+			return ((mySound[])gameFixture.get(typeof(appAudio), "playerList"))[(int)which];
 		}
 
 		static WMPLib.WindowsMediaPlayer firstPlayer(mySound theSound)
 		{
-			var list = (Array)gameFixture.member(typeof(mySound), "playerList").GetValue(theSound);
-			object one = list.GetValue(0);
-			return (WMPLib.WindowsMediaPlayer)one.GetType().GetField("thePlayer").GetValue(one);
+			object one = ((Array)gameFixture.get(theSound, "playerList")).GetValue(0);
+			return (WMPLib.WindowsMediaPlayer)gameFixture.get(one, "thePlayer");
 		}
 
 		[Fact]
