@@ -135,10 +135,7 @@ namespace game.tests
 		public void pressOnAsteroidFiresLasersThatSplitItAndScore()
 		{
 			play();
-			item target = null;
-			foreach (item theItem in items)
-				if (theItem.type == item.itemType.asteroid)
-					target = theItem;
+			item target = Array.FindLast(items, theItem => theItem.type == item.itemType.asteroid);
 			// a large asteroid parked 25 units ahead of a stopped ship
 			double heading = ship.angleZ * Math.PI / 180;
 			ship.velocityX = ship.velocityY = 0;
@@ -224,10 +221,7 @@ namespace game.tests
 		public void damageWearsShieldThenHealthUntilYouLoseThenRestart()
 		{
 			play();
-			item rock = null;
-			foreach (item theItem in items)
-				if (theItem.type == item.itemType.asteroid)
-					rock = theItem;
+			item rock = Array.FindLast(items, theItem => theItem.type == item.itemType.asteroid);
 			float lastShield = 1, lastHealth = 1;
 			for (int ii = 0; ii < 20 && fixture.game.gameState == asteroids.gameStates.playing; ii++)
 			{
