@@ -41,21 +41,33 @@ namespace game.tests
 					Directory.Delete(folder);
 		}
 
+		// steps frames until the window has handed the game the X events sent
+		private void untilStatus(item ship, item.itemStatus status)
+		{
+			for (int i = 0; i < 100 && ship.status != status; i++)
+			{
+				Thread.Sleep(20);
+				fixture.frames(1);
+			}
+			Assert.Equal(status, ship.status);
+		}
+
 		[Fact]
 		public void mouseExtrasSwitchTrackingAndTurnScaleAndMoveTheSample()
 		{
 			startStage();
 			item ship = ((item[])get(fixture.game, "itemList"))[(int)get(fixture.game, "shipIndex")];
 			fixture.key(Keys.Back);
-			fixture.run(() => appEntry.mainMouseMoved(700, 300));
-			fixture.press(700, 300);
-			Assert.Equal(item.itemStatus.trackingMove, ship.status);
-			fixture.click(700, 300, 1, appEntry.mouseButton.right);
-			Assert.Equal(item.itemStatus.trackingFire, ship.status);
-			fixture.click(700, 300, 1, appEntry.mouseButton.right);
-			Assert.Equal(item.itemStatus.trackingMove, ship.status);
-			fixture.release(700, 300);
-			Assert.Equal(item.itemStatus.none, ship.status);
+			// real X buttons on the window: a right click while the left is held
+			string window = gameWindows().Single();
+			xdotool("mousemove --window " + window + " --sync 700 300 mousedown 1");
+			untilStatus(ship, item.itemStatus.trackingMove);
+			xdotool("mousedown 3 mouseup 3");
+			untilStatus(ship, item.itemStatus.trackingFire);
+			xdotool("mousedown 3 mouseup 3");
+			untilStatus(ship, item.itemStatus.trackingMove);
+			xdotool("mouseup 1");
+			untilStatus(ship, item.itemStatus.none);
 
 			string folder = "source-data/samples/Ornithopter";
 			Directory.CreateDirectory(folder);

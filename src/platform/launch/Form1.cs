@@ -25,6 +25,8 @@ namespace platform.launch
         private Stopwatch clock = Stopwatch.StartNew();
         private FormBorderStyle fsSavedBorder;
         private FormWindowState fsSavedState;
+        // the mouse buttons held after the last press or release
+        private MouseButtons buttonsHeld = MouseButtons.None;
 
         public Form1()
         {
@@ -204,14 +206,20 @@ namespace platform.launch
             }
         }
 
+        // Under Mono a mouse event's Button carries every button held, so the button pressed is
+        // the one not held before, and the button released the one no longer held.
         private void glControl_MouseDown(object sender, System.Windows.Forms.MouseEventArgs e)
         {
-            appEntry.mainClickDown(buttonFor(e.Button), e.X, e.Y, e.Clicks, modifierDown());
+            MouseButtons pressed = e.Button & ~buttonsHeld;
+            buttonsHeld |= e.Button;
+            appEntry.mainClickDown(buttonFor(pressed == MouseButtons.None ? e.Button : pressed), e.X, e.Y, e.Clicks, modifierDown());
         }
 
         private void glControl_MouseUp(object sender, System.Windows.Forms.MouseEventArgs e)
         {
-            appEntry.mainClickUp(buttonFor(e.Button), e.X, e.Y, e.Clicks, modifierDown());
+            buttonsHeld = Control.MouseButtons;
+            MouseButtons released = e.Button & ~buttonsHeld;
+            appEntry.mainClickUp(buttonFor(released == MouseButtons.None ? e.Button : released), e.X, e.Y, e.Clicks, modifierDown());
         }
 
         private void glControl_MouseMove(object sender, System.Windows.Forms.MouseEventArgs e)
