@@ -59,6 +59,14 @@ namespace game.tests
 			Assert.False(again.readBoolean("help-shown", false));
 			Assert.Equal(-1, again.readInt32("absent", -1));
 			File.Delete(fileName);
+
+			// a file that can't be written, here a folder of its name, keeps the values for this run
+			Directory.CreateDirectory(fileName);
+			myPrefs unwritable = new myPrefs(fileName);
+			unwritable.writeBoolean("help-shown", true);
+			unwritable.flush();
+			Assert.True(unwritable.readBoolean("help-shown", false));
+			Directory.Delete(fileName);
 		}
 	}
 }

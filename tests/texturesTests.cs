@@ -61,10 +61,20 @@ namespace game.tests
 				// a cube map cross of 2 x 2 faces: +Y (column 1, row 0) green, the rest blue
 				writeImage("cross.png", 8, 6, System.Drawing.Imaging.PixelFormat.Format24bppRgb, Color.Blue, 1, 0, Color.Lime);
 
+				// a palette image, which GDI+ opens in an indexed format, all of its one red entry
+				using (Bitmap image = new Bitmap(4, 4, System.Drawing.Imaging.PixelFormat.Format8bppIndexed))
+				{
+					System.Drawing.Imaging.ColorPalette palette = image.Palette;
+					palette.Entries[0] = Color.Red;
+					image.Palette = palette;
+					image.Save("source-data/texturesTests/palette.png", System.Drawing.Imaging.ImageFormat.Png);
+				}
+
 				int opaque = textures.getIndex("texturesTests", "opaque.png", false, false, false, false);
 				int alpha = textures.getIndex("texturesTests", "alpha.png", false, true, true, true);
 				int cube = textures.getIndex("texturesTests", "cross.png", true, true, false, false);
 				int missing = textures.getIndex("texturesTests", "missing.png", false, true, false, false);
+				int indexed = textures.getIndex("texturesTests", "palette.png", false, false, false, false);
 
 				// with multiThreadSafe set, process stops at prepared and leaves the GL work
 				bool done = false;
@@ -91,6 +101,13 @@ namespace game.tests
 				Assert.NotEqual(0, opaqueID);
 				Assert.Equal(repeatPixel(9, 255, 0, 0, 255), readTexture(TextureTarget.Texture2D, 3));
 				textures.getTexture(opaque).textureUnbind();
+
+				// the palette image goes up in colour
+				Assert.Equal(textures.textureState.readyToRender, textures.getState(indexed));
+				textures.getTexture(indexed).textureBind();
+				Assert.Equal(repeatPixel(16, 255, 0, 0, 255), readTexture(TextureTarget.Texture2D, 4));
+				textures.getTexture(indexed).textureUnbind();
+				textures.disposeTexture(indexed);
 
 				textures.getTexture(cube).textureBind();
 				Assert.NotEqual(0, GL.GetInteger(GetPName.TextureBindingCubeMap));

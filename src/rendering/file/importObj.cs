@@ -653,6 +653,8 @@ namespace rendering.file {
 		public void dispose() {
 		}
 
+		// The loader thread polls it while a material file loads, and the window thread each frame.
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
 		public bool getState() {
 			//files get disposed by finish() & flushed by setState().
 			if (!isBusyObj && !isBusyMtl) {

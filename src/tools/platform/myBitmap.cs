@@ -126,6 +126,17 @@ namespace tools.platform
 				return;
 			}
 
+			// GDI+ opens palette and greyscale images in an indexed format, one byte a pixel or
+			// less; they are redrawn in 32-bit colour so their pixels have three or more bytes
+			if ((platformBitmap.PixelFormat & PixelFormat.Indexed) != 0)
+			{
+				Bitmap colourBitmap = new Bitmap(platformBitmap.Width, platformBitmap.Height, PixelFormat.Format32bppArgb);
+				using (Graphics canvas = Graphics.FromImage(colourBitmap))
+					canvas.DrawImage(platformBitmap, new Rectangle(0, 0, colourBitmap.Width, colourBitmap.Height));
+				platformBitmap.Dispose();
+				platformBitmap = colourBitmap;
+			}
+
 			// get new info
 			specWidth = platformBitmap.Width;
 			specHeight = platformBitmap.Height;

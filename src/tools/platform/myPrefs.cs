@@ -18,7 +18,17 @@ namespace tools.platform
 			prefsFileName = fileName;
 			if (!File.Exists(prefsFileName))
 				return;
-			foreach (string line in File.ReadAllLines(prefsFileName))
+			string[] lines;
+			try
+			{
+				lines = File.ReadAllLines(prefsFileName);
+			}
+			catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
+			{
+				// An unreadable preferences file leaves the defaults for this run.
+				return;
+			}
+			foreach (string line in lines)
 			{
 				int split = line.IndexOf('=');
 				if (split > 0)
@@ -63,7 +73,7 @@ namespace tools.platform
 					lines.Add(pair.Key + "=" + pair.Value);
 				File.WriteAllLines(prefsFileName, lines);
 			}
-			catch (IOException)
+			catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
 			{
 				// An unwritable preferences file leaves the values for this run only.
 			}
