@@ -72,6 +72,19 @@ namespace game.tests
 		}
 
 		[Fact]
+		public void theAsteroidBumpStopsAndTakesAVolumeBeforeAnyBumpHasPlayed()
+		{
+			fixture.run(() =>
+			{
+				// no variant picked yet, as classInit leaves it
+				gameFixture.set(typeof(appAudio), "prevAsteroidBump1", -1);
+				appAudio.setVolume(appAudio.soundEffect.asteroidBump, 0.5f);
+				appAudio.stopSound(appAudio.soundEffect.asteroidBump);
+				Assert.False(sound(appAudio.soundEffect.asteroidBump).isPlaying());
+			});
+		}
+
+		[Fact]
 		public void loopingSoundsSetThePlayersLoopMode()
 		{
 			fixture.run(() =>

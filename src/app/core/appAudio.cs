@@ -63,10 +63,11 @@ namespace app.core {
             if (whichSound == soundEffect.asteroidBump) {
 
                 // A negative time (used by stop and setVolume), or a call within 0.2 s of the last
-                // pick, reuses the last variant so rapid hits sound consistent.
+                // pick, reuses the last variant so rapid hits sound consistent. Before any pick,
+                // stop and setVolume take the first variant.
                 if (theTime < 0 || ((theTime - prevAsteroidBumpTime < 0.2) && prevAsteroidBump1 >= 0)) {
                     // bypass random algo. use this bump sound instead.
-                    return prevAsteroidBump1;
+                    return prevAsteroidBump1 >= 0 ? prevAsteroidBump1 : (int)whichSound;
                 }
 
                 int dest;
