@@ -1,4 +1,5 @@
 using System.IO;
+using System.Threading;
 using System.Windows.Forms;
 using app.core;
 using app.ui;
@@ -65,8 +66,8 @@ namespace game.tests
 			get { return (options)get(fixture.game, "gameOptions"); }
 		}
 
-		/// <summary>Row's slider at a fraction of its width, or its Reset button, laid out as options.processOptions lays them.</summary>
-		void clickOptionsRow(int row, float fraction, bool reset)
+		/// <summary>Row's slider at a fraction of its width, or its Reset button, laid out as options.processOptions lays them; held, the press is not released.</summary>
+		void clickOptionsRow(int row, float fraction, bool reset, bool held = false)
 		{
 			float l = (float)get(fixture.game, "nearPlaneL"), r = (float)get(fixture.game, "nearPlaneR");
 			float b = (float)get(fixture.game, "nearPlaneB"), t = (float)get(fixture.game, "nearPlaneT");
@@ -78,7 +79,10 @@ namespace game.tests
 				point = uiPoint(fixture.game, rightX + charSize * 1.5f, downY + charSize * 0.6f);
 			else
 				point = uiPoint(fixture.game, leftX + (rightX - leftX) * fraction, downY + frameHeight * 0.25f);
-			fixture.click(point[0], point[1]);
+			if (held)
+				fixture.press(point[0], point[1]);
+			else
+				fixture.click(point[0], point[1]);
 		}
 
 		[Fact]
@@ -120,6 +124,25 @@ namespace game.tests
 			fixture.key(Keys.Escape);
 			Assert.False(gameOptions.optionsAreOn);
 			Assert.Equal(asteroids.gameStates.getReady, fixture.game.gameState);
+		}
+
+		[Fact]
+		public void aCameraSliderHeldWhileTheGameGoesToTheTitleLetsTheFramesGoOn()
+		{
+			startStage();
+			float before = gameOptions.optionsValues[0];
+			fixture.key(Keys.Tab);
+			clickOptionsRow(0, 0.5f, false, true);
+			fixture.key(Keys.Escape);
+			fixture.key(Keys.Escape);
+			// options open over the title, where the held camera row is dimmed
+			Thread tab = new Thread(() => fixture.key(Keys.Tab));
+			tab.Start();
+			Assert.True(tab.Join(10000), "the frame did not end");
+			fixture.release(0, 0);
+			fixture.key(Keys.Escape);
+			Assert.False(gameOptions.optionsAreOn);
+			fixture.run(() => gameOptions.setOptionsValue(0, before));
 		}
 
 		[Fact]
@@ -248,6 +271,22 @@ namespace game.tests
 			fixture.pressControl(helpInstance, 1);
 			Assert.False((bool)get(game, "helpIsActive"));
 			Assert.True((bool)get(game, "gameIsPaused"));
+		}
+
+		[Fact]
+		public void aControlDrawsTheOptionsIcon()
+		{
+			fixture.toTitle();
+			control info = ((control[])get(fixture.game, "controlList"))[1];
+			info.icon = control.iconType.options;
+			try
+			{
+				fixture.frames(1);
+			}
+			finally
+			{
+				info.icon = control.iconType.info;
+			}
 		}
 
 		[Fact]

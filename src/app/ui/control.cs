@@ -81,7 +81,7 @@ namespace app.ui {
 			materialPtr.materialDiffuse[0] = materialPtr.materialDiffuse[1] = materialPtr.materialDiffuse[2] = 1.0f;
 			materialPtr.suppressDepth = true;
 
-			// The twelve rects take 0.25 cells of the texture, going down each column before the
+			// The thirteen rects take 0.25 cells of the texture, going down each column before the
 			// next one; their order must match iconType.
 			int groupIndex = iconModel.addRect(-1, -1, 1, 1,  0.00f, 0.00f,     0.25f, 0.25f, -1, false, false);
 			iconModel.groupArray[groupIndex].materialIndex = materialIndex;
@@ -119,6 +119,9 @@ namespace app.ui {
 			iconModel.groupArray[groupIndex].materialIndex = materialIndex;
 			iconModel.groupArray[groupIndex].disabled = true;
 			groupIndex = iconModel.addRect(-1, -1, 1, 1,      0.50f, 0.75f,     0.75f, 1.0f, -1, false, false);
+			iconModel.groupArray[groupIndex].materialIndex = materialIndex;
+			iconModel.groupArray[groupIndex].disabled = true;
+			groupIndex = iconModel.addRect(-1, -1, 1, 1,      0.75f, 0.00f,     1.0f, 0.25f, -1, false, false);
 			iconModel.groupArray[groupIndex].materialIndex = materialIndex;
 			iconModel.groupArray[groupIndex].disabled = true;
 

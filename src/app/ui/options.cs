@@ -209,8 +209,8 @@ namespace app.ui {
       float normalDownX = rightX;
 
       for (i = 0; i < optionsNum; i++) {
-        // A fixed index collapses the loop to that one row; the tracked slider returns from
-        // inside, so the row step never runs.
+        // A fixed index collapses the loop to that one pass over that row; the tracked slider
+        // returns from inside, and a dimmed one ends the loop before the row step.
         if (optionsIndex >= 0)
           i = optionsIndex;
 
@@ -307,6 +307,8 @@ namespace app.ui {
             if (retVInt != -1)
               return retVInt;
           }
+          if (optionsIndex >= 0)
+            break;
         }
 
         upY -= frameHeight;
