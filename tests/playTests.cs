@@ -355,6 +355,11 @@ namespace game.tests
 			Assert.Equal(10, b.velocityX, 3);
 			a.removeOverlap(list, list.Length);
 			Assert.Equal(-1, a.findCollision(list, list.Length));
+
+			// centres that coincide are still pushed apart
+			item d = rock(50, 50, 5), e = rock(50, 50, 5);
+			d.removeOverlap(new[] { d, e }, 2);
+			Assert.True(Math.Abs(e.curLocX - d.curLocX) + Math.Abs(e.curLocY - d.curLocY) >= 10);
 		}
 
 		[Fact]

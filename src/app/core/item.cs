@@ -530,6 +530,10 @@ namespace app.core {
                     // Pushes apart by 2% more than the overlap, so the pair ends slightly apart.
                     // Radii summing to 4 at distance 3 move 1.02.
                     mv=(radius-dist)*1.02f;
+                    // Coincident centres give no direction, so the push goes along x.
+                    if (dist==0.0f) {
+                        deltaX=dist=1.0f;
+                    }
                     
                     // The other item is moved, not this one.
                     itemList[index].curLocX+=((deltaX*mv)/dist);
