@@ -531,7 +531,8 @@ namespace app.core
 
                 public static void mainClickUp(mouseButton whichButton, int clickX, int clickY, int numClicks, bool modifier)
                 {
-                        if (!mainStartupComplete)
+                        // A middle click is handled whole at its press, so its release is dropped.
+                        if (!mainStartupComplete || whichButton == mouseButton.middle)
                                 return;
 
                         bool isSecondPos = whichButton == mouseButton.right;

@@ -2477,8 +2477,8 @@ namespace app.core
 				material.materialShininess = 100.0f;
 				material.textureRepeat = false;
 			}
-			// index is reduced by the count so it points back towards the first symbol material.
-			index -= numMaterials;
+			// index is taken back from the last symbol material to the first.
+			index -= numMaterials - 1;
 			decimation = powerUpSymbolModel.addRect3D(0.3f, 0.3f, 1.0f, -1, true);
 			powerUpSymbolModel.groupArray[decimation].materialIndex = index;
 			powerUpSymbolModel.rotate(180.0, 1.0f, 0.0f, 0.0f);
@@ -4430,7 +4430,7 @@ namespace app.core
 
 			// If the sample is missing or still loading, only the chosen indexes are stored. They
 			// are applied after it has been prepared.
-			if (sampleModel == null || sampleModel.getState() == mdlModel.modelState.readyToPrepare)
+			if (sampleModel == null || sampleModel.getState() != mdlModel.modelState.readyToRender)
 			{
 				setFeedbackMessage("Sample material:\r\n" + sampleMaterialNames[which]);
 			    if (which < sampleNumIntensities)

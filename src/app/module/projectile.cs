@@ -225,7 +225,7 @@ public void renderProjectile(renderer renderEngine)
             theCamera.push();
             theCamera.setLoc(specs.wrapLocation(curLocX - trailX * scale, renderEngine.cameraLocX),
                                 specs.wrapLocation(curLocY - trailY * scale, renderEngine.cameraLocY),
-                                curLocZ - velocityZ * scale);
+                                curLocZ - trailZ * scale);
             theCamera.setScale(alpha, alpha, alpha);
 
                 theCamera.faceTheCamera();
