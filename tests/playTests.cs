@@ -167,6 +167,18 @@ namespace game.tests
 		}
 
 		[Fact]
+		public void aPressAreaNearTheCameraIsTheObjectsSizeOnScreen()
+		{
+			// a 100-pixel view 2 units wide at the near plane 1: a radius 0.5 at depth 2 spans 12.5 pixels
+			camera theCamera = new camera();
+			theCamera.setViewPort(0, 0, 100, 100);
+			theCamera.matrixFrustum(-1, 1, -1, 1, 1, 100);
+			theCamera.reset(true);
+			Assert.True(theCamera.boundsAreVisible(0, 0, -2, 0.5f, 0));
+			Assert.Equal(12.5f, theCamera.twoD_Radius, 3);
+		}
+
+		[Fact]
 		public void ufoFiresAndMoreUfosCome()
 		{
 			play();

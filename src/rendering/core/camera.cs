@@ -239,9 +239,9 @@ namespace rendering.core
 
 			// Get the actual z component for the projection so we can divide by that next.
 			fTempo[7] = -fTempo[2];
-			// The clip-space z is kept before the divide so projectSize can scale by depth from
-			// this last call.
-			projectedDepth = fTempo[6];
+			// The clip-space w (the eye depth) is kept before the divide so projectSize can scale
+			// by depth from this last call.
+			projectedDepth = fTempo[7];
 			// A point on the eye plane has w=0 and cannot be divided; locScreen is then left
 			// unchanged.
 			if (fTempo[7] == 0.0)
