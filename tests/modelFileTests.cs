@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Threading;
 using rendering.model;
@@ -108,6 +109,43 @@ namespace game.tests
 		}
 
 		[Fact]
+		public void daeValuesSpreadOverLinesLoadInOrder()
+		{
+			write("tri.dae", daeText.Replace(">0 0 0 1 0 0 0 1 0<", ">\n0 0 0\n1 0 0\n0 1 0\n<").Replace("<p>0 1 2</p>", "<p>0 1\n2</p>"));
+			mdlModel theModel = load(null, folder, "tri.dae");
+
+			Assert.Equal(new float[] { 0, 0, 0, 1, 0, 0, 0, 1, 0 }, theModel.meshArray[0].verticeArray);
+			Assert.Equal(new uint[] { 0, 1, 2 }, theModel.groupArray[0].indiceArray);
+		}
+
+		[Fact]
+		public void daeWithANormalSourceNotInTheFileLoadsItsTriangle()
+		{
+			write("tri.dae", daeText.Replace("offset=\"0\"/>", "offset=\"0\"/><input semantic=\"NORMAL\" source=\"#tri-nrm\" offset=\"0\"/>"));
+			mdlModel theModel = load(null, folder, "tri.dae");
+
+			Assert.Equal(new float[] { 0, 0, 0, 1, 0, 0, 0, 1, 0 }, theModel.meshArray[0].verticeArray);
+		}
+
+		[Fact]
+		public void daeCornersAtOnePlaceWithTwoTexCoordsStayApart()
+		{
+			// texture co-ordinates follow the vertex index, normals have their own; corners 0 and 3 share a place
+			write("seam.dae", "<COLLADA><mesh>\n" +
+				"<source id=\"pos\"><float_array count=\"12\">0 0 0 1 0 0 0 1 0 0 0 0</float_array></source>\n" +
+				"<source id=\"uv\"><float_array count=\"8\">0 0 1 0 0 1 1 1</float_array><accessor stride=\"2\"/></source>\n" +
+				"<source id=\"nrm\"><float_array count=\"3\">0 0 1</float_array></source>\n" +
+				"<vertices id=\"vtx\"><input semantic=\"POSITION\" source=\"#pos\"/></vertices>\n" +
+				"<triangles count=\"2\"><input semantic=\"VERTEX\" source=\"#vtx\" offset=\"0\"/>" +
+				"<input semantic=\"TEXCOORD\" source=\"#uv\" offset=\"0\"/><input semantic=\"NORMAL\" source=\"#nrm\" offset=\"1\"/>" +
+				"<p>0 0 1 0 2 0 3 0 1 0 2 0</p></triangles></mesh></COLLADA>\n");
+			mdlModel theModel = load(null, folder, "seam.dae");
+
+			Assert.Equal(new float[] { 0, 0, 1, 0, 0, 1, 1, 1 }, theModel.meshArray[0].texCoordArray);
+			Assert.Equal(new uint[] { 0, 1, 2, 3, 1, 2 }, theModel.groupArray[0].indiceArray);
+		}
+
+		[Fact]
 		public void savedObjLoadsAgainWithTheSameCounts()
 		{
 			// a second mesh after the two groups of the first
@@ -128,6 +166,31 @@ namespace game.tests
 			{
 				Assert.Equal(theModel.groupArray[i].indiceArray, savedModel.groupArray[i].indiceArray);
 			}
+		}
+
+		[Fact]
+		public void savedObjKeepsFractionsUnderACommaCulture()
+		{
+			mdlModel theModel = new mdlModel();
+			theModel.addRect3D(0.5f, 0.5f, 0.5f, -1, true);
+			mdlMesh theMesh = theModel.meshArray[0];
+			theMesh.normalArray[1] = 0.6f;
+			theMesh.normalArray[2] = 0.8f;
+			CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+			Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+			try
+			{
+				theModel.saveObjFile(folder, "saved.obj");
+			}
+			finally
+			{
+				Thread.CurrentThread.CurrentCulture = culture;
+			}
+
+			mdlMesh savedMesh = load(null, folder, "saved.obj").meshArray[0];
+			Assert.Equal(theMesh.verticeArray, savedMesh.verticeArray);
+			Assert.Equal(theMesh.texCoordArray, savedMesh.texCoordArray);
+			Assert.Equal(theMesh.normalArray, savedMesh.normalArray);
 		}
 
 		[Fact]

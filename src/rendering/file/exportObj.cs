@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using rendering.model;
 using tools.platform;
 
@@ -92,9 +93,9 @@ namespace rendering.file
 						}
 						buffer = buffer +
 							"v " +
-							theMesh.verticeArray[loop2 + 0].ToString("0.############") + " " +
-							theMesh.verticeArray[loop2 + 1].ToString("0.############") + " " +
-							theMesh.verticeArray[loop2 + 2].ToString("0.############") +
+							theMesh.verticeArray[loop2 + 0].ToString("0.############", CultureInfo.InvariantCulture) + " " +
+							theMesh.verticeArray[loop2 + 1].ToString("0.############", CultureInfo.InvariantCulture) + " " +
+							theMesh.verticeArray[loop2 + 2].ToString("0.############", CultureInfo.InvariantCulture) +
 							"\r\n";
 					}
 					theFile.writeString(buffer);
@@ -122,8 +123,8 @@ namespace rendering.file
 						}
 						buffer = buffer +
 							"vt " +
-							theMesh.texCoordArray[loop2 + 0].ToString("0.############") + " " +
-							theMesh.texCoordArray[loop2 + 1].ToString("0.############") +
+							theMesh.texCoordArray[loop2 + 0].ToString("0.############", CultureInfo.InvariantCulture) + " " +
+							theMesh.texCoordArray[loop2 + 1].ToString("0.############", CultureInfo.InvariantCulture) +
 							"\r\n";
 					}
 					theFile.writeString(buffer);
@@ -150,9 +151,9 @@ namespace rendering.file
 						}
 						buffer = buffer +
 							"vn " +
-							theMesh.normalArray[loop2 + 0].ToString("0.############") + " " +
-							theMesh.normalArray[loop2 + 1].ToString("0.############") + " " +
-							theMesh.normalArray[loop2 + 2].ToString("0.############") +
+							theMesh.normalArray[loop2 + 0].ToString("0.############", CultureInfo.InvariantCulture) + " " +
+							theMesh.normalArray[loop2 + 1].ToString("0.############", CultureInfo.InvariantCulture) + " " +
+							theMesh.normalArray[loop2 + 2].ToString("0.############", CultureInfo.InvariantCulture) +
 							"\r\n";
 					}
 					theFile.writeString(buffer);

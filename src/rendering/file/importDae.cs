@@ -72,8 +72,8 @@ namespace rendering.file
                 return false;
             }
 
-            // Every line ending becomes a single '\r' and tabs become spaces, so later Split(' ')
-            // calls only ever see single-space separators.
+            // Every line ending becomes a single '\r' and tabs become spaces, so the value lists
+            // later split on ' ' and '\r' only, as they may run over several lines.
             document = document.Replace("\r\n", "\r");
             document = document.Replace("\n\r", "\r");
             document = document.Replace("\n", "\r");
@@ -96,10 +96,6 @@ namespace rendering.file
 
             int meshIndex, inputIndex;
             mdlMesh theMesh;
-
-            meshIndex = theModel.addEmptyMesh();
-            theMesh = theModel.meshArray[meshIndex];
-            theMesh.cartesianTexCoords = true;
 
             String vSource = null;
             String uvSource = null;
@@ -146,6 +142,10 @@ namespace rendering.file
             if (triCount == 0) {
                 return false;
             }
+
+            meshIndex = theModel.addEmptyMesh();
+            theMesh = theModel.meshArray[meshIndex];
+            theMesh.cartesianTexCoords = true;
 
             searchIndex = triStart;
             for (; ; ) {
@@ -295,7 +295,7 @@ namespace rendering.file
                 searchName = "count=\"";
                 // The count read here is the float_array count, i.e. the number of floats (three
                 // per position), not the number of vertices.
-                searchIndex2 = document.IndexOf(searchName, searchIndex);
+                searchIndex2 = (searchIndex < 0) ? -1 : document.IndexOf(searchName, searchIndex);
                 if (searchIndex2 >= 0) {
                     searchIndex2 += searchName.Length;
                     stringEnd = document.IndexOf("\"", searchIndex2);
@@ -324,7 +324,7 @@ namespace rendering.file
 
                 if (subString != null) {
                     theMesh.verticeArray = new float[theMesh.numVertices];
-                    subSplit = subString.Split(' ');
+                    subSplit = subString.Split(new char[] { ' ', '\r' }, StringSplitOptions.RemoveEmptyEntries);
                     // Extra tokens beyond count are ignored. Unparsable tokens become 0, and any
                     // slots not reached also stay 0.
                     for (k = 0; (k < subSplit.Length) && (k < theMesh.numVertices); k++) {
@@ -349,7 +349,7 @@ namespace rendering.file
 
                 theMesh.numTexCoords = 0;
                 searchName = "count=\"";
-                searchIndex2 = document.IndexOf(searchName, searchIndex);
+                searchIndex2 = (searchIndex < 0) ? -1 : document.IndexOf(searchName, searchIndex);
                 if (searchIndex2 >= 0) {
                     searchIndex2 += searchName.Length;
                     stringEnd = document.IndexOf("\"", searchIndex2);
@@ -378,7 +378,7 @@ namespace rendering.file
 
                 if (subString != null) {
                     theMesh.texCoordArray = new float[theMesh.numTexCoords];
-                    subSplit = subString.Split(' ');
+                    subSplit = subString.Split(new char[] { ' ', '\r' }, StringSplitOptions.RemoveEmptyEntries);
                     for (k = 0; (k < subSplit.Length) && (k < theMesh.numTexCoords); k++) {
                         if (!float.TryParse(subSplit[k], NumberStyles.Float,
                                             CultureInfo.InvariantCulture,
@@ -436,7 +436,7 @@ namespace rendering.file
                 }
                 theMesh.numNormals = 0;
                 searchName = "count=\"";
-                searchIndex2 = document.IndexOf(searchName, searchIndex);
+                searchIndex2 = (searchIndex < 0) ? -1 : document.IndexOf(searchName, searchIndex);
                 if (searchIndex2 >= 0) {
                     searchIndex2 += searchName.Length;
                     stringEnd = document.IndexOf("\"", searchIndex2);
@@ -465,7 +465,7 @@ namespace rendering.file
 
                 if (subString != null) {
                     theMesh.normalArray = new float[theMesh.numNormals];
-                    subSplit = subString.Split(' ');
+                    subSplit = subString.Split(new char[] { ' ', '\r' }, StringSplitOptions.RemoveEmptyEntries);
                     for (k = 0; (k < subSplit.Length) && (k < theMesh.numNormals); k++) {
                         if (!float.TryParse(subSplit[k], NumberStyles.Float,
                                             CultureInfo.InvariantCulture,
@@ -494,7 +494,7 @@ namespace rendering.file
             indicesInt = null;
             indexCount = 0;
             if (subString != null) {
-                subSplit = subString.Split(' ');
+                subSplit = subString.Split(new char[] { ' ', '\r' }, StringSplitOptions.RemoveEmptyEntries);
                 indexCount = subSplit.Length;
                 indicesInt = new int[indexCount];
                 for (k = 0; k < indexCount; k++) {

@@ -189,6 +189,8 @@ namespace rendering.model
 			numTexCoords = 0;
 			numNormals = 0;
 			numColors = 0;
+			smoothArray = null;
+			numSmooths = 0;
 		}
 
 		/// <summary>
@@ -401,11 +403,17 @@ namespace rendering.model
 								// = 6 is vertex 2, which gives iC = 4.
 								iC = k / 3 * 2;
 
+								// Without a separate list, the texture co-ordinate and normal share
+								// the vertex's index, as where the unique vertex is recorded below.
 								if (g.indicesTexCoords != null)
 								{
 									idx = g.indicesTexCoords[j] * 2;
 								}
-								if (g.indicesTexCoords == null ||
+								else
+								{
+									idx = g.indicesVertices[j] * 2;
+								}
+								if (tmpTexCoords == null ||
 									(tmpTexCoords[iC] == texCoordArray[idx] &&
 									tmpTexCoords[iC + 1] == texCoordArray[idx + 1]))
 								{
@@ -413,7 +421,11 @@ namespace rendering.model
 									{
 										idx = g.indicesNormals[j] * 3;
 									}
-									if (g.indicesNormals == null ||
+									else
+									{
+										idx = g.indicesVertices[j] * 3;
+									}
+									if (tmpNormals == null ||
 										(tmpNormals[k] == normalArray[idx] &&
 										tmpNormals[k + 1] == normalArray[idx + 1] &&
 										tmpNormals[k + 2] == normalArray[idx + 2]))
@@ -1001,6 +1013,7 @@ namespace rendering.model
 					verticeArray[numVertices + i] = theVertices[i];
 				}
 				numVertices += verticeCount;
+				boundsAreUpToDate = false;
 			}
 			// When the mesh already has texture co-ordinates but none are given, the same number
 			// of vertices get zero co-ordinates. This keeps the streams aligned. For example, 9
