@@ -49,6 +49,27 @@ namespace game.tests
 		}
 
 		[Fact]
+		public void boundsFollowANewTextAfterTheyWereRead()
+		{
+			textModel.classInit();
+			textModel text = new textModel("A", true, false, false);
+			text.model.calculateBounds();
+			float oneWidth = text.model.maxX - text.model.minX;
+			text.setText("AAAA");
+			text.model.calculateBounds();
+			Assert.True(text.model.maxX - text.model.minX > 3 * oneWidth);
+		}
+
+		[Fact]
+		public void aSecondFlatRectangleInAGroupUsesItsOwnCorners()
+		{
+			mdlModel model = new mdlModel();
+			int group = model.addRect2D(1, 1, 1, -1);
+			model.addRect(-1, -1, 1, 1, 0, 0, 1, 1, group, false, false);
+			Assert.Equal(new uint[] { 2, 0, 3, 0, 2, 1, 6, 4, 7, 4, 6, 5 }, model.groupArray[group].indiceArray);
+		}
+
+		[Fact]
 		public void setTextOnAPreparedModelDrawsTheNewTextAndANullTextDrawsNothing()
 		{
 			fixture.run(() => {

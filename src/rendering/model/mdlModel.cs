@@ -415,6 +415,7 @@ namespace rendering.model
 
             // Add to mesh -- vertices and tex coords as floats
             mdlMesh theMesh = meshArray[groupArray[groupIndex].meshIndex];
+            boundsAreUpToDate = false;
 
             // Update
             theMesh.is2D = meshIs2D;
@@ -563,10 +564,10 @@ namespace rendering.model
                     theTexCoords, numTexCoords,
                     theNormals, numNormals,
                     theIndices, numIndices,
-                    null, 0, addToGroup);
+                    null, 0, addToGroup, !make3D);
 
-            // is2D is set again after addMesh, because the 5-argument addMesh overload always
-            // passes false.
+            // addMesh is given is2D before it reckons the index offset, so a rectangle added to a
+            // mesh of 2D points counts 2 floats per point; the line below sets the same value.
             meshArray[groupArray[groupIndex].meshIndex].is2D = !make3D;
 
             return groupIndex;
