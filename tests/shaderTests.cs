@@ -47,6 +47,22 @@ namespace game.tests
 		}
 
 		[Fact]
+		public void aShaderThatFailsToCompileIsNotGoodAndShowsItsError()
+		{
+			fixture.run(() => {
+			StringWriter log = new StringWriter();
+			TextWriter console = Console.Out;
+			Console.SetOut(log);
+			myShader broken = new myShader("#version 130\nvoid main() { gl_Position = missingValue; }\n",
+				"#version 130\nvoid main() { gl_FragColor = vec4(1.0); }\n");
+			Console.SetOut(console);
+
+			Assert.False(broken.isGood());
+			Assert.Contains("missingValue", log.ToString());
+			});
+		}
+
+		[Fact]
 		public void reflectRefractAndIconMaterialsDrawWithTheirPrograms()
 		{
 			fixture.run(() => {

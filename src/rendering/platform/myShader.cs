@@ -193,11 +193,12 @@ namespace rendering.platform
 				GL.ShaderSource(vertexID, vertexSource);
 				GL.CompileShader(vertexID);
 				GL.GetShader(vertexID, ShaderParameter.CompileStatus, out result);
-				// When compilation fails, the ID is set to -1 so the shader is not attached. The
-				// GL shader object itself is not deleted.
+				// When compilation fails, the log is shown, the GL shader object is deleted and the
+				// ID is set to -1 so the shader is not attached.
 				if (result != 1)
 				{
-					GL.GetShaderInfoLog(vertexID);
+					Console.WriteLine(GL.GetShaderInfoLog(vertexID));
+					GL.DeleteShader(vertexID);
 					vertexID = -1;
 				}
 			}
@@ -213,7 +214,8 @@ namespace rendering.platform
 				GL.GetShader(fragmentID, ShaderParameter.CompileStatus, out result);
 				if (result != 1)
 				{
-					GL.GetShaderInfoLog(fragmentID);
+					Console.WriteLine(GL.GetShaderInfoLog(fragmentID));
+					GL.DeleteShader(fragmentID);
 					fragmentID = -1;
 				}
 			}
@@ -237,9 +239,15 @@ namespace rendering.platform
 			// the attributes the renderer binds.
 			if (result != 1 || vertexID == -1 || fragmentID == -1)
 			{
-				GL.GetProgramInfoLog(programID);
+				Console.WriteLine(GL.GetProgramInfoLog(programID));
 
-				// A program ID of -1 makes activate do nothing and makes isGood return false.
+				// The program and its shaders are deleted. A program ID of -1 makes activate do
+				// nothing and makes isGood return false.
+				GL.DeleteProgram(programID);
+				if (vertexID != -1)
+					GL.DeleteShader(vertexID);
+				if (fragmentID != -1)
+					GL.DeleteShader(fragmentID);
 				programID = -1;
 			}
 		}
