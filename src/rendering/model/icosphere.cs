@@ -216,6 +216,7 @@ namespace rendering.model
 			// One u,v pair per vertex. The arrays are grown below when seam triangles need
 			// duplicate vertices.
 			sphereTexCoords = new float[sphereNumVertices / 3 * 2];
+			sphereNumTexCoords = 0;
 			for (int i = 0; i < sphereNumVertices; i += 3)
             {
 				double x = sphereVertices[i];

@@ -211,8 +211,8 @@ namespace rendering.model
         }
         /// <summary>
         /// Copies every field by value into this material's existing arrays, so both materials
-        /// share texture indices but not colour arrays. It does not copy checkTextureForAlpha. A
-        /// null source leaves this material unchanged.
+        /// share texture indices but not colour arrays. A null source leaves this material
+        /// unchanged.
         /// </summary>
         public void copyMaterial( mdlMaterial source )
         {
@@ -252,6 +252,7 @@ namespace rendering.model
             textureRepeat       = source.textureRepeat;
             textureMipmap       = source.textureMipmap;
             textureIsCubeMap    = source.textureIsCubeMap;
+            checkTextureForAlpha = source.checkTextureForAlpha;
         }
         #endregion
     }
