@@ -57,6 +57,22 @@ namespace game.tests
 		}
 
 		[Fact]
+		public void aNewFilePlaysWithItsOwnLength()
+		{
+			mySound theSound = new mySound("sounds", "click.wav", 1, 0);
+			theSound.play(1.0f);
+			// the stand-in decodes nothing, so each file's length is set as the player would read it
+			firstPlayer(theSound).currentMedia.duration = 2.5;
+			Assert.Equal(150, theSound.timeTotal());
+			theSound.setNewFile("sounds", "laser.wav");
+			theSound.play(1.0f);
+			Assert.EndsWith("laser.wav", firstPlayer(theSound).URL);
+			firstPlayer(theSound).currentMedia.duration = 1.0;
+			Assert.Equal(60, theSound.timeTotal());
+			theSound.dispose();
+		}
+
+		[Fact]
 		public void aMissingFileLeavesTheSoundNotPlaying()
 		{
 			// the player's error arrives through the window's message loop, before the next call

@@ -115,7 +115,7 @@ namespace tools.platform
                 playStartTime = currentTime;
                 pauseTime = 0;
                 // ==========
-                if (succeeded) {
+                if (succeeded && !fileChanged) {
                     theState = playerState.STATE_PLAYING;
                     // ==========
                     // i hate this, but i haven't found a different way to make it work...
@@ -127,8 +127,8 @@ namespace tools.platform
                     // ==========
                 }
                 else {
-                    // On first use this loads with autoStart, which starts playback without a play
-                    // call.
+                    // On first use, or after setNewFile, this loads with autoStart, which starts
+                    // playback without a play call.
                     if (load(true)) {
                         theState = playerState.STATE_PLAYING;
                     }
@@ -224,7 +224,7 @@ namespace tools.platform
         }
         /// <summary>
         /// A same-named file is ignored. Otherwise every player is marked for reload on its next
-        /// load or play.
+        /// load or play, and the length is read again from the new file.
         /// </summary>
         public void setNewFile(string pathName, string fileName) {
             // ==========
@@ -240,6 +240,7 @@ namespace tools.platform
                 return;
             }
             fullPathName = testName;
+            playDuration = 0;
             for (int i = 0; i < numPlayers; i++) {
                 playerList[i].fileChanged = true;
             }
