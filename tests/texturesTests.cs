@@ -70,11 +70,20 @@ namespace game.tests
 					image.Save("source-data/texturesTests/palette.png", System.Drawing.Imaging.ImageFormat.Png);
 				}
 
+				// a 32-bit BMP with no alpha, which GDI+ opens as Format32bppRgb
+				using (Bitmap image = new Bitmap(4, 4, System.Drawing.Imaging.PixelFormat.Format32bppRgb))
+				{
+					using (Graphics canvas = Graphics.FromImage(image))
+						canvas.Clear(Color.Red);
+					image.Save("source-data/texturesTests/rgb.bmp", System.Drawing.Imaging.ImageFormat.Bmp);
+				}
+
 				int opaque = textures.getIndex("texturesTests", "opaque.png", false, false, false, false);
 				int alpha = textures.getIndex("texturesTests", "alpha.png", false, true, true, true);
 				int cube = textures.getIndex("texturesTests", "cross.png", true, true, false, false);
 				int missing = textures.getIndex("texturesTests", "missing.png", false, true, false, false);
 				int indexed = textures.getIndex("texturesTests", "palette.png", false, false, false, false);
+				int rgb = textures.getIndex("texturesTests", "rgb.bmp", false, false, false, false);
 
 				// with multiThreadSafe set, process stops at prepared and leaves the GL work
 				bool done = false;
@@ -108,6 +117,12 @@ namespace game.tests
 				Assert.Equal(repeatPixel(16, 255, 0, 0, 255), readTexture(TextureTarget.Texture2D, 4));
 				textures.getTexture(indexed).textureUnbind();
 				textures.disposeTexture(indexed);
+
+				// the 32-bit BMP goes up as red, four bytes a pixel
+				textures.getTexture(rgb).textureBind();
+				Assert.Equal(repeatPixel(16, 255, 0, 0, 255), readTexture(TextureTarget.Texture2D, 4));
+				textures.getTexture(rgb).textureUnbind();
+				textures.disposeTexture(rgb);
 
 				textures.getTexture(cube).textureBind();
 				Assert.NotEqual(0, GL.GetInteger(GetPName.TextureBindingCubeMap));

@@ -185,7 +185,8 @@ namespace tools.platform
 
 			// store bitmap specs
 			if ((bitmapDefinition.PixelFormat == PixelFormat.Format32bppArgb) ||
-				(bitmapDefinition.PixelFormat == PixelFormat.Format32bppPArgb))
+				(bitmapDefinition.PixelFormat == PixelFormat.Format32bppPArgb) ||
+				(bitmapDefinition.PixelFormat == PixelFormat.Format32bppRgb))
 			{
 				pixelNumChannels = 4;
 				pixelAlphaChannel = 3;
@@ -211,8 +212,8 @@ namespace tools.platform
 			// bytes, and a stride of 32 leaves 2 padding bytes per row.
 			pixelPadding = bitmapDefinition.Stride - (bitmapDefinition.Width * pixelNumChannels);
 
-			// swap red and blue if we need to
-			if (taskByteOrder)
+			// swap red and blue if we need to (only pixels of three or four bytes have them)
+			if (taskByteOrder && (pixelNumChannels >= 3))
 			{
 				byte hold;
 				int pixelChannel = 0;
@@ -363,6 +364,7 @@ namespace tools.platform
 				Canvas = Graphics.FromImage(tempBitmap);
 				// DrawImage with a destination rectangle scales the source to fit that rectangle.
 				Canvas.DrawImage(platformBitmap, new Rectangle(0, 0, useWidth, useHeight));
+				Canvas.Dispose();
 
 				platformBitmap.Dispose();
 				platformBitmap = tempBitmap;
@@ -387,11 +389,13 @@ namespace tools.platform
 						// SourceCopy writes the white fill straight into the new bitmap.
 						// Compositing returns to SourceOver before the image is drawn.
 						Canvas.CompositingMode = CompositingMode.SourceCopy;
-						Canvas.FillRectangle(new SolidBrush(Color.FromArgb(255, 255, 255, 255)), 0, 0, useWidth, useHeight);
+						using (SolidBrush white = new SolidBrush(Color.FromArgb(255, 255, 255, 255)))
+							Canvas.FillRectangle(white, 0, 0, useWidth, useHeight);
 						Canvas.CompositingMode = CompositingMode.SourceOver;
 					}
 
 					Canvas.DrawImage(platformBitmap, new Rectangle(0, 0, useWidth, useHeight));
+					Canvas.Dispose();
 
 					platformBitmap.Dispose();
 					platformBitmap = tempBitmap;
