@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Threading;
 using rendering.model;
+using tools.platform;
 using Xunit;
 
 namespace game.tests
@@ -128,6 +129,31 @@ namespace game.tests
 			{
 				Assert.Equal(theModel.groupArray[i].indiceArray, savedModel.groupArray[i].indiceArray);
 			}
+		}
+
+		[Fact]
+		public void bytesAreWrittenAndReadAsBytes()
+		{
+			// a UTF-16 (LE) byte-order mark, written where myFile writes and read back from there
+			myFile theFile = new myFile(folder, "bom.txt");
+			theFile.writeByte(0xff);
+			theFile.writeByte(0xfe);
+			theFile.close();
+			Assert.Equal(new byte[] { 0xff, 0xfe }, File.ReadAllBytes(Path.Combine(writeRoot, folder, "bom.txt")));
+			theFile = new myFile(folder, "bom.txt");
+			Assert.Equal(myFile.encodeTypeUTF16LE, theFile.readBOM(null));
+			theFile.close();
+		}
+
+		[Fact]
+		public void dataWrittenReplacesTheFileOnClose()
+		{
+			write("data.bin", "12345678");
+			myFile theFile = new myFile(folder, "data.bin");
+			Assert.True(theFile.createDataWriter(true));
+			theFile.writeDataInt32(0x01020304);
+			theFile.close();
+			Assert.Equal(new byte[] { 1, 2, 3, 4 }, File.ReadAllBytes(Path.Combine(readRoot, folder, "data.bin")));
 		}
 
 		[Fact]

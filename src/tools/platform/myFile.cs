@@ -89,7 +89,8 @@ namespace tools.platform
 					try
 					{
 						// The stream supplied to the constructor is used instead of the file name.
-						readStream = new StreamReader(srcStream);
+						// Each byte reads as one character of the same value, with no mark skipped.
+						readStream = new StreamReader(srcStream, Encoding.GetEncoding(charsetIso), false);
 					}
 					catch
 					{
@@ -100,13 +101,13 @@ namespace tools.platform
 				{
 					try
 					{
-						readStream = new StreamReader(fileName);
+						readStream = new StreamReader(fileName, Encoding.GetEncoding(charsetIso), false);
 					}
 					catch
 					{
 						try
 						{
-							readStream = new StreamReader("../../../../" + fileName);
+							readStream = new StreamReader("../../../../" + fileName, Encoding.GetEncoding(charsetIso), false);
 						}
 						catch
 						{
@@ -205,20 +206,31 @@ namespace tools.platform
 				writeStream.Dispose();
 				writeStream = null;
 			}
+			if (dataReader != null)
+			{
+				dataReader.Close();
+				dataReader = null;
+			}
+			if (dataWriter != null)
+			{
+				dataWriter.Close();
+				dataWriter = null;
+			}
 		}
 		public int readByte()
 		{
 			open(false);
 			if (readStream == null) return -1;
-			// StreamReader.Read returns a decoded character, not a raw byte, and -1 at end of
-			// stream.
+			// The reader maps each byte to the character of the same value, so this is the raw
+			// byte, or -1 at end of stream.
 			return readStream.Read();
 		}
 		public void writeByte(int value)
 		{
 			open(true);
 			if (writeStream == null) return;
-			writeStream.Write((byte)value);
+			writeStream.Flush();
+			writeStream.BaseStream.WriteByte((byte)value);
 		}
 		public void writeString(string value)
 		{
@@ -407,15 +419,14 @@ UTF-7			=	2b2f763876
 			{
 				try
 				{
-					// OpenWrite does not truncate, so writing a shorter file leaves the old bytes
-					// after the new ones.
-					fileStream = File.OpenWrite(fileName);
+					// Create truncates, so no old bytes are left after the new ones.
+					fileStream = File.Create(fileName);
 				}
 				catch
 				{
 					try
 					{
-						fileStream = File.OpenWrite("../../../../" + fileName);
+						fileStream = File.Create("../../../../" + fileName);
 					}
 					catch
 					{
