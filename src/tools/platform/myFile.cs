@@ -472,7 +472,7 @@ UTF-7			=	2b2f763876
 			int localValue = value;
 			if (bigEndian)
 				localValue = ((localValue >> 24) & 0xff) | ((localValue >> 8) & 0xff00) | ((localValue & 0xff00) << 8) | ((localValue & 0xff) << 24);
-			dataWriter.Write((Int32)localValue);
+			dataWriter.Write(localValue);
 		}
 	}
 }
