@@ -139,7 +139,7 @@ namespace rendering.core {
     static myShader   shader_refract_diffuse = null;
     static myShader   shader_refract_diffuse_normals = null;
 
-    static float[]    lightShaderProduct = new float[8*3];
+    static float[]    lightShaderProduct = new float[lighting.shaderMaxLights*3];
     static float[]    lightShaderAmbient = new float[3];
 
     // ------------------------------ Private Object Variables -------------------------------------- 
@@ -844,11 +844,11 @@ namespace rendering.core {
         // Light arrays hold 8 lights. Position, direction, attenuation and colors are 3 floats per
         // light.
         useShader.setVariableInt(      "uni_NumLights",             activeLights.lightShaderNum);
-        useShader.setVariableVec3Array("uni_LightPosition", 8,      activeLights.lightShaderPosition);
-        useShader.setVariableFloatArray("uni_SpotlightCosCutoff", 8,activeLights.lightShaderSpotCosCutoff);
-        useShader.setVariableFloatArray("uni_SpotlightExponent", 8, activeLights.lightShaderSpotExponent);
-        useShader.setVariableVec3Array("uni_SpotlightDirection", 8, activeLights.lightShaderSpotDir);
-        useShader.setVariableVec3Array("uni_LightAttenuation", 8,   activeLights.lightShaderAttenuation);
+        useShader.setVariableVec3Array("uni_LightPosition", lighting.shaderMaxLights,      activeLights.lightShaderPosition);
+        useShader.setVariableFloatArray("uni_SpotlightCosCutoff", lighting.shaderMaxLights,activeLights.lightShaderSpotCosCutoff);
+        useShader.setVariableFloatArray("uni_SpotlightExponent", lighting.shaderMaxLights, activeLights.lightShaderSpotExponent);
+        useShader.setVariableVec3Array("uni_SpotlightDirection", lighting.shaderMaxLights, activeLights.lightShaderSpotDir);
+        useShader.setVariableVec3Array("uni_LightAttenuation", lighting.shaderMaxLights,   activeLights.lightShaderAttenuation);
         
         // The plasma lighting shaders take no ambient term.
         if (useShader != shader_plasma_noMaps && useShader != shader_reflect_plasma) {
@@ -869,7 +869,7 @@ namespace rendering.core {
         int i, j;
         // i counts lights and j = 3*i indexes their RGB, so 8 lights fill all 24 floats of
         // lightShaderProduct. The same buffer is reused for the specular pass below.
-        for (i=0, j=0; i<8; i++, j+=3) {
+        for (i=0, j=0; i<lighting.shaderMaxLights; i++, j+=3) {
           if (theMaterial != null) {
             lightShaderProduct[j]   = activeLights.lightShaderDiffuse[j] * theMaterial.materialDiffuse[0]  * theMaterial.materialAlpha;
             lightShaderProduct[j+1] = activeLights.lightShaderDiffuse[j+1] * theMaterial.materialDiffuse[1]  * theMaterial.materialAlpha;
@@ -880,10 +880,10 @@ namespace rendering.core {
             lightShaderProduct[j+2] = activeLights.lightShaderDiffuse[j+2];
           }
         }
-        useShader.setVariableVec3Array("uni_LightDiffuse", 8, lightShaderProduct);
+        useShader.setVariableVec3Array("uni_LightDiffuse", lighting.shaderMaxLights, lightShaderProduct);
 
         if (useShininess) {
-          for (i=0, j=0; i<8; i++, j+=3) {
+          for (i=0, j=0; i<lighting.shaderMaxLights; i++, j+=3) {
             if (theMaterial != null) {
               lightShaderProduct[j]   = activeLights.lightShaderSpecular[j] * theMaterial.materialSpecular[0]  * theMaterial.materialAlpha;
               lightShaderProduct[j+1] = activeLights.lightShaderSpecular[j+1] * theMaterial.materialSpecular[1]  * theMaterial.materialAlpha;
@@ -894,7 +894,7 @@ namespace rendering.core {
               lightShaderProduct[j+2] = activeLights.lightShaderSpecular[j+2];
             }
           }
-          useShader.setVariableVec3Array("uni_LightSpecular", 8, lightShaderProduct);
+          useShader.setVariableVec3Array("uni_LightSpecular", lighting.shaderMaxLights, lightShaderProduct);
           // Shininess is scaled by 0.3 before sending, so a material shininess of 100 reaches the
           // shader as 30.
           useShader.setVariableFloat("uni_MatShininess", theMaterial.materialShininess*0.3f);

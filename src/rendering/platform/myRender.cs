@@ -106,11 +106,11 @@ namespace rendering.platform
 			}
 			useShader.activate();
 
-			bindTexture(0, shaderSetup.textureDiffuse);
-			bindTexture(1, shaderSetup.textureNormals);
-			bindTexture(2, shaderSetup.textureSpecular);
-			bindTexture(3, shaderSetup.textureShininess);
-			bindTexture(4, shaderSetup.textureReflect);
+			bindTexture(shaderSetup.textureSamplerDiffuse, shaderSetup.textureDiffuse);
+			bindTexture(shaderSetup.textureSamplerNormals, shaderSetup.textureNormals);
+			bindTexture(shaderSetup.textureSamplerSpecular, shaderSetup.textureSpecular);
+			bindTexture(shaderSetup.textureSamplerShininess, shaderSetup.textureShininess);
+			bindTexture(shaderSetup.textureSamplerReflect, shaderSetup.textureReflect);
 
 			int attrLocation;
 			// Position size depends on is2D: 2 floats per vertex for 2D meshes, 3 otherwise.
