@@ -61,8 +61,7 @@ namespace rendering.core
             float[] loc; float[] v; float deltaX; float deltaY; float deltaZ;
 
             // w is 1 so that the translation column of inMatrix applies to the point.
-            float[] ffsl = new float[] { locX, locY, locZ, 1 };
-            loc = ffsl;
+            loc = new float[] { locX, locY, locZ, 1 };
             v = new float[4];
             // v[3] is never divided out, so this distance is only meaningful for affine matrices.
             multiplyVector(v, inMatrix, loc);
@@ -392,14 +391,14 @@ namespace rendering.core
             // The product is rebuilt and inverted on every call. When many points share one
             // camera, unProjectFast with a stored inverse skips this work.
             float[] inv = new float[16];
-            float[] outVec = new float[16];
+            float[] product = new float[16];
             float[] in1 = new float[4]; float[] out1 = new float[4];
             // The order matters: projection * modelview applies modelview first, matching project.
             // Swapping the arguments gives a different matrix.
-            multiplyMatrix(outVec, projection, modelview);
+            multiplyMatrix(product, projection, modelview);
             // When projection * modelview is singular, this returns false before objectCoordinate
             // is written.
-            if (!invertMatrix(inv, outVec)) return false;
+            if (!invertMatrix(inv, product)) return false;
 
             /* Map x and y from window coordinates */
             in1[0] = (winx - viewport[0]) / viewport[2] * 2 - 1;

@@ -92,13 +92,13 @@ namespace rendering.core
                         // states are owned by this table.
                         if (textureStatus[textureIndex] == textureState.loading || textureStatus[textureIndex] == textureState.preparing)
                         {
-                                myTexture.textureState index = textureArray[textureIndex].getState();
+                                myTexture.textureState state = textureArray[textureIndex].getState();
 
-                                if (index == myTexture.textureState.readyToPrepare)
+                                if (state == myTexture.textureState.readyToPrepare)
                                         textureStatus[textureIndex] = textureState.readyToPrepare;
-                                else if (index == myTexture.textureState.prepared)
+                                else if (state == myTexture.textureState.prepared)
                                         textureStatus[textureIndex] = textureState.prepared;
-                                else if (index == myTexture.textureState.failed)
+                                else if (state == myTexture.textureState.failed)
                                         textureStatus[textureIndex] = textureState.failed;
                         }
 

@@ -258,9 +258,9 @@ namespace rendering.file
 							// less the vertex count.
 							buffer = buffer +
 								"f " +
-								((uint)indiceArray[loop2 + 0] - numVerticesInMesh) + " " +
-								((uint)indiceArray[loop2 + 1] - numVerticesInMesh) + " " +
-								((uint)indiceArray[loop2 + 2] - numVerticesInMesh) +
+								(indiceArray[loop2 + 0] - numVerticesInMesh) + " " +
+								(indiceArray[loop2 + 1] - numVerticesInMesh) + " " +
+								(indiceArray[loop2 + 2] - numVerticesInMesh) +
 								"\r\n";
 						}
 						theFile.writeString(buffer);

@@ -94,7 +94,7 @@ namespace rendering.file
             // searched for below must be lowercase too.
             document = document.ToLower();
 
-            int meshIndex, inputIndex;
+            int meshIndex, groupIndex;
             mdlMesh theMesh;
 
             String vSource = null;
@@ -548,8 +548,8 @@ namespace rendering.file
                 tempInt += stride;
             }
 
-            inputIndex = theModel.addEmptyGroup();
-            theGroup = theModel.groupArray[inputIndex];
+            groupIndex = theModel.addEmptyGroup();
+            theGroup = theModel.groupArray[groupIndex];
             theGroup.groupName = "dae-model";
             theGroup.materialIndex = -1;
             theGroup.meshIndex = meshIndex;

@@ -1454,10 +1454,10 @@ namespace rendering.model
 									// This is the cosine of the angle between the two unit
 									// normals. For example, a threshold of 0.5 merges normals less
 									// than 60 degrees apart.
-									float threshold = (naCopy[k] / myHypotenuse * (naCopy[a] / oHypotenuse))
+									float cosine = (naCopy[k] / myHypotenuse * (naCopy[a] / oHypotenuse))
 										+ (naCopy[k + 1] / myHypotenuse * (naCopy[a + 1] / oHypotenuse))
 										+ (naCopy[k + 2] / myHypotenuse * (naCopy[a + 2] / oHypotenuse));
-									if (threshold > smoothingThreshold)
+									if (cosine > smoothingThreshold)
 									{
 										normalArray[k] = normalArray[k] + naCopy[a];
 										normalArray[k + 1] = normalArray[k + 1] + naCopy[a + 1];

@@ -247,16 +247,16 @@ namespace rendering.model
         {
             // The add methods grow their array by exactly one and copy the old references across,
             // so each add costs O(n). The returned index is the new last slot.
-            mdlMaterial[] oldMaterialArray = new mdlMaterial[numMaterials + 1];
+            mdlMaterial[] newMaterialArray = new mdlMaterial[numMaterials + 1];
 
             for (int i = 0; i < numMaterials; i++)
             {
-                oldMaterialArray[i] = materialArray[i];
+                newMaterialArray[i] = materialArray[i];
                 materialArray[i] = null;
             }
 
-            materialArray = oldMaterialArray;
-            oldMaterialArray = null;
+            materialArray = newMaterialArray;
+            newMaterialArray = null;
             materialArray[numMaterials] = new mdlMaterial();
             numMaterials++;
             return numMaterials - 1;
@@ -266,16 +266,16 @@ namespace rendering.model
         //add a mesh and return the new array index
         public int addEmptyMesh()
         {
-            mdlMesh[] oldMeshArray = new mdlMesh[numMeshes + 1];
+            mdlMesh[] newMeshArray = new mdlMesh[numMeshes + 1];
 
             for (int i = 0; i < numMeshes; i++)
             {
-                oldMeshArray[i] = meshArray[i];
+                newMeshArray[i] = meshArray[i];
                 meshArray[i] = null;
             }
 
-            meshArray = oldMeshArray;
-            oldMeshArray = null;
+            meshArray = newMeshArray;
+            newMeshArray = null;
             meshArray[numMeshes] = new mdlMesh();
             numMeshes++;
             return numMeshes - 1;
@@ -284,16 +284,16 @@ namespace rendering.model
         //add a group and return the new array index
         public int addEmptyGroup()
         {
-            mdlGroup[] oldGroupArray = new mdlGroup[numGroups + 1];
+            mdlGroup[] newGroupArray = new mdlGroup[numGroups + 1];
 
             for (int i = 0; i < numGroups; i++)
             {
-                oldGroupArray[i] = groupArray[i];
+                newGroupArray[i] = groupArray[i];
                 groupArray[i] = null;
             }
 
-            groupArray = oldGroupArray;
-            oldGroupArray = null;
+            groupArray = newGroupArray;
+            newGroupArray = null;
             groupArray[numGroups] = new mdlGroup();
             numGroups++;
             return numGroups - 1;
@@ -441,45 +441,45 @@ namespace rendering.model
                     // Once any smoothing data exists, the smoothing array is kept the same length
                     // as the index array. Older indices with no smoothing array get 0, and new
                     // ones get either the per-index array or the single smoothingIndex.
-                    int[] oldSmoothGroup = new int[theGroup.numIndices + indiceCount];
+                    int[] newSmoothGroup = new int[theGroup.numIndices + indiceCount];
 
                     // original
                     if (theGroup.smoothGroupArray != null)
                     {
-                        for (int i = 0; i < theGroup.numIndices; i++) oldSmoothGroup[i] = (int)theGroup.smoothGroupArray[i];
+                        for (int i = 0; i < theGroup.numIndices; i++) newSmoothGroup[i] = theGroup.smoothGroupArray[i];
                     }
                     else
                     {
-                        for (int i = 0; i < theGroup.numIndices; i++) oldSmoothGroup[i] = 0;
+                        for (int i = 0; i < theGroup.numIndices; i++) newSmoothGroup[i] = 0;
                     }
 
                     // new
                     if (smoothingGroup != null)
                     {
-                        for (int i = 0; i < indiceCount; i++) oldSmoothGroup[theGroup.numIndices + i] = smoothingGroup[i];
+                        for (int i = 0; i < indiceCount; i++) newSmoothGroup[theGroup.numIndices + i] = smoothingGroup[i];
                     }
                     else
                     {
-                        for (int i = 0; i < indiceCount; i++) oldSmoothGroup[theGroup.numIndices + i] = smoothingIndex;
+                        for (int i = 0; i < indiceCount; i++) newSmoothGroup[theGroup.numIndices + i] = smoothingIndex;
                     }
 
-                    theGroup.smoothGroupArray = oldSmoothGroup;
-                    oldSmoothGroup = null;
+                    theGroup.smoothGroupArray = newSmoothGroup;
+                    newSmoothGroup = null;
                 }
 
                 // again with the indices
-                uint[] oldIndices = new uint[theGroup.numIndices + indiceCount];
-                for (int i = 0; i < theGroup.numIndices; i++) oldIndices[i] = (uint)theGroup.indiceArray[i];
+                uint[] newIndices = new uint[theGroup.numIndices + indiceCount];
+                for (int i = 0; i < theGroup.numIndices; i++) newIndices[i] = theGroup.indiceArray[i];
                 for (int i = 0; i < indiceCount; i++)
                 {
                     // Each incoming index is rebased by indexOffset so it points at the vertices
                     // just appended rather than the mesh's first ones. numIndices grows here
                     // inside the loop, so the group count is only correct once the loop ends.
-                    oldIndices[theGroup.numIndices++] = theIndices[i] + (uint)indexOffset;
+                    newIndices[theGroup.numIndices++] = theIndices[i] + (uint)indexOffset;
 
                 }
-                theGroup.indiceArray = oldIndices;
-                oldIndices = null;
+                theGroup.indiceArray = newIndices;
+                newIndices = null;
             }
 
             return groupIndex;
@@ -882,7 +882,7 @@ namespace rendering.model
                     // The tube circle is first built in the XZ plane around the origin, then
                     // pushed out by torusRadius and rotated about Z. The normal is rotated the
                     // same way but not moved.
-                    float src = ((float)torusRadius + theVertices[numVertices]);
+                    float src = (torusRadius + theVertices[numVertices]);
                     theVertices[numVertices] = torusCos * src;
                     theVertices[numVertices + 1] = torusSin * src;
 
