@@ -583,7 +583,7 @@ namespace app.core
 	    private void setControlBounds()
         {
             camera camera;
-            float actualUnit, muchSmaller, slightlySmaller, littleSmaller, littleWider, bigger;
+            float actualUnit, bigRadius, bigMargin, smallMargin, edgeMargin, smallRadius;
             float leftX, bottomY;
 
             renderEngine.activeCamera = camUI2D;
@@ -594,50 +594,50 @@ namespace app.core
             camera.envNearRight = nearPlaneR;
 
 	        actualUnit = camera.nearSizeMin();
-	        littleSmaller = actualUnit * 0.03f;
-	        slightlySmaller = actualUnit * 0.06f;
-	        muchSmaller = actualUnit * 0.09f;
-	        littleWider = actualUnit * 0.015f;
-	        bigger = actualUnit * 0.07f;
+	        smallMargin = actualUnit * 0.03f;
+	        bigMargin = actualUnit * 0.06f;
+	        bigRadius = actualUnit * 0.09f;
+	        edgeMargin = actualUnit * 0.015f;
+	        smallRadius = actualUnit * 0.07f;
 
 			if (gameOptions.optionsAreOn)
             {
-				leftX = (camera.envNearLeft + littleWider + bigger);
-	            bottomY = (camera.envNearBottom + littleWider + bigger);
+				leftX = (camera.envNearLeft + edgeMargin + smallRadius);
+	            bottomY = (camera.envNearBottom + edgeMargin + smallRadius);
 	            
-	            controlList[0].setDimensions(leftX, bottomY, bigger);
+	            controlList[0].setDimensions(leftX, bottomY, smallRadius);
             }
             else if (this == helpInstance)
             {
 	            bottomY = (camera.nearCenterY() - actualUnit * 0.3f);
 	            leftX = (camera.nearCenterX() - actualUnit * 0.2f);
-	            controlList[0].setDimensions(leftX, bottomY, bigger);
+	            controlList[0].setDimensions(leftX, bottomY, smallRadius);
 	            leftX = (camera.nearCenterX() + actualUnit * 0.2f);
-	            controlList[1].setDimensions(leftX, bottomY, bigger);
-	            leftX = (camera.envNearLeft + littleWider + bigger);
-	            bottomY = (camera.envNearBottom + littleWider + bigger);
-	            controlList[2].setDimensions(leftX, bottomY, bigger);
+	            controlList[1].setDimensions(leftX, bottomY, smallRadius);
+	            leftX = (camera.envNearLeft + edgeMargin + smallRadius);
+	            bottomY = (camera.envNearBottom + edgeMargin + smallRadius);
+	            controlList[2].setDimensions(leftX, bottomY, smallRadius);
 	        }
             else if (gameState == gameStates.titleScreen || gameState == gameStates.stageSelect)
 	        {
-				leftX = (camera.envNearLeft + littleWider + bigger);
-	            bottomY = (camera.envNearBottom + littleWider + bigger);
+				leftX = (camera.envNearLeft + edgeMargin + smallRadius);
+	            bottomY = (camera.envNearBottom + edgeMargin + smallRadius);
 	            
 	            controlList[0].setDimensions(camera.nearCenterX(), camera.envNearBottom + camera.nearSizeY() * 0.3f,
-					muchSmaller);
+					bigRadius);
 	            
-				controlList[1].setDimensions(leftX, bottomY, bigger);
-	            controlList[2].setDimensions(leftX + littleSmaller + (bigger + bigger), bottomY, bigger);
+				controlList[1].setDimensions(leftX, bottomY, smallRadius);
+	            controlList[2].setDimensions(leftX + smallMargin + (smallRadius + smallRadius), bottomY, smallRadius);
 	        }
             else
             {
-				leftX = (camera.envNearLeft + littleWider + muchSmaller);
-	            bottomY = (camera.envNearBottom + littleWider + muchSmaller);
-				controlList[0].setDimensions(leftX, bottomY, muchSmaller);
-	            controlList[1].setDimensions(leftX, bottomY + slightlySmaller + (muchSmaller + muchSmaller), muchSmaller);
-	            controlList[2].setDimensions(leftX, bottomY + slightlySmaller + (muchSmaller + muchSmaller) + littleSmaller + (muchSmaller + muchSmaller), muchSmaller);
-	            controlList[3].setDimensions(leftX + muchSmaller + slightlySmaller + bigger, bottomY, bigger);
-	            controlList[4].setDimensions(leftX + muchSmaller + slightlySmaller + bigger + littleSmaller + (bigger + bigger), bottomY, bigger);
+				leftX = (camera.envNearLeft + edgeMargin + bigRadius);
+	            bottomY = (camera.envNearBottom + edgeMargin + bigRadius);
+				controlList[0].setDimensions(leftX, bottomY, bigRadius);
+	            controlList[1].setDimensions(leftX, bottomY + bigMargin + (bigRadius + bigRadius), bigRadius);
+	            controlList[2].setDimensions(leftX, bottomY + bigMargin + (bigRadius + bigRadius) + smallMargin + (bigRadius + bigRadius), bigRadius);
+	            controlList[3].setDimensions(leftX + bigRadius + bigMargin + smallRadius, bottomY, smallRadius);
+	            controlList[4].setDimensions(leftX + bigRadius + bigMargin + smallRadius + smallMargin + (smallRadius + smallRadius), bottomY, smallRadius);
 	        }
         }
 		
@@ -1259,7 +1259,7 @@ namespace app.core
 	    {
 	        float diffX, diffY;
 	        float deltaX, deltaY;
-	        float velocity;
+	        float distance;
 	        int lightIndex = -1;
 	        float scale;
 	        item ufo;
@@ -1267,16 +1267,16 @@ namespace app.core
 	        ufo = itemList[itemIndex];
 	        diffX = specs.wrapLocation(ufo.curLocX - renderEngine.cameraLocX);
 	        diffY = specs.wrapLocation(ufo.curLocY - renderEngine.cameraLocY);
-	        velocity = (float)Math.Sqrt(diffX * diffX + diffY * diffY);
-	        if (velocity < 90.0f)
+	        distance = (float)Math.Sqrt(diffX * diffX + diffY * diffY);
+	        if (distance < 90.0f)
 	        {
 	            // The volume falls off with distance from the camera: 1.0 at the camera and 0.05
 	            // at 90 units.
-	            velocity = 1.0f - velocity / 90.0f;
-	            velocity = velocity * 0.95f + 0.05f;
-	            playSound(appAudio.soundEffect.ufoLaser, velocity, renderEngine.currentTime);
+	            distance = 1.0f - distance / 90.0f;
+	            distance = distance * 0.95f + 0.05f;
+	            playSound(appAudio.soundEffect.ufoLaser, distance, renderEngine.currentTime);
 	        }
-	        if (velocity < 130.0f)
+	        if (distance < 130.0f)
 	        {
 	            lightIndex = laserNextLightIndex;
 	            if (++laserNextLightIndex >= laserLightMaxNum)
@@ -1291,10 +1291,10 @@ namespace app.core
 	        deltaY = specs.wrapLocation(itemList[shipIndex].curLocY, ufo.curLocY);
 	        diffX = deltaX - ufo.curLocX;
 	        diffY = deltaY - ufo.curLocY;
-	        velocity = (float)Math.Sqrt(diffX * diffX + diffY * diffY);
+	        distance = (float)Math.Sqrt(diffX * diffX + diffY * diffY);
 			// The aim point is set 40 units from the UFO towards the ship, or 80 units on the
 			// title and stage-select screens. It is not aimed at the ship's exact position.
-			scale = 40.0f / velocity;
+			scale = 40.0f / distance;
 	        if (gameState == gameStates.titleScreen || gameState == gameStates.stageSelect)
 			{
 				scale *= 2.0f;
@@ -1309,7 +1309,7 @@ namespace app.core
         {
 			int messageIndex = -1;
             int points;
-			float size = 4.0f, dscale = 0.5f, sscale = 1.0f;
+			float size = 4.0f, solidDuration = 0.5f, fadeDuration = 1.0f;
 
 			if (this == helpInstance)
 	        {
@@ -1334,7 +1334,7 @@ namespace app.core
 					break;
 				case scoring.ufo:
 					size = 5.0f;
-					dscale = 1.0f;
+					solidDuration = 1.0f;
 					messageIndex = messageScoreUfo;
 					points = 1000;
 					break;
@@ -1347,7 +1347,7 @@ namespace app.core
 			{
 				messageList[getMessageIndex()].initiateMessage(
 					messageIndex,
-					size, dscale, sscale,
+					size, solidDuration, fadeDuration,
 					locX, locY, locZ,
 					4.0f, -16.0f, 0.0f);
 			}
@@ -2408,27 +2408,27 @@ namespace app.core
 			thrustModel.groupArray[ii].materialIndex = index;
 			thrustModel.setReadyState();
 			
-			int decimation;
+			int groupIndex;
 			for (ii = 0; ii < shieldNumModels; ++ii)
 			{
 				shieldModels[ii] = new mdlModel();
 			    if (ii == 0)
                 {
-                    decimation = shieldModels[ii].addIcosphere(3, 1, -1, true, false);
+                    groupIndex = shieldModels[ii].addIcosphere(3, 1, -1, true, false);
                 }
                 else if (ii == 1)
                 {
-                    decimation = shieldModels[ii].addIcosphere(0, 1, -1, true, false);
+                    groupIndex = shieldModels[ii].addIcosphere(0, 1, -1, true, false);
                     shieldModels[ii].scale(1.1f);
                     shieldModels[ii].makeUniqueVertices(true);
                 }
                 else if (ii == 2)
                 {
-	                decimation = shieldModels[ii].addTorus(2.0f, 1.0f, 36, 36, -1, true);
+	                groupIndex = shieldModels[ii].addTorus(2.0f, 1.0f, 36, 36, -1, true);
                 }
 			    else
 			    {
-				    decimation = shieldModels[ii].addCube(0.8f, 0.8f, 0.8f, -1, true, true);
+				    groupIndex = shieldModels[ii].addCube(0.8f, 0.8f, 0.8f, -1, true, true);
 		        }
 			    index = shieldModels[ii].addNewMaterial();
 			    material = shieldModels[ii].materialArray[index];
@@ -2443,7 +2443,7 @@ namespace app.core
                 material.materialSpecular[0] = material.materialSpecular[1] = material.materialSpecular[2] = 0.65f;
                 material.materialShininess = 60.0f;
                 material.materialReflect = 1.0f;
-			    shieldModels[ii].groupArray[decimation].materialIndex = index;
+			    shieldModels[ii].groupArray[groupIndex].materialIndex = index;
 			    shieldModels[ii].setReadyState();
 			}
 			
@@ -2479,22 +2479,22 @@ namespace app.core
 			}
 			// index is taken back from the last symbol material to the first.
 			index -= numMaterials - 1;
-			decimation = powerUpSymbolModel.addRect3D(0.3f, 0.3f, 1.0f, -1, true);
-			powerUpSymbolModel.groupArray[decimation].materialIndex = index;
+			groupIndex = powerUpSymbolModel.addRect3D(0.3f, 0.3f, 1.0f, -1, true);
+			powerUpSymbolModel.groupArray[groupIndex].materialIndex = index;
 			powerUpSymbolModel.rotate(180.0, 1.0f, 0.0f, 0.0f);
 			powerUpSymbolModel.offset(0.0f, 0.0f, -0.3183935f);
 			powerUpSymbolModel.offset(-0.66f, 0.4964817f, 0.0f);
 			powerUpSymbolModel.rotate(-90.0, 1.0f, 0.0f, 0.0f);
-			decimation = powerUpSymbolModel.addRect3D(0.15f, 0.15f, 1.0f, decimation, true);
+			groupIndex = powerUpSymbolModel.addRect3D(0.15f, 0.15f, 1.0f, groupIndex, true);
 			powerUpSymbolModel.rotate(90.0, 1.0f, 0.0f, 0.0f);
 			powerUpSymbolModel.offset(0.66f, -0.4964817f, 0.0f);
 			powerUpSymbolModel.offset(0.66f, -0.4964817f, 0.0f);
 			powerUpSymbolModel.rotate(90.0, 1.0f, 0.0f, 0.0f);
-			decimation = powerUpSymbolModel.addRect3D(0.15f, 0.15f, 1.0f, decimation, true);
+			groupIndex = powerUpSymbolModel.addRect3D(0.15f, 0.15f, 1.0f, groupIndex, true);
 			powerUpSymbolModel.rotate(-90.0, 1.0f, 0.0f, 0.0f);
 			powerUpSymbolModel.offset(-0.66f, 0.4964817f, 0.0f);
 			powerUpSymbolModel.offset(0.0f, 0.0f, -0.3183935f);
-			decimation = powerUpSymbolModel.addRect3D(0.2f, 0.2f, 1.0f, decimation, true);
+			groupIndex = powerUpSymbolModel.addRect3D(0.2f, 0.2f, 1.0f, groupIndex, true);
 			powerUpSymbolModel.offset(0.0f, 0.0f, 0.3183935f);
 			powerUpSymbolModel.setReadyState();
 			
@@ -3604,7 +3604,7 @@ namespace app.core
 				}
             }
 
-	        bool ca, cb;
+	        bool isChainExplosion, isShockwave;
 	        for (ii = 0; ii < effectMaxNum; ++ii)
 	        {
 		        effectList[ii].processEffect(renderEngine.elapsedTime);
@@ -3623,8 +3623,8 @@ namespace app.core
 		        tempRadius = effectList[ii].radiusCurrent;
 		        tempX = effectList[ii].locationX;
 		        tempY = effectList[ii].locationY;
-		        ca = (effectList[ii].type == effect.effectType.chainExplosion);
-		        cb = (effectList[ii].type == effect.effectType.shockwave);
+		        isChainExplosion = (effectList[ii].type == effect.effectType.chainExplosion);
+		        isShockwave = (effectList[ii].type == effect.effectType.shockwave);
 		
 		        for (jj = 0; jj < itemMaxNum; ++jj)
 		        {
@@ -3639,7 +3639,7 @@ namespace app.core
 			        if (objRadius >= distance) continue;
 			
 			        playerHit = false;
-			        if (ca)
+			        if (isChainExplosion)
 			        {
 				        // A chain explosion only blasts an item once its accumulated chainDuration
 				        // reaches 0.4167 s. Items from the same effect (matching effectID) need
@@ -3682,9 +3682,9 @@ namespace app.core
 									playSound(appAudio.soundEffect.genericDie, distance, renderEngine.currentTime);
 						    }
 						}
-						blastItem(jj, hitItem.curLocX, hitItem.curLocY, index, ca, true);
+						blastItem(jj, hitItem.curLocX, hitItem.curLocY, index, isChainExplosion, true);
 			        }
-			        else if (cb)
+			        else if (isShockwave)
 			        {
 				        hitItem.repulseItem(3.0f, distance, tempX, tempY, 0.0f, 0.0f, false);
 			        }

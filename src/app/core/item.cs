@@ -258,7 +258,7 @@ namespace app.core {
                 
             if ((type==itemType.none) || (type==itemType.demoShip)) return;
             
-            float radius,x,z;
+            float radius,x,y;
             rendering.core.camera camera;
             
             radius=modelRadius*scaleFactor;
@@ -266,7 +266,7 @@ namespace app.core {
                 // get global translation values
                 
             x=specs.wrapLocation(curLocX,renderEngine.cameraLocX);
-            z=specs.wrapLocation(curLocY,renderEngine.cameraLocY);
+            y=specs.wrapLocation(curLocY,renderEngine.cameraLocY);
                 
                 // get camera
                 
@@ -274,7 +274,7 @@ namespace app.core {
             
                 // see if it's visible
             
-            bool visible=camera.boundsAreVisible(x,z,0.0f,modelRadius,modelRadius*2.5f);
+            bool visible=camera.boundsAreVisible(x,y,0.0f,modelRadius,modelRadius*2.5f);
             
                 // if debug 2D info is wanted, fetch it
 
@@ -293,7 +293,7 @@ namespace app.core {
                 // draw item
                 
             camera.push();
-            camera.setLoc(x,z,0.0f);
+            camera.setLoc(x,y,0.0f);
             camera.setScale(radius,radius,radius);
             
             if (rotation==rotationType.spinning) {

@@ -200,13 +200,12 @@ namespace app.ui {
         textReset.model.setReadyState();
       }
 
-      float extraTopY = downY + charSize * 1.25f;
-      // Despite the name this is an X coordinate: the reset button begins just right of the
-      // slider's right edge.
-      float extraBotY = rightX + charSize * 1.25f;
-      float normalUpY = downY;
-      float normalRightX = rightX + textReset.fullWidth * charSize + charSize * 2;
-      float normalDownX = rightX;
+      float resetTopY = downY + charSize * 1.25f;
+      // The reset button begins just right of the slider's right edge.
+      float resetLeftX = rightX + charSize * 1.25f;
+      float resetBottomY = downY;
+      float resetRightX = rightX + textReset.fullWidth * charSize + charSize * 2;
+      float sliderRightX = rightX;
 
       for (i = 0; i < optionsNum; i++) {
         // A fixed index collapses the loop to that one pass over that row; the tracked slider
@@ -232,7 +231,7 @@ namespace app.ui {
           cam.pop();
 
           // Temporarily shrinks rightX to the filled width for the value bar, then restores it
-          // from normalDownX.
+          // from sliderRightX.
           rightX = leftX + (rightX - leftX) * optionsValues[i];
 
           cam.push();
@@ -243,7 +242,7 @@ namespace app.ui {
           optionsFrame.render(renderEngine);
           cam.pop();
 
-          rightX = normalDownX;
+          rightX = sliderRightX;
 
           if (textStrings[i] == null) {
             textStrings[i] = new textModel(optionsStrings[i], false, false, false);
@@ -260,8 +259,8 @@ namespace app.ui {
 
           // 'restore defaults'
           cam.push();
-          cam.setLoc((extraBotY + normalRightX) * 0.5f, (extraTopY + normalUpY) * 0.5f, 0);
-          cam.setScale((normalRightX - extraBotY) * 0.5f, (extraTopY - normalUpY) * 0.5f, 1);
+          cam.setLoc((resetLeftX + resetRightX) * 0.5f, (resetTopY + resetBottomY) * 0.5f, 0);
+          cam.setScale((resetRightX - resetLeftX) * 0.5f, (resetTopY - resetBottomY) * 0.5f, 1);
           optionsFrame.materialArray[0].materialDiffuse[0] = 0.5f;
 
           // An exact float match against the default dims the reset button to show there is
@@ -279,7 +278,7 @@ namespace app.ui {
           cam.pop();
 
           cam.push();
-          cam.setLoc((extraBotY + normalRightX) * 0.5f, (extraTopY + normalUpY) * 0.5f, 0);
+          cam.setLoc((resetLeftX + resetRightX) * 0.5f, (resetTopY + resetBottomY) * 0.5f, 0);
           cam.setScale(charSize, charSize, 1);
 
           textReset.model.materialArray[0].materialAlpha = intensity;
@@ -297,7 +296,7 @@ namespace app.ui {
               setOptionsValue(i, (touchX - leftX) / (rightX - leftX));
               retVInt = i;
             }
-            else if (optionsIndex == -1 && (touchX >= extraBotY && touchX < normalRightX && touchY >= normalUpY && touchY < extraTopY)) {
+            else if (optionsIndex == -1 && (touchX >= resetLeftX && touchX < resetRightX && touchY >= resetBottomY && touchY < resetTopY)) {
               setOptionsValue(i, optionsDefaultValues[i]);
               // -2 reports a reset hit; it is non-negative-free, so processTouchPress treats it as
               // handled without starting tracking.
@@ -314,8 +313,8 @@ namespace app.ui {
         upY -= frameHeight;
         downY -= frameHeight;
 
-        extraTopY -= frameHeight;
-        normalUpY -= frameHeight;
+        resetTopY -= frameHeight;
+        resetBottomY -= frameHeight;
 
         useY -= frameHeight;
       }

@@ -168,13 +168,13 @@ namespace app.ui {
     
     public void renderStatus (renderer renderEngine, float leftLoc, float topLoc, float scaleFactor) {
       camera cam = renderEngine.activeCamera;
-      // The window is 3.333 time units despite the name; both the swap test and the fade use it.
-      double fifthSec = 3.333;
+      // The window is 3.333 time units; both the swap test and the fade use it.
+      double fadeWindow = 3.333;
       
       float healthValue, prevHealthValue;
       // While a gain is still animating, the solid bar shows the old value and the fading overlay
       // shows the new one, so the increase fills in rather than jumping.
-      if (renderEngine.currentTime - prevTimeHealth < fifthSec && prevHealth < shipHealth) {
+      if (renderEngine.currentTime - prevTimeHealth < fadeWindow && prevHealth < shipHealth) {
         healthValue = prevHealth;
         prevHealthValue = shipHealth;
       }
@@ -184,7 +184,7 @@ namespace app.ui {
       }
 
       float shieldValue, prevShieldValue;
-      if (renderEngine.currentTime - prevTimeShield < fifthSec && prevShield < shipShield) {
+      if (renderEngine.currentTime - prevTimeShield < fadeWindow && prevShield < shipShield) {
         shieldValue = prevShield;
         prevShieldValue = shipShield;
       }
@@ -201,10 +201,10 @@ namespace app.ui {
       
       statusModel.render (renderEngine);
       
-      if (renderEngine.currentTime - prevTimeHealth < fifthSec) {
+      if (renderEngine.currentTime - prevTimeHealth < fadeWindow) {
         // diffAmount runs from 1 at the moment of change down to 0 at the end of the window; e.g.
         // halfway through it is 0.5.
-        float diffAmount = (float) (1.0 - (renderEngine.currentTime - prevTimeHealth) / fifthSec);
+        float diffAmount = (float) (1.0 - (renderEngine.currentTime - prevTimeHealth) / fadeWindow);
         // A loss fades out as diffAmount squared (0.25 at halfway); a gain fades in as 1 minus
         // diffAmount to the fifth (about 0.97 at halfway).
         if (prevHealth > shipHealth) healthBarModel.materialArray[0].materialAlpha = diffAmount * diffAmount;
@@ -220,8 +220,8 @@ namespace app.ui {
         healthBarModel.materialArray[0].materialAlpha = 1.0f;
       }
       
-      if (renderEngine.currentTime - prevTimeShield < fifthSec) {
-        float diffAmount = (float) (1.0 - (renderEngine.currentTime - prevTimeShield) / fifthSec);
+      if (renderEngine.currentTime - prevTimeShield < fadeWindow) {
+        float diffAmount = (float) (1.0 - (renderEngine.currentTime - prevTimeShield) / fadeWindow);
         if (prevShield > shipShield) shieldBarModel.materialArray[0].materialAlpha = diffAmount * diffAmount;
         else shieldBarModel.materialArray[0].materialAlpha = 1.0f - diffAmount * diffAmount * diffAmount * diffAmount * diffAmount;
         // The shield bar fills from the opposite side to the health bar, so it interpolates down
