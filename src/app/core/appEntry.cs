@@ -693,7 +693,7 @@ namespace app.core
                                         break;
 
                                 case commands.quitApp:
-                                        mySystem.procSetValue(8, 0);
+                                        mySystem.procSetValue(mySystem.VALUE_QUIT_APP, 0);
                                         break;
 
                                 default:

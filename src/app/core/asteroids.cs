@@ -36,7 +36,7 @@ namespace app.core
 	    private radar gameRadar;
 	    private status gameStatus;
 	    private options gameOptions = new options();
-	    private control[] controlList = new control[5];
+	    private control[] controlList = new control[numControls];
 	    private item[] itemList = new item[itemMaxNum];
 		private projectile[] laserList = new projectile[laserMaxNum];
 		private effect[] effectList = new effect[effectMaxNum];
@@ -594,11 +594,11 @@ namespace app.core
             camera.envNearRight = nearPlaneR;
 
 	        actualUnit = camera.nearSizeMin();
-	        smallMargin = actualUnit * 0.03f;
-	        bigMargin = actualUnit * 0.06f;
-	        bigRadius = actualUnit * 0.09f;
-	        edgeMargin = actualUnit * 0.015f;
-	        smallRadius = actualUnit * 0.07f;
+	        smallMargin = actualUnit * specs.uiButtonSmallMargin;
+	        bigMargin = actualUnit * specs.uiButtonBigMargin;
+	        bigRadius = actualUnit * specs.uiButtonBigRadius;
+	        edgeMargin = actualUnit * specs.uiButtonEdgeMargin;
+	        smallRadius = actualUnit * specs.uiButtonSmallRadius;
 
 			if (gameOptions.optionsAreOn)
             {
@@ -656,7 +656,7 @@ namespace app.core
 			{
 				controlList[0].icon = control.iconType.back;
 				controlList[0].command = specs.commands.toggleOptions;
-				for (ii = 1; ii < 5; ii++)
+				for (ii = 1; ii < numControls; ii++)
 				{
 					controlList[ii].visible = false;
 				}
@@ -689,7 +689,7 @@ namespace app.core
 				controlList[2].icon = (appAudio.audioMuted ? control.iconType.soundOff : control.iconType.soundOn);
 				controlList[2].command = specs.commands.toggleMute;
 				controlList[2].visible = true;
-				for (ii = 3; ii < 5; ii++)
+				for (ii = 3; ii < numControls; ii++)
 				{
 					controlList[ii].visible = false;
 				}
@@ -706,7 +706,7 @@ namespace app.core
 		            controlList[2].icon = (appAudio.audioMuted ? control.iconType.soundOff : control.iconType.soundOn);
 					controlList[2].command = specs.commands.toggleMute;
 					controlList[0].visible = controlList[1].visible = controlList[2].visible = true;
-					for (ii = 3; ii < 5; ii++)
+					for (ii = 3; ii < numControls; ii++)
 					{
 						controlList[ii].visible = false;
 					}
@@ -719,7 +719,7 @@ namespace app.core
 		            controlList[2].icon = (appAudio.audioMuted ? control.iconType.soundOff : control.iconType.soundOn);
 					controlList[2].command = specs.commands.toggleMute;
 					controlList[0].visible = controlList[1].visible = controlList[2].visible = true;
-					for (ii = 3; ii < 5; ii++)
+					for (ii = 3; ii < numControls; ii++)
 					{
 						controlList[ii].visible = false;
 					}
@@ -737,7 +737,7 @@ namespace app.core
 		            controlList[4].icon = control.iconType.help;
 					controlList[4].command = specs.commands.toggleHelp;
 					controlList[0].visible = true;
-					for (ii = 1; ii < 5; ii++)
+					for (ii = 1; ii < numControls; ii++)
 					{
 						controlList[ii].visible = gameIsPaused;
 					}
@@ -753,7 +753,7 @@ namespace app.core
 					controlList[2].visible = controlList[4].visible = false;
 					break;
 				default:
-					for (ii = 0; ii < 5; ii++)
+					for (ii = 0; ii < numControls; ii++)
 					{
 						controlList[ii].visible = false;
 					}
@@ -870,7 +870,7 @@ namespace app.core
 	        theItem.reset();
 	        theItem.type = (demoMode ? item.itemType.demoShip : item.itemType.ship);
 	        theItem.model = shipModel;
-	        theItem.modelRadius = 4.0f;
+	        theItem.modelRadius = specs.sizeShip;
 	        // The wide collision radius is in place while asteroids are spawned below, because
 	        // placement checks against the whole item list. Afterwards it is reduced to 1.5 × the
 	        // model radius.
@@ -988,25 +988,25 @@ namespace app.core
             // This wraps the ship into the 280-wide field, [-140, 140), and accumulates the shift
             // in universeX/Y. For example, Y = -1000 becomes 120 after four +280 steps, with
             // universeY = 1120. Far-away scenery such as the solar system uses this offset.
-            while (theItem.curLocX >= 140.0f)
+            while (theItem.curLocX >= specs.fieldRadius)
             {
-                theItem.curLocX -= 280.0f;
-                universeX -= 280.0f;
+                theItem.curLocX -= specs.fieldDiameter;
+                universeX -= specs.fieldDiameter;
             }
-            while (theItem.curLocX <= -140.0f)
+            while (theItem.curLocX <= -specs.fieldRadius)
             {
-                theItem.curLocX += 280.0f;
-                universeX += 280.0f;
+                theItem.curLocX += specs.fieldDiameter;
+                universeX += specs.fieldDiameter;
             }
-            while (theItem.curLocY >= 140.0f)
+            while (theItem.curLocY >= specs.fieldRadius)
             {
-                theItem.curLocY -= 280.0f;
-                universeY -= 280.0f;
+                theItem.curLocY -= specs.fieldDiameter;
+                universeY -= specs.fieldDiameter;
             }
-            while (theItem.curLocY <= -140.0f)
+            while (theItem.curLocY <= -specs.fieldRadius)
             {
-                theItem.curLocY += 280.0f;
-                universeY += 280.0f;
+                theItem.curLocY += specs.fieldDiameter;
+                universeY += specs.fieldDiameter;
             }
             renderEngine.cameraLocX = theItem.curLocX;
             renderEngine.cameraLocY = theItem.curLocY;
@@ -1020,7 +1020,7 @@ namespace app.core
 			        theItem.processItem(-getReadyTime);
 		        }
 		        theItem = itemList[shipIndex];
-		        theItem.collisionRadius = theItem.modelRadius * 1.5f;
+		        theItem.collisionRadius = theItem.modelRadius * specs.scaleShipShield;
 	        }
 			gameStatus.reset(shipHealth, shipShield);
         }
@@ -1199,17 +1199,17 @@ namespace app.core
 	
 	        // In cockpit view the aim point is 2.5 times further out and the shot speed is 2.5
 	        // times higher.
-	        float scale = 120.0f; // speed
+	        float scale = specs.speedLaser; // speed
 	        if (cockpitView)
 	        {
-	            targetX = (float)currentX * 50.0f * 2.5f + theShip.curLocX;
-	            targetY = (float)currentY * 50.0f * 2.5f + theShip.curLocY;
+	            targetX = (float)currentX * specs.rangeShipLaser * 2.5f + theShip.curLocX;
+	            targetY = (float)currentY * specs.rangeShipLaser * 2.5f + theShip.curLocY;
 	            scale = scale * 2.5f;
 	        }
 			else
 	        {
-	            targetX = (float)currentX * 50.0f + theShip.curLocX;
-	            targetY = (float)currentY * 50.0f + theShip.curLocY;
+	            targetX = (float)currentX * specs.rangeShipLaser + theShip.curLocX;
+	            targetY = (float)currentY * specs.rangeShipLaser + theShip.curLocY;
 	        }
 	
 	        if (gameStatus.fireballRemaining > 0)
@@ -1268,15 +1268,15 @@ namespace app.core
 	        diffX = specs.wrapLocation(ufo.curLocX - renderEngine.cameraLocX);
 	        diffY = specs.wrapLocation(ufo.curLocY - renderEngine.cameraLocY);
 	        distance = (float)Math.Sqrt(diffX * diffX + diffY * diffY);
-	        if (distance < 90.0f)
+	        if (distance < specs.rangeSoundUfoLaser)
 	        {
 	            // The volume falls off with distance from the camera: 1.0 at the camera and 0.05
 	            // at 90 units.
-	            distance = 1.0f - distance / 90.0f;
+	            distance = 1.0f - distance / specs.rangeSoundUfoLaser;
 	            distance = distance * 0.95f + 0.05f;
 	            playSound(appAudio.soundEffect.ufoLaser, distance, renderEngine.currentTime);
 	        }
-	        if (distance < 130.0f)
+	        if (distance < specs.rangeLightSource)
 	        {
 	            lightIndex = laserNextLightIndex;
 	            if (++laserNextLightIndex >= laserLightMaxNum)
@@ -1294,7 +1294,7 @@ namespace app.core
 	        distance = (float)Math.Sqrt(diffX * diffX + diffY * diffY);
 			// The aim point is set 40 units from the UFO towards the ship, or 80 units on the
 			// title and stage-select screens. It is not aimed at the ship's exact position.
-			scale = 40.0f / distance;
+			scale = specs.rangeUfoLaser / distance;
 	        if (gameState == gameStates.titleScreen || gameState == gameStates.stageSelect)
 			{
 				scale *= 2.0f;
@@ -1302,14 +1302,14 @@ namespace app.core
 	        deltaX = diffX * scale + ufo.curLocX;
 	        deltaY = diffY * scale + ufo.curLocY;
 	        
-	        initiateProjectile(ufo.curLocX, ufo.curLocY, -1.5f, deltaX, deltaY, 0.0f, 120.0f, itemIndex, lightIndex);
+	        initiateProjectile(ufo.curLocX, ufo.curLocY, -1.5f, deltaX, deltaY, 0.0f, specs.speedLaser, itemIndex, lightIndex);
 	    }
 		
         private void addToScore(scoring whatScored, float locX, float locY, float locZ)
         {
 			int messageIndex = -1;
             int points;
-			float size = 4.0f, solidDuration = 0.5f, fadeDuration = 1.0f;
+			float size = specs.sizeScoreNormal, solidDuration = 0.5f, fadeDuration = 1.0f;
 
 			if (this == helpInstance)
 	        {
@@ -1333,7 +1333,7 @@ namespace app.core
 					points = 300;
 					break;
 				case scoring.ufo:
-					size = 5.0f;
+					size = specs.sizeScoreLarge;
 					solidDuration = 1.0f;
 					messageIndex = messageScoreUfo;
 					points = 1000;
@@ -1349,7 +1349,7 @@ namespace app.core
 					messageIndex,
 					size, solidDuration, fadeDuration,
 					locX, locY, locZ,
-					4.0f, -16.0f, 0.0f);
+					specs.sizeScoreDeltaX, specs.sizeScoreDeltaY, specs.sizeScoreDeltaZ);
 			}
             scoreTotal += points;
         }
@@ -1474,15 +1474,15 @@ namespace app.core
 			        // Each fragment gets at least 343/8 = 42.875 of mass, and the two always add
 			        // up to oldMass. For r = 8, oldMass = 384, so massA falls in [42.875, 341.125]
 			        // and massB is the rest.
-			        massA = oldMass - (343.0 / 8.0);
-			        massA = renderer.randomDouble() * (massA - (343.0 / 8.0)) + (343.0 / 8.0);
+			        massA = oldMass - specs.volumeAsteroidMin;
+			        massA = renderer.randomDouble() * (massA - specs.volumeAsteroidMin) + specs.volumeAsteroidMin;
 			        massB = oldMass - massA;
 			
 			        spawnAsteroid(hitItem, false, false);
 			        // The fragment radius is the cube root of its share. For massA = 64 the radius
 			        // is 4. Because the 0.75 factor is not undone, fragments come out slightly
 			        // smaller in total than the parent.
-			        hitItem.modelRadius = (float)Math.Pow(massA, 1.0/3.0);
+			        hitItem.modelRadius = (float)Math.Pow(massA, specs.volumeOneThird);
 			        hitItem.collisionRadius = hitItem.modelRadius;
 			        // Only direct projectile hits (effectID 0) make fragments briefly
 			        // invulnerable. Chain-reaction fragments can be hit again at once.
@@ -1499,7 +1499,7 @@ namespace app.core
 			        remainingItem = hitItem;
 			        hitItem = itemList[index];
 			        spawnAsteroid(hitItem, true, false);
-			        hitItem.modelRadius = (float)Math.Pow(massB, 1.0/3.0);
+			        hitItem.modelRadius = (float)Math.Pow(massB, specs.volumeOneThird);
 			        hitItem.collisionRadius = hitItem.modelRadius;
 			        hitItem.curLocX = remainingItem.curLocX;
 			        hitItem.curLocY = remainingItem.curLocY;
@@ -1603,7 +1603,6 @@ namespace app.core
                 ++lightNumActive;
             }
             
-			int laserLightMax = 7;
             int[] laserLightMapping;
 			int[] laserLightNumProjectiles;
             float[] laserLightSumX, laserLightSumY;
@@ -1611,9 +1610,9 @@ namespace app.core
 
 			laserLightSumX = new float[laserLightMaxNum];
 			laserLightSumY = new float[laserLightMaxNum];
-			laserLightMapping = new int[laserLightMax];
-			laserLightNumProjectiles = new int[laserLightMax];
-			for (ii = 0; ii < laserLightMax; ++ii)
+			laserLightMapping = new int[laserLightMaxNum];
+			laserLightNumProjectiles = new int[laserLightMaxNum];
+			for (ii = 0; ii < laserLightMaxNum; ++ii)
 			{
 				laserLightSumX[ii] = laserLightSumY[ii] = 0.0f;
 				laserLightNumProjectiles[ii] = 0;
@@ -1638,7 +1637,7 @@ namespace app.core
 			
 			// No more than 32 lights are set, and each later group stops once that limit is
 			// reached.
-			for (ii = 0; ii < laserLightMax && lightNumActive < 32; ++ii)
+			for (ii = 0; ii < laserLightMaxNum && lightNumActive < lighting.lightMaxNum; ++ii)
 			{
 				if (laserLightNumProjectiles[ii] > 0)
 				{
@@ -1655,7 +1654,7 @@ namespace app.core
 			
 			float[] diffuseColor, specularColor;
 			float lightRadius;
-	        for (ii = 0; ii < effectMaxNum && lightNumActive < 32; ++ii)
+	        for (ii = 0; ii < effectMaxNum && lightNumActive < lighting.lightMaxNum; ++ii)
 	        {
 				theEffect = effectList[ii];
 			    if (theEffect.type == effect.effectType.lightExplosion)
@@ -1736,7 +1735,7 @@ namespace app.core
             float[] powerUpDiffuse = { 0.1f, 0.02f, 0.1f };
             float[] powerUpSpecular = { 0.2f, 0.01f, 0.2f };
             item ufoItem;
-            for (ii = 0; ii < itemMaxNum && lightNumActive < 32; ++ii)
+            for (ii = 0; ii < itemMaxNum && lightNumActive < lighting.lightMaxNum; ++ii)
 		    {
                 ufoItem = itemList[ii];
                 if (ufoItem.type == item.itemType.ufo)
@@ -1776,7 +1775,7 @@ namespace app.core
 			// The shield light is added last and starts disabled. renderGame turns on slot
 			// lightIndex − 1 only while drawing the shield, under the same normal/space
 			// conditions.
-			if (gameSetup == setups.normal && gameBackground == backgrounds.space && lightNumActive < 32)
+			if (gameSetup == setups.normal && gameBackground == backgrounds.space && lightNumActive < lighting.lightMaxNum)
             {
                 theCamera.push();
                 theCamera.setLoc(theItem.curLocX, theItem.curLocY, 0.0f);
@@ -1848,7 +1847,7 @@ namespace app.core
 		    camera.setAngle(asteroids.sampleAngleY + renderEngine.timingAngle(10.0, 360.0/10.0), 0.0, 1.0, 0.0);
 		
 		    camera.setScale(scale, scale, scale);
-			renderEngine.activeLights.setLightsForLocation(camera, 5);
+			renderEngine.activeLights.setLightsForLocation(camera, specs.maxLights);
 		
 		    sampleModel.render(renderEngine);
 		
@@ -1916,8 +1915,8 @@ namespace app.core
             renderEngine.activeLights = lightsPlanets;
 			lightsPlanets.reset();
             lightsPlanets.setLightAttenuation(0, 1.0f, 0.0f, 0.0f);
-            dirX = specs.wrapUniverse(12000.0f - gameSolarSystem.offsetX, renderEngine.cameraLocX - universeX) + universeX;
-            dirY = specs.wrapUniverse(-12000.0f - gameSolarSystem.offsetY, renderEngine.cameraLocY - universeY) + universeY;
+            dirX = specs.wrapUniverse(specs.sunLocX - gameSolarSystem.offsetX, renderEngine.cameraLocX - universeX) + universeX;
+            dirY = specs.wrapUniverse(specs.sunLocY - gameSolarSystem.offsetY, renderEngine.cameraLocY - universeY) + universeY;
 
 			radius = -300.0f;
             theCamera.push();
@@ -1927,12 +1926,12 @@ namespace app.core
 	
             // The far plane is pushed out only while the distant solar system and the in-universe
             // sample are drawn. It is restored to 380 for the playfield.
-            theCamera.matrixChangeFarPlane(32000.0f);
+            theCamera.matrixChangeFarPlane(specs.farUniversePlane);
             gameSolarSystem.renderSolarSystem(renderEngine, cameraAngleX, universeX, universeY);
 
 	        renderSample(true);
 
-	        theCamera.matrixChangeFarPlane(380.0f);
+	        theCamera.matrixChangeFarPlane(specs.farPlane);
 			renderEngine.activeLights = lightsGame;
 	    	render3DTextMessage(getReadyRatio);
             if (gameState == gameStates.stageSelect)
@@ -2026,7 +2025,7 @@ namespace app.core
 			        material.materialAlpha = 0.4f * shipShield + 0.6f;
 			        material.materialReflect = 0.5f * shipShield + 0.1f;
 	            }
-		        itemList[shipIndex].renderItem(renderEngine, shieldModels[shieldIndex], 1.5f, false);
+		        itemList[shipIndex].renderItem(renderEngine, shieldModels[shieldIndex], specs.scaleShipShield, false);
 	            if (lightIndex > 0)
 	            {
 	                lightsGame.setLightEnabled(lightIndex - 1, false);
@@ -2269,7 +2268,7 @@ namespace app.core
                 theCamera.setLoc(currentX + universeX, currentY + universeY, textZ);
             }
             theCamera.setScale(textScale, textScale, textScale);
-			renderEngine.activeLights.setLightsForLocation(theCamera, 5);
+			renderEngine.activeLights.setLightsForLocation(theCamera, specs.maxLights);
             theMessage.render(renderEngine);
             theCamera.pop();
         }
@@ -3037,7 +3036,7 @@ namespace app.core
 			camera theCamera;
 			theCamera = renderEngine.activeCamera = camGame3D;
 			renderEngine.setViewPort(gameBounds);
-			theCamera.matrixFrustum(nearPlaneL, nearPlaneR, nearPlaneB, nearPlaneT, 3.0f, 380.0f);
+			theCamera.matrixFrustum(nearPlaneL, nearPlaneR, nearPlaneB, nearPlaneT, specs.nearPlane, specs.farPlane);
 			theCamera.reset(true);
 
 		    renderEngine.cameraLocZ = 100.0f;
@@ -3094,7 +3093,7 @@ namespace app.core
 				    theCamera = renderEngine.activeCamera = camUI3D;
 				    renderEngine.clearDepthBuffer();
 				    renderEngine.setViewPort(gameBounds);
-				    theCamera.matrixFrustum(nearPlaneL, nearPlaneR, nearPlaneB, nearPlaneT, 3.0f, 380.0f);
+				    theCamera.matrixFrustum(nearPlaneL, nearPlaneR, nearPlaneB, nearPlaneT, specs.nearPlane, specs.farPlane);
 				    theCamera.reset(true);
 				    theCamera.setLoc(0.0f, 0.0f, -100.0f);
 				    theCamera.createUnprojectMatrix();
@@ -3233,7 +3232,7 @@ namespace app.core
 						valueScale = 1.0f;
 					}
 					upperY = (upperY - lowerY) * valueScale + lowerY;
-	                effectList[getEffectIndex()].initiateEffect(effect.effectType.repulse, 1.25f, 16.0f, lowerY, upperY, firstItem.curLocX, firstItem.curLocY, 0.0f);
+	                effectList[getEffectIndex()].initiateEffect(effect.effectType.repulse, 1.25f, specs.sizeRepulse, lowerY, upperY, firstItem.curLocX, firstItem.curLocY, 0.0f);
 					shipRepulseAnimTime += 0.6667f;
 				}
             }
@@ -3407,12 +3406,12 @@ namespace app.core
                     avgY /= hits;
 				    diffX = specs.wrapLocation(avgX - renderEngine.cameraLocX);
 				    diffY = specs.wrapLocation(avgY - renderEngine.cameraLocY);
-                    if (diffX < 80.0f && diffY < 80.0f)
+                    if (diffX < specs.rangeSoundExplosion && diffY < specs.rangeSoundExplosion)
                     {
                         distance = (float)Math.Sqrt(diffX * diffX + diffY * diffY);
-                        if (distance < 80.0f)
+                        if (distance < specs.rangeSoundExplosion)
                         {
-                            distance = 1.0f - distance / 80.0f;
+                            distance = 1.0f - distance / specs.rangeSoundExplosion;
                             distance = distance * 0.95f + 0.05f;
                             if (hitItem.type == item.itemType.ufo)
                                 playSound(appAudio.soundEffect.ufoDie, distance, renderEngine.currentTime);
@@ -3442,7 +3441,7 @@ namespace app.core
 	            {
 		            if (hitItem.type == item.itemType.asteroid || hitItem.type == item.itemType.ufo)
 		            {
-			            hitItem.repulseItem(30.0f, 50.0f, itemList[shipIndex].curLocX, itemList[shipIndex].curLocY, itemList[shipIndex].velocityX, itemList[shipIndex].velocityY, true);
+			            hitItem.repulseItem(specs.speedRepulseExponential, specs.radiusRepulse, itemList[shipIndex].curLocX, itemList[shipIndex].curLocY, itemList[shipIndex].velocityX, itemList[shipIndex].velocityY, true);
 					}
 	            }
 				hitItem.processItem(renderEngine.elapsedTime);
@@ -3472,9 +3471,9 @@ namespace app.core
                     diffX = specs.wrapLocation(hitItem.curLocX - renderEngine.cameraLocX);
                     diffY = specs.wrapLocation(hitItem.curLocY - renderEngine.cameraLocY);
                     distance = (float)Math.Sqrt(diffX * diffX + diffY * diffY);
-                    if (distance < 140.0f)
+                    if (distance < specs.rangeSoundUfoEngine)
                     {
-                        distance = 1.0f - distance / 140.0f;
+                        distance = 1.0f - distance / specs.rangeSoundUfoEngine;
                         if (distance > volume)
                             volume = distance;
                     }
@@ -3499,7 +3498,7 @@ namespace app.core
 	                    switch (itemList[otherIndex].subType)
 	                    {
 	                        case item.itemSubType.shockwave:
-					            effectList[getEffectIndex()].initiateEffect(effect.effectType.shockwave, 2.5f, 60.0f, 0.0f, 80.0f, itemList[otherIndex].curLocX, itemList[otherIndex].curLocY, 0.0f);
+					            effectList[getEffectIndex()].initiateEffect(effect.effectType.shockwave, 2.5f, specs.sizeShockwave, 0.0f, specs.radiusShockwave, itemList[otherIndex].curLocX, itemList[otherIndex].curLocY, 0.0f);
 	                            playSound(appAudio.soundEffect.powerUpShockwave, 1.0f, renderEngine.currentTime);
 	                            break;
 	                        case item.itemSubType.rapidFire:
@@ -3520,7 +3519,7 @@ namespace app.core
 	                            shipShield += 0.3333f;
 	                            if (shipShield > 1f) shipShield = 1f;
 	                            gameStatus.shipShield = shipShield;
-                                itemList[shipIndex].collisionRadius = itemList[shipIndex].modelRadius * 1.5f;
+                                itemList[shipIndex].collisionRadius = itemList[shipIndex].modelRadius * specs.scaleShipShield;
 	                            playSound(appAudio.soundEffect.powerUpShield, 1.0f, renderEngine.currentTime);
 	                            break;
 	                        case item.itemSubType.health:
@@ -3540,12 +3539,12 @@ namespace app.core
 					avgX = specs.wrapLocation(avgX - renderEngine.cameraLocX);
 					avgY = specs.wrapLocation(avgY - renderEngine.cameraLocY);
 
-					if (avgX < 60.0f && avgY < 60.0f)
+					if (avgX < specs.rangeSoundBump && avgY < specs.rangeSoundBump)
 					{   // sufficiently close to camera to matter?
 						distance = (float)Math.Sqrt(avgX * avgX + avgY * avgY);
-						if (distance < 60.0f)
+						if (distance < specs.rangeSoundBump)
 						{
-							distance = 1.0f - distance / 60.0f;
+							distance = 1.0f - distance / specs.rangeSoundBump;
 							distance = distance * 0.95f + 0.05f;
 							if ((otherIndex == shipIndex || ii == shipIndex) && shipShield > 0.0f)
 							{
@@ -3667,12 +3666,12 @@ namespace app.core
 			        {
 				        diffX = specs.wrapLocation(hitItem.curLocX - renderEngine.cameraLocX);
 				        diffY = specs.wrapLocation(hitItem.curLocY - renderEngine.cameraLocY);
-				        if (diffX < 80.0f && diffY < 80.0f)
+				        if (diffX < specs.rangeSoundExplosion && diffY < specs.rangeSoundExplosion)
 				        {
 					        distance = (float)Math.Sqrt(diffX * diffX + diffY * diffY);
-					        if (distance < 80.0f)
+					        if (distance < specs.rangeSoundExplosion)
 					        {
-						        distance = 1.0f - distance / 80.0f;
+						        distance = 1.0f - distance / specs.rangeSoundExplosion;
 						        distance = distance * 0.95f + 0.05f;
 								if (hitItem.type == item.itemType.ufo)
 									playSound(appAudio.soundEffect.ufoDie, distance, renderEngine.currentTime);
@@ -3686,7 +3685,7 @@ namespace app.core
 			        }
 			        else if (isShockwave)
 			        {
-				        hitItem.repulseItem(3.0f, distance, tempX, tempY, 0.0f, 0.0f, false);
+				        hitItem.repulseItem(specs.speedRepulseLinear, distance, tempX, tempY, 0.0f, 0.0f, false);
 			        }
 		        }
 	        }
@@ -4087,7 +4086,7 @@ namespace app.core
 		            currentDist = 1.0f;
 	            }
 	            shipThrustChaseValue = currentDist;
-	            currentDist = currentDist * 80.0f;
+	            currentDist = currentDist * specs.speedCockpitMax;
 	            shipAccelerationX = firstItem.targetX * currentDist;
 	            shipAccelerationY = firstItem.targetY * currentDist;
             }
@@ -4096,16 +4095,16 @@ namespace app.core
 	            // Acceleration is 3.6 times the offset to the touch point, capped at 72, so
 	            // touches 20 or more units away give full thrust. The thrust value is that
 	            // fraction of 72.
-	            shipAccelerationX = firstItem.targetX * 3.6f;
-	            shipAccelerationY = firstItem.targetY * 3.6f;
+	            shipAccelerationX = firstItem.targetX * specs.scaleShipAcceleration;
+	            shipAccelerationY = firstItem.targetY * specs.scaleShipAcceleration;
 	            currentDist = (float)Math.Sqrt(shipAccelerationX * shipAccelerationX + shipAccelerationY * shipAccelerationY);
-	            if (currentDist > 72.0f)
+	            if (currentDist > specs.speedShipAccelMax)
 	            {
-		            shipAccelerationX = shipAccelerationX * 72.0f / currentDist;
-		            shipAccelerationY = shipAccelerationY * 72.0f / currentDist;
-		            currentDist = 72.0f;
+		            shipAccelerationX = shipAccelerationX * specs.speedShipAccelMax / currentDist;
+		            shipAccelerationY = shipAccelerationY * specs.speedShipAccelMax / currentDist;
+		            currentDist = specs.speedShipAccelMax;
 	            }
-                shipThrustChaseValue = currentDist / 72.0f;
+                shipThrustChaseValue = currentDist / specs.speedShipAccelMax;
             }
         }
 
@@ -4208,9 +4207,9 @@ namespace app.core
                     // The shield shape cycles through 0 to 3 in either direction, matching the
                     // four shield models and featureNames[9..12].
                     if (--shieldIndex < 0)
-                        shieldIndex = 3;
+                        shieldIndex = shieldNumModels - 1;
                 }
-                else if (++shieldIndex >= 4)
+                else if (++shieldIndex >= shieldNumModels)
                 {
                     shieldIndex = 0;
 			    }
@@ -4826,8 +4825,8 @@ namespace app.core
 		    useItem.model = asteroidModels[renderer.randomInt(asteroidNumModels)];
 		    if (setVelocity)
 		    {
-				float minVelocity = 4.2f;
-				float maxVelocity = 12.0f * 1.75f;
+				float minVelocity = specs.speedAsteroidMin;
+				float maxVelocity = specs.speedAsteroidMax;
 				float velocityRange = maxVelocity - minVelocity;
 			    double travelAngle = renderer.randomDouble() * Math.PI * 2.0 - Math.PI;
 			    float items_velocity = renderer.randomFloat() * velocityRange + minVelocity;
@@ -4844,7 +4843,7 @@ namespace app.core
             if (setDimensions)
             {
                 // Asteroid radii range from 3.5 to 10.
-                useItem.modelRadius = 3.5f + renderer.randomFloat() * 6.5f;
+                useItem.modelRadius = specs.sizeAsteroidMin + renderer.randomFloat() * (specs.sizeAsteroidMax - specs.sizeAsteroidMin);
                 useItem.collisionRadius = useItem.modelRadius;
             
 	            if (gameState == gameStates.titleScreen || gameState == gameStates.stageSelect || cockpitView)
@@ -4877,7 +4876,7 @@ namespace app.core
 			returnValue.reset();
 	        returnValue.type = item.itemType.ufo;
             returnValue.model = ufoModel;
-	        returnValue.modelRadius = 5.0f;
+	        returnValue.modelRadius = specs.sizeUFO;
 	        returnValue.collisionRadius = returnValue.modelRadius;
 	        returnValue.velocityX = 0.0f;
 	        returnValue.velocityY = 0.0f;
@@ -4895,7 +4894,7 @@ namespace app.core
             {
                 // During play, new UFOs and power-ups are placed with a 150-unit spacing argument.
                 // On the menus and in cockpit view the ship is passed in instead.
-                returnValue.setRandomLocation(renderEngine, itemList, itemMaxNum, 150.0f, null);
+                returnValue.setRandomLocation(renderEngine, itemList, itemMaxNum, specs.rangeOffscreenSpawn, null);
             }
             return returnValue;
         }
@@ -4933,7 +4932,7 @@ namespace app.core
 	            returnValue.subType = item.itemSubType.health;
 	        else
 	            returnValue.subType = item.itemSubType.shield;
-	        returnValue.modelRadius = 6.0f;
+	        returnValue.modelRadius = specs.sizePowerUp;
 	        returnValue.collisionRadius = returnValue.modelRadius * 0.75f;
 	        returnValue.velocityX = (renderer.randomFloat() * 2.0f - 1.0f) * returnValue.modelRadius * 6.0f;
 	        returnValue.velocityY = (renderer.randomFloat() * 2.0f - 1.0f) * returnValue.modelRadius * 6.0f;
@@ -4950,7 +4949,7 @@ namespace app.core
             }
             else
             {
-                returnValue.setRandomLocation(renderEngine, itemList, itemMaxNum, 150.0f, null);
+                returnValue.setRandomLocation(renderEngine, itemList, itemMaxNum, specs.rangeOffscreenSpawn, null);
             }
             return returnValue;
         }

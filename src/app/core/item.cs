@@ -175,12 +175,12 @@ namespace app.core {
                         // target comes about every 4.17 time units on average.
                         targetTime+=4.16667f;
                         if (type==itemType.demoShip) {
-                            targetX=(rendering.core.renderer.randomFloat()*2.0f-1.0f)*72.0f;
-                            targetY=(rendering.core.renderer.randomFloat()*2.0f-1.0f)*72.0f;
+                            targetX=(rendering.core.renderer.randomFloat()*2.0f-1.0f)*specs.speedDemoMax;
+                            targetY=(rendering.core.renderer.randomFloat()*2.0f-1.0f)*specs.speedDemoMax;
                         }
                         else {
-                            targetX=(rendering.core.renderer.randomFloat()*2.0f-1.0f)*24.0f;
-                            targetY=(rendering.core.renderer.randomFloat()*2.0f-1.0f)*24.0f;
+                            targetX=(rendering.core.renderer.randomFloat()*2.0f-1.0f)*specs.speedUfoMax;
+                            targetY=(rendering.core.renderer.randomFloat()*2.0f-1.0f)*specs.speedUfoMax;
                         }
                     }
 
@@ -316,7 +316,7 @@ namespace app.core {
                 camera.setLoc(-vertextOriginX,0.0f,0.0f);
             }
             
-            renderEngine.activeLights.setLightsForLocation(camera,5);
+            renderEngine.activeLights.setLightsForLocation(camera,specs.maxLights);
             
             (accessory!=null?accessory:model).render(renderEngine);
             
@@ -341,8 +341,8 @@ namespace app.core {
             
             while (remains>0) {
                 // Candidates are uniform in -140..140 on both axes.
-                curLocX=(rendering.core.renderer.randomFloat()*280.0f)-140.0f;
-                curLocY=(rendering.core.renderer.randomFloat()*280.0f)-140.0f;
+                curLocX=(rendering.core.renderer.randomFloat()*specs.fieldDiameter)-specs.fieldRadius;
+                curLocY=(rendering.core.renderer.randomFloat()*specs.fieldDiameter)-specs.fieldRadius;
 
                 spotFound=true;
 

@@ -122,10 +122,10 @@ namespace app.core {
       // the camera crosses the universe edge; offsetX and offsetY shift the whole system.
       float locX = specs.wrapUniverse (univScale - offsetX, renderEngine.cameraLocX - universeX) + universeX, 
       locY = specs.wrapUniverse (-univScale - offsetY, renderEngine.cameraLocY - universeY) + universeY, 
-      locZ = -300f;
+      locZ = specs.sunLocZ;
       
       cam.setLoc (locX, locY, locZ);
-      cam.setScale (1000f, 1000f, 1000f);
+      cam.setScale (specs.sunSize, specs.sunSize, specs.sunSize);
       // The sun is a flat rect turned toward the camera, so it is always drawn without a
       // visibility test.
       cam.faceTheCamera ();
@@ -137,16 +137,16 @@ namespace app.core {
       locZ = -400;
 
       // Planets off screen are skipped entirely, including the light setup.
-      if (cam.boundsAreVisible (locX, locY, locZ, 100, 100)) {
+      if (cam.boundsAreVisible (locX, locY, locZ, specs.planetSizeEarth, specs.planetSizeEarth)) {
         cam.push ();
         cam.setLoc (locX, locY, locZ);
-        cam.setScale (100f, 100f, 100f);
+        cam.setScale (specs.planetSizeEarth, specs.planetSizeEarth, specs.planetSizeEarth);
         // Tilts each planet against the camera angle so it stays viewed from the same side; the z
         // rotation spins it with the shared timing angle.
         cam.setAngle (-80f - cameraAngleX, 1f, 0f, 0f);
         cam.setAngle (15f, 0f, 1f, 0f);
         cam.setAngle (planetAngle, 0f, 0f, 1f); 
-        lights.setLightsForLocation (cam, 5);
+        lights.setLightsForLocation (cam, specs.maxLights);
         planetModel.groupArray[0].materialIndex = 0;
         planetModel.render (renderEngine);
         cam.pop (); 
@@ -156,14 +156,14 @@ namespace app.core {
       locY = specs.wrapUniverse (-univScale * 5 / 12 - offsetY, renderEngine.cameraLocY - universeY) + universeY; 
       locZ = -350;
 
-      if (cam.boundsAreVisible (locX, locY, locZ, 50, 50)) {
+      if (cam.boundsAreVisible (locX, locY, locZ, specs.planetSizeMercury, specs.planetSizeMercury)) {
         cam.push ();
         cam.setLoc (locX, locY, locZ);
-        cam.setScale (50f, 50f, 50f);
+        cam.setScale (specs.planetSizeMercury, specs.planetSizeMercury, specs.planetSizeMercury);
         cam.setAngle (-80f - cameraAngleX, 1f, 0f, 0f);
         cam.setAngle (15f, 0f, 1f, 0f);
         cam.setAngle (planetAngle, 0f, 0f, 1f); 
-        lights.setLightsForLocation (cam, 5);
+        lights.setLightsForLocation (cam, specs.maxLights);
         planetModel.groupArray[0].materialIndex = 1;
         planetModel.render (renderEngine);
         cam.pop (); 
@@ -173,14 +173,14 @@ namespace app.core {
       locY = specs.wrapUniverse (-univScale * 5 / 48 - offsetY, renderEngine.cameraLocY - universeY) + universeY; 
       locZ = -395;
 
-      if (cam.boundsAreVisible (locX, locY, locZ, 95, 95)) {
+      if (cam.boundsAreVisible (locX, locY, locZ, specs.planetSizeVenus, specs.planetSizeVenus)) {
         cam.push ();
         cam.setLoc (locX, locY, locZ);
-        cam.setScale (95f, 95f, 95f);
+        cam.setScale (specs.planetSizeVenus, specs.planetSizeVenus, specs.planetSizeVenus);
         cam.setAngle (-80f - cameraAngleX, 1f, 0f, 0f);
         cam.setAngle (15f, 0f, 1f, 0f);
         cam.setAngle (planetAngle, 0f, 0f, 1f); 
-        lights.setLightsForLocation (cam, 5);
+        lights.setLightsForLocation (cam, specs.maxLights);
         planetModel.groupArray[0].materialIndex = 2;
         planetModel.render (renderEngine);
         cam.pop (); 
@@ -190,14 +190,14 @@ namespace app.core {
       locY = specs.wrapUniverse (univScale * 7 / 48 - offsetY, renderEngine.cameraLocY - universeY) + universeY; 
       locZ = -370;
 
-      if (cam.boundsAreVisible (locX, locY, locZ, 70, 70)) {
+      if (cam.boundsAreVisible (locX, locY, locZ, specs.planetSizeMars, specs.planetSizeMars)) {
         cam.push ();
         cam.setLoc (locX, locY, locZ);
-        cam.setScale (70f, 70f, 70f);
+        cam.setScale (specs.planetSizeMars, specs.planetSizeMars, specs.planetSizeMars);
         cam.setAngle (-80f - cameraAngleX, 1f, 0f, 0f);
         cam.setAngle (15f, 0f, 1f, 0f);
         cam.setAngle (planetAngle, 0f, 0f, 1f); 
-        lights.setLightsForLocation (cam, 5);
+        lights.setLightsForLocation (cam, specs.maxLights);
         planetModel.groupArray[0].materialIndex = 3;
         planetModel.render (renderEngine);
         cam.pop ();
@@ -207,14 +207,14 @@ namespace app.core {
       locY = specs.wrapUniverse (-univScale * 13 / 48 - offsetY, renderEngine.cameraLocY - universeY) + universeY; 
       locZ = -800;
       
-      if (cam.boundsAreVisible (locX, locY, locZ, 500, 500)) {
+      if (cam.boundsAreVisible (locX, locY, locZ, specs.planetSizeJupiter, specs.planetSizeJupiter)) {
         cam.push ();
         cam.setLoc (locX, locY, locZ);
-        cam.setScale (500f, 500f, 500f);
+        cam.setScale (specs.planetSizeJupiter, specs.planetSizeJupiter, specs.planetSizeJupiter);
         cam.setAngle (-80f - cameraAngleX, 1f, 0f, 0f);
         cam.setAngle (15f, 0f, 1f, 0f);
         cam.setAngle (planetAngle, 0f, 0f, 1f);
-        lights.setLightsForLocation (cam, 5);
+        lights.setLightsForLocation (cam, specs.maxLights);
         planetModel.groupArray[0].materialIndex = 4;
         planetModel.render (renderEngine);
         cam.pop ();
@@ -225,14 +225,14 @@ namespace app.core {
       locZ = -600;
       
       // Bounds are wider than tall to cover Saturn's rings.
-      if (cam.boundsAreVisible (locX, locY, locZ, 600, 300)) {
+      if (cam.boundsAreVisible (locX, locY, locZ, 600, specs.planetSizeSaturn)) {
         cam.push ();
         cam.setLoc (locX, locY, locZ);
-        cam.setScale (300f, 300f, 300f);
+        cam.setScale (specs.planetSizeSaturn, specs.planetSizeSaturn, specs.planetSizeSaturn);
         cam.setAngle (-80f - cameraAngleX, 1f, 0f, 0f);
         cam.setAngle (25f, 0f, 1f, 0f);
         cam.setAngle (planetAngle, 0f, 0f, 1f);
-        lights.setLightsForLocation (cam, 5);
+        lights.setLightsForLocation (cam, specs.maxLights);
         planetModel.groupArray[0].materialIndex = 5;
         // Rings are enabled only for this draw and disabled again so later frames' other planets
         // never show them.

@@ -255,7 +255,7 @@ namespace app.module
 
             if (setLighting && theModel.flagHasNormals)
             {
-                renderEngine.activeLights.setLightsForLocation(theCamera, 5);
+                renderEngine.activeLights.setLightsForLocation(theCamera, specs.maxLights);
             }
 
             float alpha = 1;

@@ -1,3 +1,4 @@
+using app.core;
 using app.module;
 using rendering.core;
 using rendering.model;
@@ -98,7 +99,7 @@ namespace app.module {
       // Skips the light setup as well when nothing is alive.
       if (numMembers <= 0) return;
       // Lights are placed once for the whole family at its stored location, not per particle.
-      renderEngine.activeLights.setLightsForLocation (renderEngine.activeCamera, 5, locationX, locationY, locationZ);
+      renderEngine.activeLights.setLightsForLocation (renderEngine.activeCamera, specs.maxLights, locationX, locationY, locationZ);
       
       for (int m=numMembers, i=0; m>0 && i<maxMembers; i++) {
         if (memberList[i].active) {

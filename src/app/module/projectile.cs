@@ -244,7 +244,7 @@ public void renderProjectile(renderer renderEngine)
         theCamera.setLoc(specs.wrapLocation(curLocX, renderEngine.cameraLocX),
                             specs.wrapLocation(curLocY, renderEngine.cameraLocY),
                             curLocZ);
-        theCamera.setScale(2.0f, 2.0f, 2.0f);
+        theCamera.setScale(specs.sizeLaser, specs.sizeLaser, specs.sizeLaser);
         theCamera.setAngle(angle, 0.0, 0.0, 1.0);
 
         // Green and red shots share one model, so the colour is written into the shared material

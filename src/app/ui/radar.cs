@@ -190,8 +190,8 @@ namespace app.ui {
             // These shader parameters scroll the grid with the camera, five grid repeats per 140
             // world units. For example, cameraLocX = 70 gives an offset of 2.5. Y is negated for
             // the opposite axis direction.
-            radarGridModel.shaderParameter1 = renderEngine.cameraLocX / 140.0f * 5.0f;
-            radarGridModel.shaderParameter2 = -renderEngine.cameraLocY / 140.0f * 5.0f;
+            radarGridModel.shaderParameter1 = renderEngine.cameraLocX / specs.fieldRadius * 5.0f;
+            radarGridModel.shaderParameter2 = -renderEngine.cameraLocY / specs.fieldRadius * 5.0f;
             radarGridModel.render(renderEngine);
 
             multBlip = 0.05f / 7.0f;
@@ -201,15 +201,15 @@ namespace app.ui {
 
             // Blips are clamped at radMax = 0.85 × 140 × 0.9 = 107.1 world units. multBlip ≈
             // 0.0084 maps that distance to 0.9 of the radar radius.
-            radMax = 0.85f; // this is absolute, in the model-view name, and other stuff
+            radMax = specs.scaleRadarRange; // this is absolute, in the model-view name, and other stuff
             multBlip /= radMax;
             multLevelShipBlip /= radMax;
             multShipBlip /= radMax;
 
-            radMax *= 140.0f;
+            radMax *= specs.fieldRadius;
             radMax *= 0.9f; // radar test draws this at 90% of radar radius
             // rangeLimit = 140 − 107.1 = 32.9, the band over which clamped blips fade out.
-            rangeLimit = 140 - radMax; // max range to go before drawing at edge of radar
+            rangeLimit = specs.fieldRadius - radMax; // max range to go before drawing at edge of radar
 
             for (countdown = 0; countdown < numItems; countdown++) {
 
@@ -281,7 +281,7 @@ namespace app.ui {
                         // Rim arrows point outward toward the item. Alpha falls linearly from 1 at
                         // 107.1 units to 0 at 140 units.
                         theCamera.setAngle(mathGetAngle(distX, distY), 0, 0, 1);
-                        theMaterial.materialAlpha *= ((140.0f - radItem) / rangeLimit);
+                        theMaterial.materialAlpha *= ((specs.fieldRadius - radItem) / rangeLimit);
                     }
 
                     currentModel.render(renderEngine);

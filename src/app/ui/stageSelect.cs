@@ -185,7 +185,7 @@ namespace app.ui {
       cam.setAngle(angle - 90, 0, 0, 1);
       cam.setAngle(15, 1, 0, 0);
 
-      renderEngine.activeLights.setLightsForLocation(cam, 5);
+      renderEngine.activeLights.setLightsForLocation(cam, specs.maxLights);
 
       textStageSelect.render(renderEngine);
 

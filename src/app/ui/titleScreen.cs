@@ -46,8 +46,7 @@ namespace app.ui
         /// </summary>
         private static string[] animString = new string[] { "N", "ear", "E", "arth", "O", "bject", " ", "Wars" };
         /// <summary>
-        /// Must equal animString.Length. The render loops also hard-code 8 and step by 2, so this
-        /// count must stay even.
+        /// Must equal animString.Length. The render loops step by 2, so this count must stay even.
         /// </summary>
         private const int numAnimModels = 8;
         private static textModel[] animModel = new textModel[numAnimModels];
@@ -263,7 +262,7 @@ namespace app.ui
                 titleLightSetup.lightShaderAmbient[1] =
                 titleLightSetup.lightShaderAmbient[2] = 0.8f;
                 titleModel.model.materialArray[0].materialReflect = -2.0f;
-                for(int i = 0; i < 8; i++) {
+                for(int i = 0; i < numAnimModels; i++) {
                     animModel[i].model.materialArray[0].materialReflect = -2.0f;
                 }
             }
@@ -272,7 +271,7 @@ namespace app.ui
                 titleLightSetup.lightShaderAmbient[1] =
                 titleLightSetup.lightShaderAmbient[2] = 0.5f;
                 titleModel.model.materialArray[0].materialReflect = -0.75f;
-                for (int i = 0; i < 8; i++) {
+                for (int i = 0; i < numAnimModels; i++) {
                     animModel[i].model.materialArray[0].materialReflect = -0.75f;
                 }
             }
@@ -281,7 +280,7 @@ namespace app.ui
                 const float fireflySize = 51.0f;
                 activeCamera.setLoc(0.0f, fireflySize * -0.17f, fireflySize * 0.05f);
                 activeCamera.setScale(fireflySize, fireflySize, fireflySize);
-                for (int i = 0; i < 8; i++) {
+                for (int i = 0; i < fireflyMaxNum; i++) {
                     // The blue channel falls linearly from 0.30 for light 0 to 0.225 for light 7,
                     // so the lights shade from grey toward yellow.
                     colorOn[2] = colorOn[0] - (colorOn[0] * (float)i / (float)(fireflyMaxNum - 1)) * 0.25f;
@@ -318,7 +317,7 @@ namespace app.ui
                 }
                 // c walks over the word initials 0, 2, 4 and 6. Each iteration draws the initial
                 // and the rest of its word.
-                for(int c = 0; c < 8; c += 2) {
+                for(int c = 0; c < numAnimModels; c += 2) {
                     // The last pair ("W"+"ars" piece, index 6/7) waits an extra nudgeTimePause.
                     // Its rest-of-word piece stays visible instead of folding away.
                     bool isPause = c >= 6;
@@ -357,7 +356,7 @@ namespace app.ui
                             m.materialAmbient[2] = curAmbient * 0.7f + 0.3f;
                             m.materialAmbient[1] = curAmbient * 0.2f + 0.8f;
                             animModel[c].render(renderEngine);
-                            if (c + 1 < 8) {
+                            if (c + 1 < numAnimModels) {
                                 if ((isPause) || (nudgeTime < animSecs + animPause)) {
                                     m = animModel[c + 1].model.materialArray[0];
                                     if (nudgeTime < animSecs) {
@@ -390,7 +389,7 @@ namespace app.ui
                         // accumulates in the outer push, so the next initial starts after this
                         // one's width.
                         activeCamera.pop();
-                        if (c + 2 < 8) {
+                        if (c + 2 < numAnimModels) {
                             activeCamera.setLoc(textModel.continuousOffset(animModel[c], animModel[c + 2]), 0.0f, 0.0f);
                         }
                     }
@@ -399,7 +398,7 @@ namespace app.ui
             }
             else {
                 titleModel.render(renderEngine);
-                for (int i = 0; i < 8; i++) {
+                for (int i = 0; i < fireflyMaxNum; i++) {
                     titleLightSetup.setLightEnabled(i, true);
                 }
                 titleLightSetup.setLightsForLocation(activeCamera, 8);   // we set it like this as they are all at the same location
