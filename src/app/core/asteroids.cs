@@ -4045,8 +4045,8 @@ namespace app.core
 				        screenY > itemList[jj].twoD_Y - itemList[jj].twoD_Radius &&
                         screenY < itemList[jj].twoD_Y + itemList[jj].twoD_Radius)
 	                {
-						currentX = (float)screenX - itemList[jj].twoD_X;
-						currentY = (float)screenY - itemList[jj].twoD_Y;
+						currentX = screenX - itemList[jj].twoD_X;
+						currentY = screenY - itemList[jj].twoD_Y;
 						if (Math.Sqrt(currentX * currentX + currentY * currentY) < itemList[jj].twoD_Radius)
 						{
 				            if (!gameIsPaused)
@@ -4074,8 +4074,8 @@ namespace app.core
 	            // In cockpit view, thrust depends on how far the touch is from the top centre of
 	            // the view, divided by the shorter side and capped at 1. It is then scaled to an
 	            // acceleration of up to 80 along the target direction.
-	            currentX = (float)screenX - (gameBounds[0] + gameBounds[2] * 0.5f);
-	            currentY = (float)screenY - gameBounds[1];
+	            currentX = screenX - (gameBounds[0] + gameBounds[2] * 0.5f);
+	            currentY = screenY - gameBounds[1];
 	            currentDist = (float)Math.Sqrt(currentX * currentX + currentY * currentY);
 				if (gameBounds[2] >= gameBounds[3])
 		            currentDist = currentDist / gameBounds[3];

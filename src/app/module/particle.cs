@@ -122,7 +122,7 @@ public static void classInit()
         double      spacing = outerLoop % 4 * 0.25;
         // The 16 cloud models map onto a 4 by 4 grid of the one texture; for example model 6 takes
         // column 6 % 4 = 2 and row 6 / 4 = 1, an offset of (0.5, 0.25).
-        double      spacing2 = (int)(outerLoop / 4) * 0.25;
+        double      spacing2 = (outerLoop / 4) * 0.25;
         // Texture coordinates are stored as u,v pairs, so the loop steps by 2 and moves u by the
         // column offset and v by the row offset.
         for (int innerLoop = 0; innerLoop < theMesh.numTexCoords; innerLoop += 2)
@@ -356,9 +356,9 @@ public void renderParticle(renderer renderEngine, bool setLighting)
         else {theCamera.setScale(radiusSize, radiusSize, radiusSize);}
 
     // set the camera angle
-    if (type == particleType.dustCloud) {theCamera.faceTheCamera(); theCamera.setAngle(renderEngine.timingAngle((float)spinDuration1, spin360_1), 0.0, 0.0, 1.0);}
-        else {theCamera.setAngle(renderEngine.timingAngle((float)spinDuration1, spin360_1), 1.0, 0.0, 0.0);
-        theCamera.setAngle(renderEngine.timingAngle((float)spinDuration2, spin360_2), 0.0, 1.0, 0.0);}
+    if (type == particleType.dustCloud) {theCamera.faceTheCamera(); theCamera.setAngle(renderEngine.timingAngle(spinDuration1, spin360_1), 0.0, 0.0, 1.0);}
+        else {theCamera.setAngle(renderEngine.timingAngle(spinDuration1, spin360_1), 1.0, 0.0, 0.0);
+        theCamera.setAngle(renderEngine.timingAngle(spinDuration2, spin360_2), 0.0, 1.0, 0.0);}
 
     // setup the lights
     if (setLighting == true) {renderEngine.activeLights.setLightsForLocation(theCamera, (int)lighting.levels.explosions);}
