@@ -80,13 +80,13 @@ public static void classInit()
 
     // expansion type effects
     modelTorusRepulse = new mdlModel();
-    int     torusMaterial, triIndex;
+    int     torusMaterial, groupIndex;
 
     // All four rings are torus models with the same shape, differing only in tube thickness,
     // colour and shine.
-    triIndex = modelTorusRepulse.addTorus(1.0f, 0.05f, 36, 18, -1, false);
+    groupIndex = modelTorusRepulse.addTorus(1.0f, 0.05f, 36, 18, -1, false);
         torusMaterial = modelTorusRepulse.addNewMaterial();
-        modelTorusRepulse.groupArray[triIndex].materialIndex = torusMaterial;
+        modelTorusRepulse.groupArray[groupIndex].materialIndex = torusMaterial;
         theMaterial = modelTorusRepulse.materialArray[torusMaterial];
         theMaterial.shaderType = shaderSetup.shaderRequest.expansion;
         theMaterial.culling = mdlMaterial.cullType.translucent;
@@ -101,9 +101,9 @@ public static void classInit()
     modelTorusRepulse.setReadyState();
 
     modelTorusFast = new mdlModel();
-    triIndex = modelTorusFast.addTorus(1.0f, 0.1f, 36, 18, -1, false);
+    groupIndex = modelTorusFast.addTorus(1.0f, 0.1f, 36, 18, -1, false);
         torusMaterial = modelTorusFast.addNewMaterial();
-        modelTorusFast.groupArray[triIndex].materialIndex = torusMaterial;
+        modelTorusFast.groupArray[groupIndex].materialIndex = torusMaterial;
         theMaterial = modelTorusFast.materialArray[torusMaterial];
         theMaterial.shaderType = shaderSetup.shaderRequest.expansion;
         theMaterial.culling = mdlMaterial.cullType.translucent;
@@ -118,9 +118,9 @@ public static void classInit()
     modelTorusFast.setReadyState();
 
     modelTorusPrimary = new mdlModel();
-    triIndex = modelTorusPrimary.addTorus(1.0f, 0.2f, 36, 18, -1, false);
+    groupIndex = modelTorusPrimary.addTorus(1.0f, 0.2f, 36, 18, -1, false);
         torusMaterial = modelTorusPrimary.addNewMaterial();
-        modelTorusPrimary.groupArray[triIndex].materialIndex = torusMaterial;
+        modelTorusPrimary.groupArray[groupIndex].materialIndex = torusMaterial;
         theMaterial = modelTorusPrimary.materialArray[torusMaterial];
         theMaterial.shaderType = shaderSetup.shaderRequest.expansion;
         theMaterial.culling = mdlMaterial.cullType.translucent;
@@ -135,9 +135,9 @@ public static void classInit()
     modelTorusPrimary.setReadyState();
 
     modelTorusSlow = new mdlModel();
-    triIndex = modelTorusSlow.addTorus(1.0f, 0.15f, 36, 18, -1, false);
+    groupIndex = modelTorusSlow.addTorus(1.0f, 0.15f, 36, 18, -1, false);
         torusMaterial = modelTorusSlow.addNewMaterial();
-        modelTorusSlow.groupArray[triIndex].materialIndex = torusMaterial;
+        modelTorusSlow.groupArray[groupIndex].materialIndex = torusMaterial;
         theMaterial = modelTorusSlow.materialArray[torusMaterial];
         theMaterial.shaderType = shaderSetup.shaderRequest.expansion;
         theMaterial.culling = mdlMaterial.cullType.translucent;

@@ -43,7 +43,7 @@ namespace app.ui {
             }
             classIsInitialized = true; // that little bit is so we only do this once
 
-            int meshIndex, materialIndex;
+            int groupIndex, materialIndex;
             mdlMaterial theMaterial;
 
             // because scale applies to all radar elements,
@@ -65,8 +65,8 @@ namespace app.ui {
             theMaterial.suppressDepth = true;
             theMaterial.textureMipmap = false;
 
-            meshIndex = radarModel.addRect2D(1, 1, 1, -1);
-            radarModel.groupArray[meshIndex].materialIndex = materialIndex;
+            groupIndex = radarModel.addRect2D(1, 1, 1, -1);
+            radarModel.groupArray[groupIndex].materialIndex = materialIndex;
             radarModel.setReadyState();
 
             radarGridModel = new mdlModel();
@@ -80,8 +80,8 @@ namespace app.ui {
             theMaterial.suppressDepth = true;
             theMaterial.textureRepeat = true;
 
-            meshIndex = radarGridModel.addRect2D(1, 1, 8, -1);
-            radarGridModel.groupArray[meshIndex].materialIndex = materialIndex;
+            groupIndex = radarGridModel.addRect2D(1, 1, 8, -1);
+            radarGridModel.groupArray[groupIndex].materialIndex = materialIndex;
             radarGridModel.setReadyState();
 
             blipArrowModel = new mdlModel();
@@ -93,8 +93,8 @@ namespace app.ui {
             theMaterial.suppressDepth = true;
             theMaterial.textureMipmap = false;
 
-            meshIndex = blipArrowModel.addRect2D(1, 1, 1, -1);
-            blipArrowModel.groupArray[meshIndex].materialIndex = materialIndex;
+            groupIndex = blipArrowModel.addRect2D(1, 1, 1, -1);
+            blipArrowModel.groupArray[groupIndex].materialIndex = materialIndex;
             blipArrowModel.setReadyState();
 
             blipBallModel = new mdlModel();
@@ -106,8 +106,8 @@ namespace app.ui {
             theMaterial.suppressDepth = true;
             theMaterial.textureMipmap = false;
 
-            meshIndex = blipBallModel.addRect2D(1, 1, 1, -1);
-            blipBallModel.groupArray[meshIndex].materialIndex = materialIndex;
+            groupIndex = blipBallModel.addRect2D(1, 1, 1, -1);
+            blipBallModel.groupArray[groupIndex].materialIndex = materialIndex;
             blipBallModel.setReadyState();
         }
 

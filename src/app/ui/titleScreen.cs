@@ -160,16 +160,16 @@ namespace app.ui
             shipObject.velocityY = 0.0f;
             // With the target at (-43.2, 57.6) this gives about 126.9 degrees.
             shipObject.angleZ = mathGetAngle(shipObject.targetX, shipObject.targetY);
-            item asteroid4 = gameInstance.spawnAsteroid(null, false, false);
-            asteroid4.modelRadius = 10.0f;
-            asteroid4.collisionRadius = asteroid4.modelRadius;
+            item asteroid = gameInstance.spawnAsteroid(null, false, false);
+            asteroid.modelRadius = 10.0f;
+            asteroid.collisionRadius = asteroid.modelRadius;
             // Offsets are taken from shipItem after it has moved to (-300, -1600). They pass
             // through wrapLocation to stay inside the playfield.
-            asteroid4.curLocX = specs.wrapLocation(shipItem.curLocX - 140);
-            asteroid4.curLocY = specs.wrapLocation(shipItem.curLocY + 28);
+            asteroid.curLocX = specs.wrapLocation(shipItem.curLocX - 140);
+            asteroid.curLocY = specs.wrapLocation(shipItem.curLocY + 28);
             // Velocity and target are set equal, so the asteroid moves at (2, 50) for radius 10.
-            asteroid4.velocityX = asteroid4.targetX = asteroid4.modelRadius * 0.2f;
-            asteroid4.velocityY = asteroid4.targetY = asteroid4.modelRadius * 5.0f;
+            asteroid.velocityX = asteroid.targetX = asteroid.modelRadius * 0.2f;
+            asteroid.velocityY = asteroid.targetY = asteroid.modelRadius * 5.0f;
         }
         /// <summary>
         /// The intro runs in two phases. For 10 s the ship turns and thrust fades in. Then for 6 s
