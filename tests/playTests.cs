@@ -112,10 +112,12 @@ namespace game.tests
 			play();
 			ship.velocityX = ship.velocityY = 0;
 			fixture.frames(1);
-			// a spot 250 pixels right of the ship that no item covers
+			// a spot 250 pixels right of the ship that no item covers, with no item near enough
+			// to the ship to meet it on the way
 			float spotX = ship.twoD_X + 250, spotY = ship.twoD_Y;
 			foreach (item theItem in items)
-				if (theItem.twoD_Visible && Math.Abs(theItem.twoD_X - spotX) < theItem.twoD_Radius && Math.Abs(theItem.twoD_Y - spotY) < theItem.twoD_Radius)
+				if (theItem != ship && (Math.Abs(specs.wrapLocation(theItem.curLocX - ship.curLocX)) < 40 && Math.Abs(specs.wrapLocation(theItem.curLocY - ship.curLocY)) < 40
+					|| theItem.twoD_Visible && Math.Abs(theItem.twoD_X - spotX) < theItem.twoD_Radius && Math.Abs(theItem.twoD_Y - spotY) < theItem.twoD_Radius))
 					theItem.type = item.itemType.none;
 			int[] spot = screenPoint(spotX, spotY);
 			fixture.press(spot[0], spot[1]);
@@ -194,8 +196,15 @@ namespace game.tests
 					items[ii].type = item.itemType.none;
 					cleared++;
 				}
-			wait(30);
-			Assert.True(count(item.itemType.ufo) > ufos);
+			// a UFO of the stage can be shot down meanwhile, so a new one shows as a rise in the count
+			bool cameMore = false;
+			for (double waited = 0; waited < 32 && !cameMore; waited += 0.25)
+			{
+				ufos = count(item.itemType.ufo);
+				wait(0.25);
+				cameMore = count(item.itemType.ufo) > ufos;
+			}
+			Assert.True(cameMore);
 		}
 
 		[Fact]
