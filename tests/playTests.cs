@@ -145,6 +145,13 @@ namespace game.tests
 			target.velocityX = target.velocityY = 0;
 			target.curLocX = specs.wrapLocation(ship.curLocX + 25 * (float)Math.Cos(heading));
 			target.curLocY = specs.wrapLocation(ship.curLocY + 25 * (float)Math.Sin(heading));
+			// nothing else to meet the volley or split meanwhile: no other item, no UFO shot in flight
+			foreach (item theItem in items)
+				if (theItem != ship && theItem != target)
+					theItem.type = item.itemType.none;
+			foreach (projectile shot in (projectile[])get(fixture.game, "laserList"))
+				if (shot.type != projectile.projectileType.laserGreen)
+					shot.active = false;
 			fixture.frames(1);
 			Assert.True(target.twoD_Visible);
 			int[] point = screenPoint(target.twoD_X, target.twoD_Y);
@@ -163,6 +170,9 @@ namespace game.tests
 			Assert.True(target.modelRadius < 8);
 			fixture.release(point[0], point[1]);
 
+			// the volley's last lasers can still split the pieces; the shown score then catches up
+			for (int ii = 0; ii < 60 && activeLasers(projectile.projectileType.laserGreen) > 0; ii++)
+				fixture.frames(1);
 			fixture.frames(30);
 			Assert.Equal(score.ToString(), get(get(typeof(asteroids), "textCurrentScore"), "currentText"));
 			Assert.Equal("123456", get(get(typeof(asteroids), "textHighScore"), "currentText"));
